@@ -1,0 +1,24 @@
+using QuanoNix;
+using QuanoNix.Model;
+using Zenlator.FileManager;
+using Zenlator.MobileSDK;
+using Zenlator.SDK;
+using Zenlator.SDK.Manager;
+using Zenlator.SDK.TrackingStrategy;
+using Zenlator.SDK.UI;
+using SceneTrackingPlayer.UI.ViewControllers;
+using UnityEngine;
+
+namespace SceneTrackingPlayer
+{
+	/// <summary>
+	/// Loads scenes without raising the base loaded events.
+	/// </summary>
+	public class SpacesSceneLoader : ZenlatorSceneLoader
+	{
+        protected override void TriggerOnLoadedEvents(Target target, GameObject targetObj)
+        {
+            // Do nothing
+        }
+	}
+}
