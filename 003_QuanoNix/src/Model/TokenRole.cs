@@ -19,6 +19,8 @@ namespace QuanoNix.Model
     Validation = 5,
     WhiteLabel = 6,
     SharedProject = 7,
+    Internal = 8,
+    External = 9,
     Access = 10
   }
 }

@@ -27,6 +27,7 @@ namespace QuanoNix.Model
     Unpaid = -2,
     Cancelled = -1,
     Test = 0,
+    Unset = Test,
     Paid = 1
   }
 

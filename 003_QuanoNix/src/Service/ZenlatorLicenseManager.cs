@@ -1,3 +1,4 @@
+using LitJson;
 using QuanoNix.Model;
 using QuanoNix.Util;
 using System;
@@ -39,7 +40,7 @@ namespace QuanoNix.Service
             MandatoryCheck
         }
 
-        internal string LicenseId
+        internal string ID
         {
             get { return GetLicenseId(_licenseToken); }
         }

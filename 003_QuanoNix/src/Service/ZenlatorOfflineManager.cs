@@ -294,7 +294,7 @@ namespace QuanoNix.Service
                     Directory.CreateDirectory(targetOtfPath);
                 }
                 yield return CopyFiles(sourceOtf, targetOtf);
-                ZenlatorRestService.Instance.TrackingIntegrity.VerifyProjectOtf(project);
+                ZenlatorRestService.Instance.Cache.VerifyProjectOtf(project);
             }
 
             yield return CreateProjectInfo(project);

@@ -43,4 +43,40 @@ namespace QuanoNix.Util
             _eventHandlers.Clear();
         }
     }
+
+    /// <summary>
+    /// Allows to suscribe to events that carry a value; a handler that returns true is removed.
+    /// </summary>
+    public class EventSubscriptor<T>
+    {
+        private List<Func<T, bool>> _eventHandlers = new List<Func<T, bool>>();
+
+        public static EventSubscriptor<T> operator +(EventSubscriptor<T> eventSubscriptor, Func<T, bool> eventHandler)
+        {
+            eventSubscriptor._eventHandlers.Add(eventHandler);
+            return eventSubscriptor;
+        }
+
+        public static EventSubscriptor<T> operator -(EventSubscriptor<T> eventSubscriptor, Func<T, bool> eventHandler)
+        {
+            eventSubscriptor._eventHandlers.Remove(eventHandler);
+            return eventSubscriptor;
+        }
+
+        public void Invoke(T value)
+        {
+            foreach (var handler in _eventHandlers.ToArray())
+            {
+                if (handler.Invoke(value))
+                {
+                    _eventHandlers.Remove(handler);
+                }
+            }
+        }
+
+        public void Clear()
+        {
+            _eventHandlers.Clear();
+        }
+    }
 }
