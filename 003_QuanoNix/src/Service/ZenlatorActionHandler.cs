@@ -203,7 +203,7 @@ namespace QuanoNix.Service
             if(metaData != null)
             {
                 // Iterate through target elements
-                foreach (Core.Model.Element elem in metaData.Data.Elements)
+                foreach (QuanoNix.Model.Element elem in metaData.Data.Elements)
                 {                    
                     GameObject targetElement = target.transform.FindDeep(elem.Oid)?.gameObject;                    
                     if(targetElement != null)
@@ -223,7 +223,7 @@ namespace QuanoNix.Service
             if (metaData != null)
             {
                 // Iterate through target elements
-                foreach (Core.Model.Element elem in metaData.Data.Elements)
+                foreach (QuanoNix.Model.Element elem in metaData.Data.Elements)
                 {
                     GameObject targetElement = target.transform.FindDeep(elem.Oid)?.gameObject;
                     if (targetElement != null)

@@ -32,7 +32,7 @@ namespace QuanoNix.Service
 
         private readonly ZenlatorAssetDownloaderImplementation _implementation = new ZenlatorAssetDownloaderImplementation();
 
-        public void DownloadAsset(Asset asset, string containerType, string containerOid, Action onAssetDownloaded)
+        public void DownloadAsset(Asset asset, string containerType, string containerOid, System.Action onAssetDownloaded)
         {
             _implementation.DownloadAsset(asset, containerType, containerOid, onAssetDownloaded);
         }
@@ -59,7 +59,7 @@ namespace QuanoNix.Service
             /// Callbacks waiting per asset oid. A key is present only while a download for that oid
             /// is running or queued, which is what merges duplicate requests.
             /// </summary>
-            private Dictionary<string, List<Action>> _onAssetDownloadedCallbacks = new Dictionary<string, List<Action>>();
+            private Dictionary<string, List<System.Action>> _onAssetDownloadedCallbacks = new Dictionary<string, List<System.Action>>();
 
             private string Token
             {
@@ -81,7 +81,7 @@ namespace QuanoNix.Service
             /// The first request for an oid starts the download coroutine. Later ones only add
             /// their callback and run when it finishes.
             /// </summary>
-            public void DownloadAsset(Asset asset, string containerType, string containerOid, Action onAssetDownloaded)
+            public void DownloadAsset(Asset asset, string containerType, string containerOid, System.Action onAssetDownloaded)
             {
                 var startDownload = false;
 
@@ -92,7 +92,7 @@ namespace QuanoNix.Service
                 }
                 else
                 {
-                    var callbacks = new List<Action> { onAssetDownloaded };
+                    var callbacks = new List<System.Action> { onAssetDownloaded };
                     _onAssetDownloadedCallbacks.Add(asset.Oid, callbacks);
                     startDownload = true;
                 }

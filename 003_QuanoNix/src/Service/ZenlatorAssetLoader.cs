@@ -14,15 +14,6 @@ using QuanoNix.UI.Components;
 using QuanoNix.UI.Legacy;
 using QuanoNix.Util;
 
-public interface ITargetLoadingDelegate
-{
-    void OnElementsRequested(Target target, GameObject targetObject);
-
-    void OnElementsDownloaded(Target target, GameObject targetObject);
-
-    void OnElementsLoaded(Target target, GameObject targetObject);
-}
-
 namespace QuanoNix.Service
 {
 	public class ZenlatorAssetLoader : SingletonBehaviour<ZenlatorAssetLoader>
@@ -497,7 +488,7 @@ namespace QuanoNix.Service
 	            }
 	        }
 
-	        private IEnumerator Post(Action onEndOfFrame)
+	        private IEnumerator Post(System.Action onEndOfFrame)
 	        {
 	            yield return new WaitForEndOfFrame();
 	            onEndOfFrame.Invoke();

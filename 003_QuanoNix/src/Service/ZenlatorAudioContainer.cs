@@ -123,7 +123,7 @@ namespace QuanoNix.Service
             return AudioType.UNKNOWN;
         }
         
-        private System.Collections.IEnumerator LoadAudio(AudioSource source, string url, AudioType audioType, Action onDone)
+        private System.Collections.IEnumerator LoadAudio(AudioSource source, string url, AudioType audioType, System.Action onDone)
         {
             using (var www = UnityWebRequestMultimedia.GetAudioClip(url, audioType))
             {
