@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using QuanoNix.Model;
 using QuanoNix.Scripts.Rest.Modules;
@@ -36,6 +37,24 @@ namespace Zenlator.Tests
             Assert.Equal(401, error.Code);
             Assert.NotEmpty(error.Messages);
             Assert.False(ZenlatorAuthManager.Instance.IsUserAuthenticated);
+        }
+
+        [Fact]
+        public void TheAccountCallsReadTheSignedInUsersData()
+        {
+            StartScene();
+            Login();
+
+            var (profile, profileError) = Answer<Profile, RestError>(done => Rest.GetUserProfile(done));
+            Assert.Null(profileError);
+            Assert.Equal("demo@example.com", profile.Email);
+
+            var (datasheets, datasheetsError) = Answer<List<DatasheetRef>, RestError>(done => Rest.GetDatasheets(done));
+            Assert.Null(datasheetsError);
+            Assert.NotEmpty(datasheets);
+
+            var (projects, _) = Answer<Project[], RestError>(done => Rest.GetProjectsWithLauchpads(done));
+            Assert.Equal("CAMPUS01", projects.Single(p => p.Launchpad != null).Launchpad.ShareCode);
         }
 
         [Fact]
