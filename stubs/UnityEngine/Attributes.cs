@@ -21,6 +21,12 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Base of the attributes that change how the inspector draws a field.</summary>
+    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+    public abstract class PropertyAttribute : Attribute
+    {
+    }
+
     public sealed class HideInInspector : Attribute
     {
     }
