@@ -13,6 +13,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> GameObjects = new List<GameObject>();
         private static readonly List<Object> PendingDestroys = new List<Object>();
+        private static readonly HashSet<KeyCode> PressedKeys = new HashSet<KeyCode>();
         private static readonly MainThreadContext Context = new MainThreadContext();
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         private static double _lastFrameTime;
@@ -67,6 +68,9 @@ namespace UnityEngine
             Time.unscaledDeltaTime = delta;
             Time.time += delta;
 
+            Input.KeysDown.Clear();
+            Input.KeysDown.UnionWith(PressedKeys);
+            PressedKeys.Clear();
             Context.RunPending();
             foreach (var c in AllComponents())
             {
@@ -81,6 +85,12 @@ namespace UnityEngine
             SendToStarted("LateUpdate");
             Coroutine.ResumeEndOfFrame();
             DestroyPending();
+        }
+
+        /// <summary>Presses a key (Escape is the device's back): Input.GetKeyDown sees it during the next frame.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            PressedKeys.Add(key);
         }
 
         /// <summary>Sends OnApplicationFocus(hasFocus) to every active and enabled component.</summary>
@@ -123,6 +133,8 @@ namespace UnityEngine
             }
             Coroutine.Clear();
             Context.Clear();
+            PressedKeys.Clear();
+            Input.KeysDown.Clear();
             Time.frameCount = 0;
             Time.time = 0f;
             Time.deltaTime = 0f;

@@ -1,4 +1,4 @@
-// Stand-in for the engine's camera picking (Camera, Physics) and touch input: rays hit mesh colliders; there are no touches.
+// Stand-in for the engine's camera picking (Camera, Physics) and input: rays hit mesh colliders; there are no touches; keys come from the host.
 using System;
 using System.Collections.Generic;
 
@@ -123,10 +123,21 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>There is no touch screen here: no touches ever arrive.</summary>
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27,
+    }
+
+    /// <summary>There is no touch screen here: no touches ever arrive. Keys come from the host (EngineHost.PressKey).</summary>
     public static class Input
     {
+        internal static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
+
         public static Touch[] touches => new Touch[0];
+
+        /// <summary>True during the frame after the host pressed the key.</summary>
+        public static bool GetKeyDown(KeyCode key) => KeysDown.Contains(key);
     }
 }
 

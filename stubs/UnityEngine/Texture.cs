@@ -1,4 +1,4 @@
-// Stand-in for the engine's Texture and Texture2D: pixels kept in memory, PNG/JPEG through System.Drawing.
+// Stand-in for the engine's TextAsset, Texture and Texture2D: pixels kept in memory, PNG/JPEG through System.Drawing.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -16,6 +16,17 @@ namespace UnityEngine
     public enum FilterMode
     {
         Bilinear = 1
+    }
+
+    /// <summary>A text file the scene refers to.</summary>
+    public class TextAsset : Object
+    {
+        public TextAsset(string text)
+        {
+            this.text = text;
+        }
+
+        public string text { get; }
     }
 
     public class Texture : Object

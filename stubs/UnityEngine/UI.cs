@@ -137,8 +137,9 @@ namespace UnityEngine.UI
         [SerializeField]
         private string m_Text = "";
 
+        // The engine's built-in font unless another is set.
         [SerializeField]
-        private Font m_Font;
+        private Font m_Font = new Font();
 
         [SerializeField]
         private int m_FontSize = 14;
