@@ -107,30 +107,8 @@ namespace UnityEngine
 
         public byte[] EncodeToJPG()
         {
-            using (var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            using (var bitmap = ToBitmap(false))
             {
-                var area = new System.Drawing.Rectangle(0, 0, width, height);
-                var locked = bitmap.LockBits(area, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-                try
-                {
-                    var row = new byte[locked.Stride];
-                    for (int y = 0; y < height; y++)
-                    {
-                        int source = (height - 1 - y) * width * 4;
-                        for (int x = 0; x < width; x++)
-                        {
-                            row[x * 3] = _pixels[source + x * 4 + 2];
-                            row[x * 3 + 1] = _pixels[source + x * 4 + 1];
-                            row[x * 3 + 2] = _pixels[source + x * 4];
-                        }
-                        Marshal.Copy(row, 0, locked.Scan0 + y * locked.Stride, row.Length);
-                    }
-                }
-                finally
-                {
-                    bitmap.UnlockBits(locked);
-                }
-
                 var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                 using (var parameters = new EncoderParameters(1))
                 using (var output = new MemoryStream())
@@ -140,6 +118,49 @@ namespace UnityEngine
                     return output.ToArray();
                 }
             }
+        }
+
+        public byte[] EncodeToPNG()
+        {
+            using (var bitmap = ToBitmap(true))
+            using (var output = new MemoryStream())
+            {
+                bitmap.Save(output, ImageFormat.Png);
+                return output.ToArray();
+            }
+        }
+
+        /// <summary>The pixels top row first, as BGR or BGRA.</summary>
+        private Bitmap ToBitmap(bool alpha)
+        {
+            var format = alpha ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb;
+            int channels = alpha ? 4 : 3;
+            var bitmap = new Bitmap(width, height, format);
+            var locked = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, format);
+            try
+            {
+                var row = new byte[locked.Stride];
+                for (int y = 0; y < height; y++)
+                {
+                    int source = (height - 1 - y) * width * 4;
+                    for (int x = 0; x < width; x++)
+                    {
+                        row[x * channels] = _pixels[source + x * 4 + 2];
+                        row[x * channels + 1] = _pixels[source + x * 4 + 1];
+                        row[x * channels + 2] = _pixels[source + x * 4];
+                        if (alpha)
+                        {
+                            row[x * 4 + 3] = _pixels[source + x * 4 + 3];
+                        }
+                    }
+                    Marshal.Copy(row, 0, locked.Scan0 + y * locked.Stride, row.Length);
+                }
+            }
+            finally
+            {
+                bitmap.UnlockBits(locked);
+            }
+            return bitmap;
         }
 
         /// <summary>Pixel (x, y) counted from the bottom left; coordinates are clamped to the texture.</summary>
