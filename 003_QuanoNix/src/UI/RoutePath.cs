@@ -39,7 +39,7 @@ namespace QuanoNix.UI
         private TargetRouteNode[] _routeNodes;
         private int _lastNode;
 
-        public Action OnRouteIgnored { get; set; }
+        public System.Action OnRouteIgnored { get; set; }
         public Action<TargetRouteNode> OnRouteNodeArrive { get; set; }
         public Action<TargetRouteNode> OnRouteFinish { get; set; }
 
