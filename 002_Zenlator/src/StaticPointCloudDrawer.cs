@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using QuanoNix.Util;
 using Zenlator.MobileSDK;
 using UnityEngine;
+using Void = QuanoNix.Util.Void;
 
 /// <summary>
 /// Draws a StaticPointCloud as particles, keeping at most MaxRemainingParticles old points each

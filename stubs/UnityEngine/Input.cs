@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>Renders nothing: the main camera lookup and a perspective ray through a screen point.</summary>
-    public class Camera : Behaviour
+    public partial class Camera : Behaviour
     {
         /// <summary>Vertical field of view in degrees; the engine's default.</summary>
         private const float FieldOfView = 60f;
@@ -124,7 +124,7 @@ namespace UnityEngine
     }
 
     /// <summary>There is no touch screen here: no touches ever arrive.</summary>
-    public static class Input
+    public static partial class Input
     {
         public static Touch[] touches => new Touch[0];
     }

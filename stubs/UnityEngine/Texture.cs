@@ -10,7 +10,8 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        RGB24 = 3
+        RGB24 = 3,
+        R8 = 63
     }
 
     public enum FilterMode
@@ -30,7 +31,7 @@ namespace UnityEngine
         public virtual int height { get; protected set; }
     }
 
-    public class Texture2D : Texture
+    public partial class Texture2D : Texture
     {
         private const long JpegQuality = 75;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuanoNix.Net;
 using QuanoNix.Util;
 
 namespace Zenlator.MobileSDK

@@ -29,7 +29,7 @@ namespace Zenlator.MobileSDK.ARManager {
             if (!((_supportedModes & mode) != 0 && mode != ARMode.None))
                 onDone(false);
             else {
-                if (MarkerTracker.Instance.TrackerStatus == MarkerTracker.Status.NotInitialized) {
+                if (MarkerTracker.Instance.TrackerStatus == MarkerTracker.Status.Uninitialized) {
                     var trackerParams = GetParamsForMarkerTracking(mode);
                     MarkerTracker.Instance.Initialize(trackerParams);
                 }

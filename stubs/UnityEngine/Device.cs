@@ -1,0 +1,277 @@
+// Stand-in for the engine's device access (camera settings, webcam, gyroscope, location, Java calls, file reads, particles): a desktop with no sensors.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Unity.Collections;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
+    /// <summary>Physical and layering settings are kept only: projection uses the fixed field of view.</summary>
+    public partial class Camera
+    {
+        public enum GateFitMode
+        {
+            None = 0,
+            Vertical = 1,
+            Horizontal = 2,
+            Fill = 3,
+            Overscan = 4
+        }
+
+        public bool usePhysicalProperties { get; set; }
+
+        public float focalLength { get; set; } = 50f;
+
+        public Vector2 sensorSize { get; set; } = new Vector2(36f, 24f);
+
+        public GateFitMode gateFit { get; set; } = GateFitMode.Horizontal;
+
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+
+        public float depth { get; set; }
+
+        public int cullingMask { get; set; } = -1;
+
+        /// <summary>Takes the other camera's settings and its world position and rotation.</summary>
+        public void CopyFrom(Camera other)
+        {
+            usePhysicalProperties = other.usePhysicalProperties;
+            focalLength = other.focalLength;
+            sensorSize = other.sensorSize;
+            gateFit = other.gateFit;
+            clearFlags = other.clearFlags;
+            depth = other.depth;
+            cullingMask = other.cullingMask;
+            transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
+        }
+
+        /// <summary>The pixel (origin bottom left) ScreenPointToRay goes through; z is the depth in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            float tan = (float)Math.Tan(FieldOfView * Mathf.Deg2Rad / 2f);
+            var p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float x = p.x / p.z / (tan * Screen.width / Screen.height);
+            float y = p.y / p.z / tan;
+            return new Vector3((x + 1f) * Screen.width / 2f, (y + 1f) * Screen.height / 2f, p.z);
+        }
+    }
+
+    /// <summary>Gives off no light here: only its intensity is kept.</summary>
+    public class Light : Behaviour
+    {
+        public float intensity { get; set; } = 1f;
+    }
+
+    public static partial class Input
+    {
+        public static Gyroscope gyro { get; } = new Gyroscope();
+    }
+
+    /// <summary>The device lies still: the attitude stays as the host sets it (identity at first).</summary>
+    public class Gyroscope
+    {
+        public bool enabled { get; set; }
+
+        public Quaternion attitude { get; set; } = Quaternion.identity;
+    }
+
+    public struct LocationInfo
+    {
+        public float latitude { get; internal set; }
+
+        public float longitude { get; internal set; }
+    }
+
+    /// <summary>There is no location receiver: Start finds no fix and lastData stays at (0, 0).</summary>
+    public class LocationService
+    {
+        public LocationInfo lastData { get; private set; }
+
+        public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters)
+        {
+        }
+
+        public void Stop()
+        {
+        }
+    }
+
+    public struct WebCamDevice
+    {
+        public string name { get; internal set; }
+
+        public bool isFrontFacing { get; internal set; }
+    }
+
+    /// <summary>There is no camera: no device is listed and no frame arrives, so the size stays at the 16x16 placeholder.</summary>
+    public class WebCamTexture : Texture
+    {
+        private const int PlaceholderSize = 16;
+
+        public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight)
+        {
+        }
+
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
+        {
+            this.deviceName = deviceName;
+            width = PlaceholderSize;
+            height = PlaceholderSize;
+        }
+
+        public static WebCamDevice[] devices => new WebCamDevice[0];
+
+        public string deviceName { get; }
+
+        public FilterMode filterMode { get; set; }
+
+        public bool isPlaying { get; private set; }
+
+        public int videoRotationAngle => 0;
+
+        public bool videoVerticallyMirrored => false;
+
+        public void Play() => isPlaying = true;
+
+        public void Stop() => isPlaying = false;
+
+        /// <summary>Black pixels, bottom row first.</summary>
+        public Color32[] GetPixels32() => new Color32[width * height];
+    }
+
+    public partial class Texture2D
+    {
+        /// <summary>Raw pixels bottom row first, 3 (RGB) or 4 (RGBA) bytes each as the data's length tells.</summary>
+        public void LoadRawTextureData(NativeArray<byte> data)
+        {
+            int count = width * height;
+            int bytesPerPixel = count == 0 ? 0 : data.Length / count;
+            if (bytesPerPixel != 3 && bytesPerPixel != 4 || data.Length != count * bytesPerPixel)
+            {
+                throw new ArgumentException("LoadRawTextureData: the data does not fit the texture.");
+            }
+            for (int i = 0; i < count; i++)
+            {
+                for (int c = 0; c < 4; c++)
+                {
+                    _pixels[i * 4 + c] = c < bytesPerPixel ? data[i * bytesPerPixel + c] : (byte)255;
+                }
+            }
+        }
+    }
+
+    /// <summary>Reads a local file (a path or a file:// URL) at once: there is no network.</summary>
+    public class WWW
+    {
+        public WWW(string url)
+        {
+            var path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
+            if (File.Exists(path))
+            {
+                bytes = File.ReadAllBytes(path);
+            }
+            else
+            {
+                bytes = new byte[0];
+                error = "Cannot read " + url;
+            }
+        }
+
+        public bool isDone => true;
+
+        public byte[] bytes { get; }
+
+        public string error { get; }
+    }
+
+    /// <summary>Draws nothing and emits nothing: keeps the particles it is given, which age each frame and die at zero lifetime.</summary>
+    public class ParticleSystem : Component
+    {
+        private Particle[] _particles = new Particle[0];
+
+        public int particleCount => _particles.Length;
+
+        public MainModule main => new MainModule { startSize = new MinMaxCurve { constant = 1f } };
+
+        public int GetParticles(Particle[] particles)
+        {
+            int n = Math.Min(particles.Length, _particles.Length);
+            Array.Copy(_particles, particles, n);
+            return n;
+        }
+
+        public void SetParticles(Particle[] particles) => _particles = (Particle[])particles.Clone();
+
+        public void Clear() => _particles = new Particle[0];
+
+        private void Update()
+        {
+            for (int i = 0; i < _particles.Length; i++)
+            {
+                _particles[i].remainingLifetime -= Time.deltaTime;
+            }
+            _particles = _particles.Where(p => p.remainingLifetime > 0f).ToArray();
+        }
+
+        public struct Particle
+        {
+            public Color32 startColor { get; set; }
+
+            public float startSize { get; set; }
+
+            public Vector3 position { get; set; }
+
+            public float remainingLifetime { get; set; }
+        }
+
+        public struct MainModule
+        {
+            public MinMaxCurve startSize { get; set; }
+        }
+
+        public struct MinMaxCurve
+        {
+            public float constant { get; set; }
+        }
+    }
+
+    public class AndroidJavaObject
+    {
+    }
+
+    /// <summary>
+    /// There is no Java: a static field or method answers what Answers holds under "class.member", else the
+    /// type's default value. The host may add answers.
+    /// </summary>
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public static readonly Dictionary<string, object> Answers = new Dictionary<string, object>
+        {
+            // The app's camera plugin: focal length, sensor width and sensor height in millimetres.
+            ["zenlator.com.playermobileandroidlib.Camera.GetPhysicalProperties"] = new[] { 4f, 6.4f, 4.8f },
+        };
+
+        private readonly string _className;
+
+        public AndroidJavaClass(string className)
+        {
+            _className = className;
+        }
+
+        public T GetStatic<T>(string fieldName) => Answer<T>(fieldName);
+
+        public T CallStatic<T>(string methodName, params object[] args) => Answer<T>(methodName);
+
+        private T Answer<T>(string member)
+            => Answers.TryGetValue(_className + "." + member, out var value) && value is T answer ? answer : default(T);
+    }
+}
