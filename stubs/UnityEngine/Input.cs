@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>Renders nothing: the main camera lookup and a perspective ray through a screen point.</summary>
-    public class Camera : Behaviour
+    public partial class Camera : Behaviour
     {
         /// <summary>Vertical field of view in degrees; the engine's default.</summary>
         private const float FieldOfView = 60f;
@@ -130,7 +130,7 @@ namespace UnityEngine
     }
 
     /// <summary>There is no touch screen here: no touches ever arrive. Keys come from the host (EngineHost.PressKey).</summary>
-    public static class Input
+    public static partial class Input
     {
         internal static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
 
