@@ -54,6 +54,19 @@ namespace UnityEngine
             transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
         }
 
+        public int pixelWidth => Screen.width;
+
+        public int pixelHeight => Screen.height;
+
+        /// <summary>The point z in front of the camera that the pixel (origin bottom left) shows.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            float tan = (float)Math.Tan(FieldOfView * Mathf.Deg2Rad / 2f);
+            float x = (2f * position.x / Screen.width - 1f) * tan * Screen.width / Screen.height;
+            float y = (2f * position.y / Screen.height - 1f) * tan;
+            return transform.position + transform.rotation * new Vector3(x * position.z, y * position.z, position.z);
+        }
+
         /// <summary>The pixel (origin bottom left) ScreenPointToRay goes through; z is the depth in front of the camera.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
@@ -150,6 +163,20 @@ namespace UnityEngine
 
     public partial class Texture2D
     {
+        /// <summary>Copies the screen's pixels; nothing is rendered here, so the screen is black.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int y = 0; y < (int)source.height && destY + y < height; y++)
+            {
+                for (int x = 0; x < (int)source.width && destX + x < width; x++)
+                {
+                    int i = ((destY + y) * width + destX + x) * 4;
+                    _pixels[i] = _pixels[i + 1] = _pixels[i + 2] = 0;
+                    _pixels[i + 3] = 255;
+                }
+            }
+        }
+
         /// <summary>Raw pixels bottom row first, 3 (RGB) or 4 (RGBA) bytes each as the data's length tells.</summary>
         public void LoadRawTextureData(NativeArray<byte> data)
         {

@@ -155,3 +155,47 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    public struct Keyframe
+    {
+        public Keyframe(float time, float value)
+        {
+            this.time = time;
+            this.value = value;
+        }
+
+        public float time { get; set; }
+
+        public float value { get; set; }
+    }
+
+    /// <summary>A curve through its keys, straight between them and flat beyond the ends; empty, it is 0.</summary>
+    [Serializable]
+    public class AnimationCurve
+    {
+        [SerializeField]
+        private Keyframe[] m_Keys;
+
+        public AnimationCurve(params Keyframe[] keys)
+        {
+            m_Keys = keys;
+        }
+
+        public float Evaluate(float time)
+        {
+            if (m_Keys.Length == 0)
+            {
+                return 0f;
+            }
+            int next = Array.FindIndex(m_Keys, k => k.time > time);
+            if (next <= 0)
+            {
+                return next == 0 ? m_Keys[0].value : m_Keys[m_Keys.Length - 1].value;
+            }
+            Keyframe a = m_Keys[next - 1], b = m_Keys[next];
+            return Mathf.Lerp(a.value, b.value, (time - a.time) / (b.time - a.time));
+        }
+    }
+}

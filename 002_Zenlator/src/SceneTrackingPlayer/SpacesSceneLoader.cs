@@ -22,11 +22,3 @@ namespace SceneTrackingPlayer
         }
 	}
 }
-
-namespace Zenlator.FileManager { }
-namespace Zenlator.SDK.Manager { }
-namespace Zenlator.SDK.TrackingStrategy { }
-// Declared by 002 files not yet in the build; drop these once they join it.
-namespace Zenlator.MobileSDK { }
-namespace Zenlator.SDK.UI { }
-namespace SceneTrackingPlayer.UI.ViewControllers { }

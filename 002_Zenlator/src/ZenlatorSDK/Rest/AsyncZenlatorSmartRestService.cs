@@ -38,7 +38,7 @@ namespace ZenlatorSDK.Rest
             {
                 if (error != null)
                 {
-                    promise.TrySetException(new Exception($"RestError {error.Code}: {error.Messages}"));
+                    promise.TrySetException(new Exception($"RestError {error.Code}: {string.Join(", ", error.Messages)}"));
                 }
                 else
                 {

@@ -53,8 +53,8 @@ namespace SceneTrackingPlayer.UI.ViewControllers
 
             _allowBack = allowBack;
 
-            // Only folder targets are treated as scenes. All other target types are dropped.
-            _targets = targets.Where(t => t.Type == TargetType.Folder).OrderBy(t => t.Name).ToArray();
+            // Only space targets are treated as scenes. All other target types are dropped.
+            _targets = targets.Where(t => t.Type == TargetType.Space).OrderBy(t => t.Name).ToArray();
         }
 
         public override void OnEntersForeground(bool newView)
@@ -116,7 +116,7 @@ namespace SceneTrackingPlayer.UI.ViewControllers
             {
                 var t = _targets[i];
 
-                var scene = Instantiate(_sceneCardPrefab, _content, false).GetComponent<SceneCard>();
+                var scene = Instantiate(_sceneCardPrefab, _content, false).GetComponent<ProjectCard>();
 
                 scene.SetTitle(t.Name);
                 scene.OnClick = () => {

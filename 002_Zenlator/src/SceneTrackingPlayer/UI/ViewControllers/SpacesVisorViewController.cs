@@ -102,7 +102,7 @@ namespace SceneTrackingPlayer.UI.ViewControllers
                 Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
                 //Register reset action
-                ZenlatorActionHandler.Instance.RegisterActionCallback(ActionType.SCENE_RESET, OnResetAction);
+                ZenlatorActionHandler.Instance.RegisterActionCallback(ActionType.Reset, OnResetAction);
 
                 //Initialize UI
                 InitializeUI();
@@ -156,7 +156,7 @@ namespace SceneTrackingPlayer.UI.ViewControllers
         public override void OnPopped()
         {
             base.OnPopped();
-            ZenlatorActionHandler.Instance.UnregisterActionCallback(ActionType.SCENE_RESET, OnResetAction);
+            ZenlatorActionHandler.Instance.UnregisterActionCallback(ActionType.Reset, OnResetAction);
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
             //Destroy session elements
@@ -300,7 +300,7 @@ namespace SceneTrackingPlayer.UI.ViewControllers
 
         public void OnTargetSceneEvent(Target target, GameObject targetGameObject, SceneLoaderEvent ev)
         {
-            if (ev == SceneLoaderEvent.INSTANCIATED)
+            if (ev == SceneLoaderEvent.SceneLoaded)
             {
                 // A target without elements has nothing to place, so the visor closes instead of
                 // scanning.
@@ -455,11 +455,11 @@ namespace SceneTrackingPlayer.UI.ViewControllers
         {
             // Triggers the element event once for each ON_LOADED event in the target; with no
             // events nothing fires.
-            target?.Events?.Where(ev => ev.Type == QuanoNix.Model.EventType.ON_LOADED)
+            target?.Events?.Where(ev => ev.Type == QuanoNix.Model.EventType.OnSceneLoad)
                 .ToList()
                 .ForEach(ev =>
                 {
-                    ZenlatorEventManager.Instance.TriggerEvent(targetObj, null, QuanoNix.Model.EventType.ON_LOADED);
+                    ZenlatorEventManager.Instance.TriggerEvent(targetObj, null, QuanoNix.Model.EventType.OnSceneLoad);
                 });
         }
         private void CloudManager_OnLocateAnchorsCompleted(object sender, LocateAnchorsCompletedEventArgs args)

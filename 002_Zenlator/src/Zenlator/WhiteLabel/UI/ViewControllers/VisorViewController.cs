@@ -93,12 +93,12 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
         private Project _project;
 
         private TargetType _mode;
-        private ARManager.ARMode _arMode;
+        private ARMode _arMode;
         private bool _allowsBack;
 
         public void Init(Project project, Target[] targets, TargetType mode, bool allowsBack)
         {
-            if (mode == TargetType.Spaces)
+            if (mode == TargetType.Space)
                 throw new System.ArgumentException("Cannot use this view with Spaces mode");
 
             _project = project;
@@ -277,7 +277,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             }
         }
 
-        private void OnFeaturesAvailable(ARManager.ARMode features)
+        private void OnFeaturesAvailable(ARMode features)
         {
             bool worldTracking = _project.WorldTracking;
 
@@ -292,7 +292,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
                     break;
             }
 
-            if (_mode == TargetType.Marker && _arMode != ARManager.ARMode.None)
+            if (_mode == TargetType.Marker && _arMode != ARMode.None)
             {
                 var markerMode = ARManager.Instance.Modes[typeof(MarkerMode)] as MarkerMode;
                 if (markerMode != null)
@@ -416,7 +416,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
                 {
                     Debug.Log("Marker lost!");
 
-                    if (_arMode == ARManager.ARMode.ImageMarkerTracking)
+                    if (_arMode == ARMode.ImageMarkerTracking)
                     {
                         if (NavigationController.GetTopViewController().GetType() == typeof(TransformViewController))
                         {
@@ -477,7 +477,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
                 {
                     Debug.Log("Marker lost!");
 
-                    if (_arMode == ARManager.ARMode.ImageMarkerTracking)
+                    if (_arMode == ARMode.ImageMarkerTracking)
                     {
                         if (NavigationController.GetTopViewController().GetType() == typeof(TransformViewController))
                         {
@@ -896,26 +896,26 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             _maskedTable.position = _normalTable.position;
         }
 
-        private ARManager.ARMode GetSurfaceMode(ARManager.ARMode features)
+        private ARMode GetSurfaceMode(ARMode features)
         {
-            if ((features & ARManager.ARMode.ARFoundation) != 0)
-                return ARManager.ARMode.ARFoundation;
+            if ((features & ARMode.ARFoundation) != 0)
+                return ARMode.ARFoundation;
 
-            if ((features & ARManager.ARMode.GyroscopeSurfaceDetection) != 0)
-                return ARManager.ARMode.GyroscopeSurfaceDetection;
+            if ((features & ARMode.GyroscopeSurfaceDetection) != 0)
+                return ARMode.GyroscopeSurfaceDetection;
 
-            return ARManager.ARMode.None;
+            return ARMode.None;
         }
 
-        private ARManager.ARMode GetMarkerMode(bool worldTrackingPreferred, ARManager.ARMode features)
+        private ARMode GetMarkerMode(bool worldTrackingPreferred, ARMode features)
         {
-            if ((features & ARManager.ARMode.ARFoundation) != 0 && worldTrackingPreferred)
-                return ARManager.ARMode.ARFoundation;
+            if ((features & ARMode.ARFoundation) != 0 && worldTrackingPreferred)
+                return ARMode.ARFoundation;
 
-            if ((features & ARManager.ARMode.ImageMarkerTracking) != 0)
-                return ARManager.ARMode.ImageMarkerTracking;
+            if ((features & ARMode.ImageMarkerTracking) != 0)
+                return ARMode.ImageMarkerTracking;
 
-            return ARManager.ARMode.None;
+            return ARMode.None;
         }
     }
 }
