@@ -93,6 +93,7 @@ namespace Zenlator.Tests
             EngineHost.Reset();
             Server.Dispose();
             ZenlatorRestService.Instance = new DefaultRestService();
+            ZenlatorSmartRestService.Instance.DataOriginPolicy = ZenlatorSmartRestService.Policy.PreferablyOffline;
             Directory.Delete(DataDir, true);
         }
     }
