@@ -86,13 +86,8 @@ namespace DG.Tweening
             Playing = true;
         }
 
-        public void Kill(bool complete = false)
+        public void Kill()
         {
-            if (active && complete)
-            {
-                Goto(Duration);
-                OnCompleteCallback?.Invoke();
-            }
             active = false;
         }
 

@@ -61,10 +61,8 @@ namespace UnityEngine
         /// <summary>The point z in front of the camera that the pixel (origin bottom left) shows.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            float tan = (float)Math.Tan(FieldOfView * Mathf.Deg2Rad / 2f);
-            float x = (2f * position.x / Screen.width - 1f) * tan * Screen.width / Screen.height;
-            float y = (2f * position.y / Screen.height - 1f) * tan;
-            return transform.position + transform.rotation * new Vector3(x * position.z, y * position.z, position.z);
+            var ray = ScreenPointToRay(position);
+            return ray.origin + ray.direction * (position.z / Vector3.Dot(ray.direction, transform.forward));
         }
 
         /// <summary>The pixel (origin bottom left) ScreenPointToRay goes through; z is the depth in front of the camera.</summary>
