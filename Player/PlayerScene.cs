@@ -3,13 +3,22 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using QuanoNix.Aux;
 using QuanoNix.Service;
+using QuanoNix.UI.Legacy;
 using QuanoNix.Util;
 using SceneTrackingPlayer;
 using SceneTrackingPlayer.UI.Components;
 using SceneTrackingPlayer.UI.ViewControllers;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SpatialTracking;
 using UnityEngine.UI;
+using UnityEngine.Video;
+using UnityEngine.XR.ARFoundation;
+using Zenlator.MobileSDK;
+using Zenlator.MobileSDK.ARManager;
+using Zenlator.MobileSDK.Tools;
 using Zenlator.SDK.I18N;
 using Zenlator.SDK.UI;
 using Zenlator.WhiteLabel;
@@ -28,6 +37,7 @@ namespace Player
         public bool UsesHome = true;
         public string BackgroundUrl;
         public string WebSiteUrl = "https://example.com/";
+        public bool SupportsAR = true;
     }
 
     /// <summary>
@@ -47,16 +57,29 @@ namespace Player
             (Views.Contextual, "Contextual", typeof(ContextualViewController)),
             (Views.ModeSelection, "ModeSelection", typeof(ModeSelectionController)),
             (Views.Projects, "Projects", typeof(ProjectsViewController)),
+            (Views.Visor, "Visor", typeof(VisorViewController)),
+            (Views.Selection, "Selection", typeof(SelectionViewController)),
         };
 
         /// <summary>Views whose root is a button: the backdrop that closes them.</summary>
-        private static readonly int[] BackdropViews = { Views.Contextual };
+        private static readonly int[] BackdropViews = { Views.Contextual, Views.Selection };
+
+        /// <summary>Components a part needs beside the one its field names, by field.</summary>
+        private static readonly Dictionary<string, Type[]> PartExtras = new Dictionary<string, Type[]>
+        {
+            ["_detectionButton"] = new[] { typeof(Button) },
+            ["_panel"] = new[] { typeof(ScrollRect) },
+            ["_detectionAnim"] = new[] { typeof(CanvasGroup) },
+        };
 
         /// <summary>Builds the scene and wakes it; its Start messages run with the first frame.</summary>
         public static NavigationController Build(PlayerSettings settings)
         {
             EngineHost.PersistentDataPath = settings.DataDir;
             Directory.CreateDirectory(settings.DataDir);
+            ARSession.Supported = settings.SupportsAR;
+            SystemInfo.supportsGyroscope = true;
+            AndroidJavaClass.Answers["android.os.Build$VERSION.SDK_INT"] = 29;
             ZenlatorRestService.Instance = new SceneTrackingRestServiceImpl
             {
                 Api = SceneTrackingRestServiceImpl.Environment.Custom,
@@ -69,6 +92,8 @@ namespace Player
             var scene = new GameObject("Scene");
             scene.SetActive(false);
             scene.AddComponent<Scheduler>();
+            scene.AddComponent<EventSystem>();
+            scene.AddComponent<Device>();
             var config = scene.AddComponent<GlobalConfig>();
             Set(config, "_companyName", "Sample Company");
             Set(config, "_companyLogo", new Texture2D(244, 70));
@@ -99,9 +124,82 @@ namespace Player
                 Id = v.Id,
                 Prefab = BuildView(v.Name, v.Controller, BackdropViews.Contains(v.Id), prefabs.transform)
             }).ToArray());
+            BuildAR(scene, prefabs.transform);
             scene.AddComponent<MainController>();
             scene.SetActive(true);
             return navigation;
+        }
+
+        /// <summary>
+        /// The AR scene objects: ARManager with its native and legacy rigs, crosshair and point cloud
+        /// particles; the light the estimation drives; the managers the visor finds; the asset loader
+        /// with its element prefabs, each a quad that shows and takes touches where it has a surface.
+        /// </summary>
+        private static void BuildAR(GameObject scene, Transform prefabs)
+        {
+            var arFoundation = NewObject("ARFoundation", prefabs, typeof(ARSession), typeof(ARSessionOrigin), typeof(ARInputManager),
+                typeof(ARRaycastManager), typeof(ARPlaneManager), typeof(ARAnchorManager), typeof(ARPointCloudManager));
+            NewObject("ARCamera", arFoundation.transform, typeof(Camera), typeof(ARCameraManager), typeof(TrackedPoseDriver));
+            var legacy = NewObject("ARLegacy", prefabs, typeof(WebCamFeeder));
+            NewObject("ARCamera", legacy.transform, typeof(Camera));
+            var crosshair = NewObject("Crosshair", prefabs, typeof(ARCrosshair));
+            Fill(crosshair.GetComponent<ARCrosshair>(), prefabs);
+            var ar = scene.AddComponent<ARManager>();
+            Set(ar, "_arFoundationPrefab", arFoundation);
+            Set(ar, "_arLegacyPrefab", legacy);
+            Set(ar, "_crosshairPrefab", crosshair);
+            Set(ar, "_staticPointCloudParticles", NewObject("StaticPointCloud", prefabs, typeof(ParticleSystem), typeof(StaticPointCloudDrawer)));
+            scene.AddComponent<Light>();
+            scene.AddComponent<LightEstimation>();
+            scene.AddComponent<ZenlatorTouchManager>();
+            scene.AddComponent<ZenlatorSpawnPointManager>();
+
+            var quad = new Mesh
+            {
+                vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(0.5f, 0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f) },
+                triangles = new[] { 0, 2, 1, 0, 3, 2 }
+            };
+            var picture = Surface(NewObject("Picture", prefabs, typeof(ZenlatorDefault2DElement)), quad);
+            Set(picture.GetComponent<ZenlatorDefault2DElement>(), "_planeRenderer", picture.GetComponent<MeshRenderer>());
+            Set(picture.GetComponent<ZenlatorDefault2DElement>(), "_frontShadowRenderer", Surface(NewObject("FrontShadow", picture.transform), null).GetComponent<MeshRenderer>());
+            Set(picture.GetComponent<ZenlatorDefault2DElement>(), "_backShadowRenderer", Surface(NewObject("BackShadow", picture.transform), null).GetComponent<MeshRenderer>());
+            var video = NewObject("Video", prefabs, typeof(ZenlatorVideoContainer));
+            Surface(NewObject("Player", video.transform, typeof(VideoPlayer), typeof(AudioSource)), quad);
+            var playIcon = new List<GameObject> { NewObject("PlayIcon", video.transform) };
+            Set(video.GetComponent<ZenlatorVideoContainer>(), "_hideOnPlay", playIcon);
+            Set(video.GetComponent<ZenlatorVideoContainer>(), "_showOnPause", playIcon);
+            Set(video.GetComponent<ZenlatorVideoContainer>(), "_showOnInit", playIcon);
+            var label = Surface(NewObject("Label", prefabs, typeof(ZenlatorLabel)), quad);
+            Fill(label.GetComponent<ZenlatorLabel>(), prefabs);
+            var loader = scene.AddComponent<ZenlatorAssetLoader>();
+            Set(loader, "_default2DElement", picture);
+            Set(loader, "_default3DElement", NewObject("Model", prefabs));
+            Set(loader, "_defaultVideoElement", video);
+            Set(loader, "_defaultAudioElement", Surface(NewObject("Audio", prefabs, typeof(ZenlatorAudioContainer), typeof(AudioSource)), quad));
+            Set(loader, "_defaultLabelElement", label);
+        }
+
+        /// <summary>A renderer with its own material and, given a mesh, the mesh and a collider on it.</summary>
+        private static GameObject Surface(GameObject go, Mesh mesh)
+        {
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            if (mesh != null)
+            {
+                go.AddComponent<MeshFilter>().sharedMesh = mesh;
+                go.AddComponent<MeshCollider>().sharedMesh = mesh;
+            }
+            return go;
+        }
+
+        private static GameObject NewObject(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            foreach (var component in components)
+            {
+                go.AddComponent(component);
+            }
+            return go;
         }
 
         private static GameObject BuildView(string name, Type controller, bool backdrop, Transform prefabs)
@@ -137,21 +235,27 @@ namespace Player
                     }
                     else if (field.FieldType == typeof(GameObject))
                     {
-                        field.SetValue(component, NewChild(field.Name, component.transform));
+                        field.SetValue(component, NewChild(field.Name, component.transform, Extras(field.Name)));
                     }
                     else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
                     {
-                        field.SetValue(component, NewPart(field.Name, field.FieldType, component.transform));
+                        field.SetValue(component, NewPart(field.Name, field.FieldType, component.transform, prefabs));
                     }
                 }
             }
         }
 
-        private static Component NewPart(string name, Type type, Transform parent)
+        private static Type[] Extras(string field) => PartExtras.TryGetValue(field, out var extras) ? extras : new Type[0];
+
+        private static Component NewPart(string name, Type type, Transform parent, Transform prefabs)
         {
-            var go = NewChild(name, parent);
+            var go = NewChild(name, parent, Extras(name));
             var part = go.AddComponent(type);
-            if (part is Image)
+            if (type.Assembly != typeof(GameObject).Assembly)
+            {
+                Fill(part, prefabs);
+            }
+            else if (part is Image)
             {
                 go.AddComponent<LayoutElement>();
                 go.AddComponent<AspectRatioFitter>();
@@ -179,6 +283,7 @@ namespace Player
                     Fill(prefab.AddComponent<ProjectCard>(), prefabs);
                     break;
                 case "_buttonPrefab":
+                case "_optionButtonPrefab":
                     prefab = NewChild("OptionButton", prefabs);
                     prefab.AddComponent<Button>();
                     Fill(prefab.AddComponent<OptionButton>(), prefabs);
@@ -190,12 +295,9 @@ namespace Player
             return prefab;
         }
 
-        private static GameObject NewChild(string name, Transform parent)
+        private static GameObject NewChild(string name, Transform parent, params Type[] components)
         {
-            var go = new GameObject(name);
-            go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent, false);
-            return go;
+            return NewObject(name, parent, components.Prepend(typeof(RectTransform)).ToArray());
         }
 
         private static void Set(object target, string field, object value)

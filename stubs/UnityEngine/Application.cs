@@ -99,6 +99,7 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static bool supportsGyroscope => false;
+        /// <summary>Set by the host; a desktop has none.</summary>
+        public static bool supportsGyroscope { get; set; }
     }
 }

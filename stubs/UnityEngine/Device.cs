@@ -1,4 +1,4 @@
-// Stand-in for the engine's device access (camera settings, webcam, gyroscope, location, Java calls, file reads, particles): a desktop with no sensors.
+// Stand-in for the engine's device access (camera settings, webcam, gyroscope, location, Java calls, file reads, particles): sensors report what the host sets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -123,11 +123,9 @@ namespace UnityEngine
         public bool isFrontFacing { get; internal set; }
     }
 
-    /// <summary>There is no camera: no device is listed and no frame arrives, so the size stays at the 16x16 placeholder.</summary>
+    /// <summary>No device is listed; the default camera sees a blank view at the requested size.</summary>
     public class WebCamTexture : Texture
     {
-        private const int PlaceholderSize = 16;
-
         public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight)
         {
         }
@@ -135,8 +133,8 @@ namespace UnityEngine
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
         {
             this.deviceName = deviceName;
-            width = PlaceholderSize;
-            height = PlaceholderSize;
+            width = requestedWidth;
+            height = requestedHeight;
         }
 
         public static WebCamDevice[] devices => new WebCamDevice[0];

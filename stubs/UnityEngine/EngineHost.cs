@@ -14,6 +14,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> GameObjects = new List<GameObject>();
         private static readonly List<Object> PendingDestroys = new List<Object>();
         private static readonly HashSet<KeyCode> PressedKeys = new HashSet<KeyCode>();
+        private static readonly Queue<Touch[]> TouchFrames = new Queue<Touch[]>();
         private static readonly MainThreadContext Context = new MainThreadContext();
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         private static double _lastFrameTime;
@@ -33,6 +34,9 @@ namespace UnityEngine
         public static int ScreenWidth { get; set; } = 1080;
 
         public static int ScreenHeight { get; set; } = 1920;
+
+        /// <summary>The objects at the top of the hierarchy, active or not.</summary>
+        public static GameObject[] RootObjects => GameObjects.FindAll(go => go._parent == null && !go._destroyed).ToArray();
 
         /// <summary>Log lines (Debug.*); while nobody listens they go to Console.Out.</summary>
         public static event Action<string> Log;
@@ -71,6 +75,7 @@ namespace UnityEngine
             Input.KeysDown.Clear();
             Input.KeysDown.UnionWith(PressedKeys);
             PressedKeys.Clear();
+            Input.touches = TouchFrames.Count > 0 ? TouchFrames.Dequeue() : new Touch[0];
             Context.RunPending();
             foreach (var c in AllComponents())
             {
@@ -91,6 +96,12 @@ namespace UnityEngine
         public static void PressKey(KeyCode key)
         {
             PressedKeys.Add(key);
+        }
+
+        /// <summary>The touches of one frame: each call is the next frame that has touches after those queued before.</summary>
+        public static void Touch(params Touch[] touches)
+        {
+            TouchFrames.Enqueue(touches);
         }
 
         /// <summary>Sends OnApplicationFocus(hasFocus) to every active and enabled component.</summary>
@@ -135,6 +146,7 @@ namespace UnityEngine
             Context.Clear();
             PressedKeys.Clear();
             Input.KeysDown.Clear();
+            TouchFrames.Clear();
             Time.frameCount = 0;
             Time.time = 0f;
             Time.deltaTime = 0f;

@@ -85,28 +85,28 @@ namespace UnityEngine
             return default(T);
         }
 
-        /// <summary>Depth first, this object first, active objects only.</summary>
-        public T GetComponentInChildren<T>()
+        /// <summary>Depth first, this object first, active objects only unless includeInactive.</summary>
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             var all = new List<T>();
-            if (activeInHierarchy)
+            if (includeInactive || activeInHierarchy)
             {
-                Collect(this, all, true);
+                Collect(this, all, true, includeInactive);
             }
             return all.Count > 0 ? all[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>()
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var all = new List<T>();
-            if (activeInHierarchy)
+            if (includeInactive || activeInHierarchy)
             {
-                Collect(this, all, false);
+                Collect(this, all, false, includeInactive);
             }
             return all.ToArray();
         }
 
-        private static bool Collect<T>(GameObject go, List<T> into, bool firstOnly)
+        private static bool Collect<T>(GameObject go, List<T> into, bool firstOnly, bool includeInactive)
         {
             foreach (var c in go._components)
             {
@@ -121,7 +121,7 @@ namespace UnityEngine
             }
             foreach (var child in go._children)
             {
-                if (child._activeSelf && Collect(child, into, firstOnly) && firstOnly)
+                if ((includeInactive || child._activeSelf) && Collect(child, into, firstOnly, includeInactive) && firstOnly)
                 {
                     return true;
                 }

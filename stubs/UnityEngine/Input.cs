@@ -1,4 +1,4 @@
-// Stand-in for the engine's camera picking (Camera, Physics) and input: rays hit mesh colliders; there are no touches; keys come from the host.
+// Stand-in for the engine's camera picking (Camera, Physics) and input: rays hit mesh colliders; touches and keys come from the host.
 using System;
 using System.Collections.Generic;
 
@@ -129,12 +129,13 @@ namespace UnityEngine
         Escape = 27,
     }
 
-    /// <summary>There is no touch screen here: no touches ever arrive. Keys come from the host (EngineHost.PressKey).</summary>
+    /// <summary>Touches (EngineHost.Touch) and keys (EngineHost.PressKey) come from the host.</summary>
     public static partial class Input
     {
         internal static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
 
-        public static Touch[] touches => new Touch[0];
+        /// <summary>The touches of this frame.</summary>
+        public static Touch[] touches { get; internal set; } = new Touch[0];
 
         /// <summary>True during the frame after the host pressed the key.</summary>
         public static bool GetKeyDown(KeyCode key) => KeysDown.Contains(key);

@@ -1,8 +1,10 @@
-// Stand-in for the engine's audio, video and legacy animation: playback is kept as plain state, nothing is decoded or heard.
+// Stand-in for the engine's audio, video and legacy animation: nothing is decoded, shown or heard, but play clocks run on
+// Time.time and end after the length read from the file (WAV header, MP4 moov/mvhd).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using UnityEngine.Networking;
 
 namespace UnityEngine
@@ -187,15 +189,28 @@ namespace UnityEngine.Video
         Url
     }
 
-    /// <summary>Plays nothing: Prepare makes isPrepared true from the next frame on, Play/Pause/Stop set isPlaying.</summary>
+    /// <summary>
+    /// Draws nothing but keeps the engine's timing. Prepare checks on a worker thread that the url is
+    /// reachable (an existing file, as a plain path or file://, or an http(s) URL answering 2xx) and reads
+    /// the clip's length from the MP4 header (moov/mvhd; 0 when absent, and then playing never ends).
+    /// Update, on the main thread, then makes isPrepared true (on a frame after Prepare) or raises
+    /// errorReceived. While prepared and playing the clock runs on Time.time; at the length Update raises
+    /// loopPointReached once per pass, and the player starts over when looping or stops otherwise.
+    /// </summary>
     public class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
 
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
-        private int _preparedFrame = -1;
         private string _url;
+        private Task<double> _preparing;
+        private int _prepareFrame;
+        private bool _prepared;
+        private double _length;
+        private bool _playing;
+        private double _offset;
+        private float _since;
 
         public event EventHandler loopPointReached;
 
@@ -203,47 +218,185 @@ namespace UnityEngine.Video
 
         public VideoSource source { get; set; }
 
-        /// <summary>Setting another url drops the preparation.</summary>
+        /// <summary>Setting another url stops the player and drops the preparation.</summary>
         public string url
         {
             get => _url;
             set
             {
                 _url = value;
-                _preparedFrame = -1;
-                isPlaying = false;
+                Stop();
             }
         }
 
         public bool isLooping { get; set; }
 
-        public bool isPrepared => _preparedFrame >= 0 && Time.frameCount >= _preparedFrame;
+        public bool isPrepared => _prepared;
 
-        public bool isPlaying { get; private set; }
+        /// <summary>True from Play (even while still preparing) to Pause, Stop or the end of a pass that does not loop.</summary>
+        public bool isPlaying => _playing;
+
+        private double Elapsed => _offset + (_playing && _prepared ? Time.time - _since : 0f);
 
         public void Prepare()
         {
-            if (_preparedFrame < 0)
+            if (_preparing == null && !_prepared)
             {
-                _preparedFrame = Time.frameCount + 1;
+                string target = _url;
+                _prepareFrame = Time.frameCount;
+                _preparing = Task.Run(() => ReadLengthAsync(target));
             }
         }
 
+        /// <summary>Resumes where Pause left off; before preparation ends it prepares, and the clock starts once prepared.</summary>
         public void Play()
         {
             Prepare();
-            isPlaying = true;
+            if (!_playing)
+            {
+                _playing = true;
+                _since = Time.time;
+            }
         }
 
         public void Pause()
         {
-            isPlaying = false;
+            _offset = Elapsed;
+            _playing = false;
         }
 
         public void Stop()
         {
-            isPlaying = false;
-            _preparedFrame = -1;
+            _playing = false;
+            _offset = 0;
+            _preparing = null;
+            _prepared = false;
+        }
+
+        private void Update()
+        {
+            var preparing = _preparing;
+            if (preparing != null && preparing.IsCompleted && Time.frameCount > _prepareFrame)
+            {
+                _preparing = null;
+                if (preparing.Status != TaskStatus.RanToCompletion)
+                {
+                    _playing = false;
+                    errorReceived?.Invoke(this, preparing.Exception?.GetBaseException().Message ?? "Cannot read the video");
+                    return;
+                }
+                _length = preparing.Result;
+                _prepared = true;
+                _since = Time.time;
+            }
+            if (_playing && _prepared && _length > 0 && Elapsed >= _length)
+            {
+                if (isLooping)
+                {
+                    _offset = Elapsed - _length;
+                    _since = Time.time;
+                }
+                else
+                {
+                    _playing = false;
+                    _offset = 0;
+                }
+                loopPointReached?.Invoke(this);
+            }
+        }
+
+        /// <summary>The clip's length in seconds; throws when the url cannot be read.</summary>
+        private static async Task<double> ReadLengthAsync(string url)
+        {
+            if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            {
+                using (var response = await UnityWebRequest.Client.GetAsync(url).ConfigureAwait(false))
+                {
+                    response.EnsureSuccessStatusCode();
+                    return Mp4Length(new MemoryStream(await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false)));
+                }
+            }
+            string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url;
+            using (var file = File.OpenRead(path))
+            {
+                return Mp4Length(file);
+            }
+        }
+
+        /// <summary>Duration / timescale of the "mvhd" box inside the top-level "moov" box, else 0.</summary>
+        internal static double Mp4Length(Stream stream)
+        {
+            try
+            {
+                long start, end;
+                if (!FindBox(stream, 0, stream.Length, "moov", out start, out end) || !FindBox(stream, start, end, "mvhd", out start, out end))
+                {
+                    return 0;
+                }
+                stream.Position = start;
+                int version = stream.ReadByte();
+                // After version and flags: creation and modification times (64-bit in version 1), timescale, duration.
+                stream.Position = start + (version == 1 ? 20 : 12);
+                ulong timescale = ReadBigEndian(stream, 4);
+                ulong duration = ReadBigEndian(stream, version == 1 ? 8 : 4);
+                return timescale > 0 ? (double)duration / timescale : 0;
+            }
+            catch (EndOfStreamException)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>Finds a box by type among the boxes from at to end and gives its content's range.</summary>
+        private static bool FindBox(Stream stream, long at, long end, string type, out long contentStart, out long contentEnd)
+        {
+            while (at + 8 <= end)
+            {
+                stream.Position = at;
+                long size = (long)ReadBigEndian(stream, 4);
+                var name = new char[4];
+                for (int i = 0; i < name.Length; i++)
+                {
+                    name[i] = (char)ReadBigEndian(stream, 1);
+                }
+                contentStart = at + 8;
+                if (size == 1)
+                {
+                    size = (long)ReadBigEndian(stream, 8);
+                    contentStart += 8;
+                }
+                else if (size == 0)
+                {
+                    size = end - at;
+                }
+                if (size < contentStart - at)
+                {
+                    break;
+                }
+                contentEnd = Math.Min(at + size, end);
+                if (new string(name) == type)
+                {
+                    return true;
+                }
+                at += size;
+            }
+            contentStart = contentEnd = 0;
+            return false;
+        }
+
+        private static ulong ReadBigEndian(Stream stream, int count)
+        {
+            ulong value = 0;
+            for (int i = 0; i < count; i++)
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                value = value << 8 | (uint)b;
+            }
+            return value;
         }
     }
 }

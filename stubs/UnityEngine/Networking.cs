@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityWebRequest and its handlers: real HTTP through one shared HttpClient.
+// Stand-in for the engine's UnityWebRequest and its handlers: real HTTP through one shared HttpClient; file:// URLs read the local file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +38,7 @@ namespace UnityEngine.Networking
     /// <summary>
     /// One HTTP request. SendWebRequest runs it on a worker thread, so the main thread may busy-wait on
     /// isDone. The body goes to the download handler (HTTP error bodies too) before isDone turns true.
+    /// A file:// URL answers 200 with the file's bytes as the body; a missing file is a network error.
     /// </summary>
     public class UnityWebRequest : IDisposable
     {
@@ -48,7 +49,7 @@ namespace UnityEngine.Networking
 
         private const int ChunkSize = 64 * 1024;
 
-        private static readonly HttpClient Client = CreateClient();
+        internal static readonly HttpClient Client = CreateClient();
 
         private readonly string _url;
         private readonly string _method;
@@ -158,6 +159,17 @@ namespace UnityEngine.Networking
             var handler = downloadHandler;
             try
             {
+                if (_url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+                {
+                    using (var body = File.OpenRead(new Uri(_url).LocalPath))
+                    {
+                        _responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                        responseCode = 200;
+                        Interlocked.Exchange(ref _contentLength, body.Length);
+                        await ReceiveAsync(body, handler).ConfigureAwait(false);
+                    }
+                    return;
+                }
                 using (var message = CreateMessage())
                 using (var response = await Client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, _abort.Token).ConfigureAwait(false))
                 {
@@ -165,22 +177,10 @@ namespace UnityEngine.Networking
                     responseCode = (long)response.StatusCode;
                     Interlocked.Exchange(ref _contentLength, response.Content.Headers.ContentLength ?? -1);
 
-                    handler?.Begin();
                     using (var body = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
                     {
-                        var buffer = new byte[ChunkSize];
-                        int read;
-                        while ((read = await body.ReadAsync(buffer, 0, buffer.Length, _abort.Token).ConfigureAwait(false)) > 0)
-                        {
-                            Interlocked.Add(ref _received, read);
-                            if (handler != null && !handler.Receive(buffer, read))
-                            {
-                                _abort.Cancel();
-                                throw new OperationCanceledException();
-                            }
-                        }
+                        await ReceiveAsync(body, handler).ConfigureAwait(false);
                     }
-                    handler?.Complete();
 
                     if (responseCode >= 400)
                     {
@@ -199,6 +199,24 @@ namespace UnityEngine.Networking
                 _isDone = true;
                 operation.isDone = true;
             }
+        }
+
+        /// <summary>Passes the body to the handler chunk by chunk: Begin, Receive per chunk, Complete.</summary>
+        private async Task ReceiveAsync(Stream body, DownloadHandler handler)
+        {
+            handler?.Begin();
+            var buffer = new byte[ChunkSize];
+            int read;
+            while ((read = await body.ReadAsync(buffer, 0, buffer.Length, _abort.Token).ConfigureAwait(false)) > 0)
+            {
+                Interlocked.Add(ref _received, read);
+                if (handler != null && !handler.Receive(buffer, read))
+                {
+                    _abort.Cancel();
+                    throw new OperationCanceledException();
+                }
+            }
+            handler?.Complete();
         }
 
         private HttpRequestMessage CreateMessage()

@@ -69,7 +69,7 @@ namespace Zenlator.Tests
 
             var (targets, targetsError) = Answer<Target[], RestError>(done => Rest.GetTargets("proj-museum", done));
             Assert.Null(targetsError);
-            Assert.Equal(new[] { TargetType.Marker, TargetType.Surface, TargetType.QR }, targets.Select(t => t.Type).ToArray());
+            Assert.Equal(new[] { TargetType.Marker, TargetType.Surface, TargetType.Surface, TargetType.QR }, targets.Select(t => t.Type).ToArray());
         }
 
         [Fact]

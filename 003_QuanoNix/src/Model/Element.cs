@@ -109,7 +109,7 @@ namespace QuanoNix.Model {
     /// </summary>
     /// <value>Returns element's opacity in a [0.0-1.0 range].</value>
     [JsonIgnore]
-    public float Opacity { get { return _opacity ?? 0.0f; } }
+    public float Opacity { get { return _opacity ?? 1.0f; } }
     [JsonInclude, JsonAlias("tx")]
     private float _tx;
     [JsonInclude, JsonAlias("ty")]

@@ -115,7 +115,7 @@ namespace QuanoNix.Service
 	        public void LoadTarget(Target target, Transform parent, ITargetLoadingDelegate loadingDelegate)
 	        {
 	            GameObject targetObject = new GameObject(target.Oid);
-	            targetObject.transform.parent = parent;
+	            targetObject.transform.SetParent(parent, false);
 	            LoadTargetElements(target, targetObject, loadingDelegate);        
 	        }
 
@@ -425,7 +425,7 @@ namespace QuanoNix.Service
                     {
                         elementObject = GameObject.Instantiate(ZenlatorAssetLoader.Instance._defaultAudioElement);
                         elementObject.SetActive(false);
-                        elementObject.GetComponentInChildren<ZenlatorAudioContainer>().
+                        elementObject.GetComponentInChildren<ZenlatorAudioContainer>(true).
                             Init(element.Asset, containerType, containerOid, element.Autoplay, element.Positional, element.Loop);
                     }
                     else if (element.Type == ElementType.Video)
@@ -434,7 +434,7 @@ namespace QuanoNix.Service
                         elementObject.SetActive(false);
                         
                         // 0.- Init player with configuration
-                        elementObject.GetComponentInChildren<ZenlatorVideoContainer>().
+                        elementObject.GetComponentInChildren<ZenlatorVideoContainer>(true).
                             Init(element.Asset, containerType, containerOid, element.Autoplay, element.Positional, element.Loop);
                     }
 	            }

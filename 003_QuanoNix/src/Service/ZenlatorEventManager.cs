@@ -55,6 +55,7 @@ namespace QuanoNix.Service
 
                 foreach (Element element in target.Elements)
                 {
+                    if (element.Events == null) continue;
                     // Element events are cloned per target object, so the mapping for an object
                     // does not change if the source array is later reassigned.
                     elementsEventsMapping.Add(element.Oid, (Event[])element.Events.Clone());

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using QuanoNix;
 using QuanoNix.Model;
 using QuanoNix.Service;
 using QuanoNix.Util;
@@ -8,11 +9,13 @@ namespace Zenlator.MobileSDK
 {
     /// <summary>
     /// Loads targets' content on spawn points through the asset loader and tells one listener how
-    /// each load goes. Clear removes what it loaded.
+    /// each load goes; the scene loader tags each loaded scene, registers its events and fires its
+    /// OnSceneLoad events. Clear removes what it loaded.
     /// </summary>
     public class ZenlatorDynamicLoader : SingletonBase<ZenlatorDynamicLoader>, ITargetLoadingDelegate
     {
         private readonly List<SpawnPoint> _spawnPoints = new List<SpawnPoint>();
+        private readonly ITargetLoadingDelegate _sceneLoader = new ZenlatorSceneLoader();
         private IDynamicLoadListener _listener;
 
         public void Init(IDynamicLoadListener listener)
@@ -37,20 +40,12 @@ namespace Zenlator.MobileSDK
         /// </param>
         public void Clear(bool destroySpawnPoints = true)
         {
+            ZenlatorSceneLoader.ClearTargets(false);
             foreach (var spawnPoint in _spawnPoints)
             {
-                if (spawnPoint == null)
-                {
-                    continue;
-                }
-                if (destroySpawnPoints)
+                if (destroySpawnPoints && spawnPoint != null)
                 {
                     Object.Destroy(spawnPoint.gameObject);
-                    continue;
-                }
-                foreach (Transform content in spawnPoint.transform)
-                {
-                    Object.Destroy(content.gameObject);
                 }
             }
             _spawnPoints.Clear();
@@ -58,17 +53,20 @@ namespace Zenlator.MobileSDK
 
         void ITargetLoadingDelegate.OnElementsRequested(Target target, GameObject root)
         {
+            _sceneLoader.OnElementsRequested(target, root);
             _listener?.OnTargetAssetsStartDownloading(target);
         }
 
         void ITargetLoadingDelegate.OnElementsDownloaded(Target target, GameObject root)
         {
+            _sceneLoader.OnElementsDownloaded(target, root);
             _listener?.OnTargetAssetsDownloaded(target);
             _listener?.OnTargetAssetsStartLoading(target);
         }
 
         void ITargetLoadingDelegate.OnElementsLoaded(Target target, GameObject root)
         {
+            _sceneLoader.OnElementsLoaded(target, root);
             _listener?.OnTargetAssetsLoaded(target);
         }
     }

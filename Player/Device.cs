@@ -1,0 +1,158 @@
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using QuanoNix.Model;
+using QuanoNix.Service;
+using QuanoNix.UI.Legacy;
+using UnityEngine;
+using UnityEngine.SpatialTracking;
+using UnityEngine.Video;
+using UnityEngine.XR.ARFoundation;
+using UnityEngine.XR.ARSubsystems;
+
+namespace Player
+{
+    /// <summary>
+    /// Stands in for the phone's sensors and AR session. The pose that `look` and `walk` give turns
+    /// the gyroscope and moves the AR camera's pose driver (the device is held 1.4 m above the
+    /// floor). An enabled AR session receives a blank 640x480 camera frame with a 60 degree field
+    /// of view each frame and, about a second after it starts, finds the floor: one horizontal
+    /// plane of 10 m x 10 m, 1.4 m below the start pose. Nothing here decides for the program.
+    /// </summary>
+    public class Device : MonoBehaviour
+    {
+        private const float FloorDepth = 1.4f;
+        private const float FloorSize = 10f;
+        private const float FloorFindSeconds = 1f;
+        private const int CameraWidth = 640;
+        private const int CameraHeight = 480;
+
+        private static readonly float FocalLength = (float)(CameraWidth / 2 / System.Math.Tan(30 * Mathf.Deg2Rad));
+        private static readonly XRCameraIntrinsics Intrinsics = new XRCameraIntrinsics(
+            new Vector2(FocalLength, FocalLength), new Vector2(CameraWidth / 2f, CameraHeight / 2f), new Vector2Int(CameraWidth, CameraHeight));
+        private static readonly byte[] BlankFrame = new byte[CameraWidth * CameraHeight * 3];
+
+        private float _pitch;
+        private float _yaw;
+        private Vector3 _position;
+        private float _sessionStart = -1f;
+
+        /// <summary>The device's orientation in degrees; a positive pitch looks down.</summary>
+        public void Look(float pitch, float yaw)
+        {
+            _pitch = pitch;
+            _yaw = yaw;
+        }
+
+        /// <summary>Moves the device to a floor position of the AR session's space.</summary>
+        public void Walk(float x, float z)
+        {
+            _position = new Vector3(x, 0f, z);
+        }
+
+        /// <summary>A tap at a screen pixel (origin bottom left): the finger lands, and lifts on the next frame.</summary>
+        public static void Touch(Vector2 pixel)
+        {
+            EngineHost.Touch(new Touch { position = pixel, phase = TouchPhase.Began });
+            EngineHost.Touch(new Touch { position = pixel, phase = TouchPhase.Ended });
+        }
+
+        private void Update()
+        {
+            // The program reads the attitude as Euler(90, 0, 0) * (x, y, -z, -w): this is its inverse.
+            var rotation = Quaternion.Euler(_pitch, _yaw, 0f);
+            var attitude = Quaternion.Euler(-90f, 0f, 0f) * rotation;
+            Input.gyro.attitude = new Quaternion(attitude.x, attitude.y, -attitude.z, -attitude.w);
+
+            var driver = FindObjectOfType<TrackedPoseDriver>();
+            if (driver != null)
+            {
+                driver.transform.localPosition = _position;
+                driver.transform.localRotation = rotation;
+            }
+
+            var session = FindObjectOfType<ARSession>();
+            if (session == null || !session.enabled)
+            {
+                _sessionStart = -1f;
+                return;
+            }
+            if (_sessionStart < 0f)
+            {
+                _sessionStart = Time.time;
+            }
+            var planes = session.GetComponent<ARPlaneManager>();
+            if (planes != null && planes.trackables.count == 0 && Time.time - _sessionStart >= FloorFindSeconds)
+            {
+                var floor = new GameObject("Floor");
+                floor.transform.SetParent(session.transform, false);
+                floor.transform.localPosition = new Vector3(0f, -FloorDepth, 0f);
+                var plane = floor.AddComponent<ARPlane>();
+                plane.trackableId = new TrackableId(1, 1);
+                plane.alignment = PlaneAlignment.HorizontalUp;
+                plane.extents = new Vector2(FloorSize / 2f, FloorSize / 2f);
+                planes.Add(plane);
+            }
+            session.GetComponentInChildren<ARCameraManager>()?.ReceiveFrame(new XRCameraImage(CameraWidth, CameraHeight, BlankFrame), Intrinsics);
+        }
+
+        /// <summary>
+        /// Each loaded target and element, active or not: its world pose, the screen pixel its centre
+        /// is seen at, and what it shows.
+        /// </summary>
+        public static string DescribeScene()
+        {
+            var text = new StringBuilder("== scene ==");
+            var camera = Camera.main;
+            foreach (var target in EngineHost.RootObjects.SelectMany(root => root.GetComponentsInChildren<TargetMetaData>(true)))
+            {
+                text.Append($"\n  target {target.Data.Name} ({target.Data.Oid}){Pose(target.transform, camera)}");
+                foreach (var element in target.GetComponentsInChildren<ElementMetaData>(true))
+                {
+                    text.Append($"\n    {element.Data.Name} ({element.Data.Oid}) {(element.gameObject.activeInHierarchy ? "active" : "inactive")}")
+                        .Append(Pose(element.transform, camera)).Append(": ").Append(Shows(element.gameObject, element.Data.Type));
+                }
+            }
+            return text.ToString();
+        }
+
+        private static string Pose(Transform transform, Camera camera)
+        {
+            var text = $" at {Format(transform.position)} rotation {Format(transform.rotation.eulerAngles)} scale {Format(transform.lossyScale)}";
+            if (camera == null)
+            {
+                return text;
+            }
+            var pixel = camera.WorldToScreenPoint(transform.position);
+            return text + (pixel.z > 0f ? $" pixel ({pixel.x:0} {pixel.y:0})" : " behind the camera");
+        }
+
+        private static string Shows(GameObject element, ElementType type)
+        {
+            switch (type)
+            {
+                case ElementType.Image2D:
+                    var picture = element.GetComponent<Renderer>()?.sharedMaterial?.mainTexture;
+                    return picture == null ? "picture none" : $"picture {picture.width}x{picture.height}";
+                case ElementType.Object3D:
+                    var meshes = element.GetComponentsInChildren<MeshFilter>(true).Where(f => f.sharedMesh != null).ToArray();
+                    return $"mesh {meshes.Sum(f => f.sharedMesh.vertices.Length)} vertices in {meshes.Length} nodes";
+                case ElementType.Label:
+                    return $"label \"{element.GetComponent<ZenlatorLabel>().Text}\"";
+                case ElementType.Audio:
+                    var audio = element.GetComponentInChildren<AudioSource>(true);
+                    return audio?.clip == null ? "audio loading" : $"audio {audio.clip.length:0.00} s{(audio.isPlaying ? " playing" : "")}";
+                case ElementType.Video:
+                    var video = element.GetComponentInChildren<VideoPlayer>(true);
+                    return $"video {video?.url ?? "none"}{(video != null && video.isPlaying ? " playing" : "")}";
+                default:
+                    return "group";
+            }
+        }
+
+        private static string Format(Vector3 v)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0:0.##} {1:0.##} {2:0.##})", v.x, v.y, v.z);
+        }
+    }
+}
