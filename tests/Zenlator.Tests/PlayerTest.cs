@@ -26,7 +26,7 @@ namespace Zenlator.Tests
             return Regex.Match(reply, "\"jwt\":\"([^\"]+)\"").Groups[1].Value;
         }
 
-        protected void StartPlayer(string token, bool usesHome = true, string backgroundUrl = null)
+        protected void StartPlayer(string token, bool usesHome = true, string backgroundUrl = null, bool supportsAR = true)
         {
             Navigation = PlayerScene.Build(new PlayerSettings
             {
@@ -34,7 +34,8 @@ namespace Zenlator.Tests
                 Token = token,
                 DataDir = DataDir,
                 UsesHome = usesHome,
-                BackgroundUrl = backgroundUrl
+                BackgroundUrl = backgroundUrl,
+                SupportsAR = supportsAR
             });
         }
 

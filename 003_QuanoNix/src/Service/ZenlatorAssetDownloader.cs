@@ -167,6 +167,8 @@ namespace QuanoNix.Service
 
                         compressedRequest.downloadHandler = downloadHandler;
                         yield return compressedRequest.SendWebRequest();
+                        // An error's body is not the asset: nothing stays cached.
+                        if (compressedRequest.isHttpError || compressedRequest.isNetworkError) file.Delete();
                     }
                     else if (asset.Type == AssetType.Video)
                     {
@@ -184,6 +186,8 @@ namespace QuanoNix.Service
 
                         compressedRequest.downloadHandler = downloadHandler;
                         yield return compressedRequest.SendWebRequest();
+                        // An error's body is not the asset: nothing stays cached.
+                        if (compressedRequest.isHttpError || compressedRequest.isNetworkError) file.Delete();
                         
                     }
                     else if (asset.Type == AssetType.Audio)
@@ -201,6 +205,8 @@ namespace QuanoNix.Service
 
                         compressedRequest.downloadHandler = downloadHandler;
                         yield return compressedRequest.SendWebRequest();
+                        // An error's body is not the asset: nothing stays cached.
+                        if (compressedRequest.isHttpError || compressedRequest.isNetworkError) file.Delete();
                     }
                     else if (asset.Type == AssetType.Cubemap)
                     {

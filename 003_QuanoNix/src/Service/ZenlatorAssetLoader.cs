@@ -249,6 +249,7 @@ namespace QuanoNix.Service
 	            // Children are keyed by parent oid, and the lookup uses the GameObject name. This
 	            // works because the target object is named target.Oid and PlaceGameObjectElement
 	            // renames each element object to element.Oid before it recurses.
+	            if (parentObject == null) return;
 	            foreach (HierarchyData.HierarchyElement hierarchyElement in hierarchy.GetChildren(parentObject.name))
 	            {
 	                float accumOpacity = PlaceGameObjectElement(hierarchyElement.Element, hierarchyElement.Obj, parentObject, parentAccumOpacity);
@@ -474,6 +475,7 @@ namespace QuanoNix.Service
 
 	        private void SetAutoPlayAnimations(GameObject obj, bool autoPlay)
 	        {
+	            if (obj == null) return;
 	            Animation anim = obj.GetComponent<Animation>();
 	            if (anim != null)
 	                anim.playAutomatically = autoPlay;
@@ -481,6 +483,8 @@ namespace QuanoNix.Service
 	        
 	        private void UpdateWhenOffscreen(GameObject obj)
 	        {
+	            // A model that failed to load comes as null and is placed as nothing.
+	            if (obj == null) return;
 	            var meshRenderers = obj.GetComponentsInChildren<SkinnedMeshRenderer>();
 	            foreach (var meshRenderer in meshRenderers)
 	            {

@@ -1,0 +1,208 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using LitJson;
+using Player;
+using QuanoNix.Model;
+using QuanoNix.Service;
+using QuanoNix.Util;
+using UnityEngine;
+using UnityEngine.Video;
+using Zenlator.MobileSDK;
+using Xunit;
+
+namespace Zenlator.Tests
+{
+    /// <summary>The surface visor through the Player's scene, its device stand-in and the sample server.</summary>
+    public class VisorTests : PlayerTest
+    {
+        private Device Device => Object.FindObjectOfType<Device>();
+
+        private static string Scene => Device.DescribeScene();
+
+        /// <summary>Opens the museum's surface visor looking 45 degrees down, until the surface is found.</summary>
+        private void OpenSurfaceVisor(bool supportsAR = true)
+        {
+            StartPlayer(Server.ProjectToken("proj-museum"), supportsAR: supportsAR);
+            WaitFor("Home");
+            Tap("_viewButton");
+            WaitFor("ModeSelection");
+            Tap("_surfaceButton");
+            WaitFor("Visor");
+            Device.Look(45, 0);
+            WaitFor("Visor", "Surface detected");
+        }
+
+        /// <summary>Places one of the two surface targets through Selection.</summary>
+        private void Place(string option, string name)
+        {
+            Tap("_detectionButton");
+            WaitFor("Selection", "\"Chair table\"", "\"Gallery corner\"");
+            Tap(option);
+            WaitFor("Visor", name + " placed");
+        }
+
+        /// <summary>Places the gallery and waits for its audio, which loads after the scene is placed.</summary>
+        private void PlaceGallery()
+        {
+            Place("OptionButton#2", "Gallery corner");
+            Until(() => Scene.Contains("audio 1.00 s"));
+        }
+
+        /// <summary>Runs frames until done; on a time-out tells the scene and the end of the log.</summary>
+        private void Until(System.Func<bool> done)
+        {
+            try
+            {
+                PumpUntil(done);
+            }
+            catch (Xunit.Sdk.XunitException)
+            {
+                throw new Xunit.Sdk.XunitException("timed out; the scene:\n" + Scene + "\nlog:\n" + string.Join("\n", Log.Skip(Log.Count - 15)));
+            }
+        }
+
+        private static GameObject Element(string oid) => GameObject.Find("SpawnPoint").transform.FindDeep(oid).gameObject;
+
+        private static void Touch(string oid)
+        {
+            var pixel = Camera.main.WorldToScreenPoint(Element(oid).transform.position);
+            Device.Touch(new Vector2(pixel.x, pixel.y));
+        }
+
+        [Fact]
+        public void WithARTheFloorTheCameraLooksAtIsFoundAndLostAndTheTargetIsPlacedAtTheCrosshair()
+        {
+            OpenSurfaceVisor();
+
+            Device.Look(-10, 0);
+            WaitFor("Visor", "Surface lost");
+            Device.Look(45, 0);
+            WaitFor("Visor", "Surface detected");
+            Place("OptionButton#2", "Gallery corner");
+
+            Assert.Contains("target Gallery corner (tgt-gallery) at (0 -1.4 1.4) rotation (0 180 0)", Scene);
+        }
+
+        [Fact]
+        public void WithoutARTheGyroscopeFindsTheVirtualFloorAndBackClearsWhatWasPlaced()
+        {
+            OpenSurfaceVisor(supportsAR: false);
+
+            Place("OptionButton#1", "Chair table");
+            Assert.Contains("target Chair table (tgt-table) at (0 -0.5 0.5)", Scene);
+
+            Back();
+            // Mode selection pops itself on return, so back goes home.
+            Until(() => Top == "Home");
+            Assert.DoesNotContain("target", Scene);
+        }
+
+        [Fact]
+        public void TheSceneHoldsEveryElementKindBuiltFromTheServersFiles()
+        {
+            OpenSurfaceVisor();
+            PlaceGallery();
+
+            var scene = Scene;
+            Assert.Contains("Painting (el-painting) active", scene);
+            Assert.Contains("picture 16x8", scene);
+            Assert.Contains("Statue (el-statue) active at (0 -1.4 1.5)", scene);
+            Assert.Contains("mesh 16 vertices in 2 nodes", scene);
+            Assert.Contains("label \"Sunny field, 1920\"", scene);
+            Assert.Contains($"video {Path.Combine(DataDir, "assets", "asset-clip", "video.mp4")}", scene);
+            // A group places its child at its own pose: the statue stands on the display.
+            Assert.Contains("Statue display (el-display) active at (0 -1.4 1.5)", scene);
+        }
+
+        [Fact]
+        public void EncryptedCacheIsWrittenEncryptedAndReadBackByTheGltfLoader()
+        {
+            OpenSurfaceVisor();
+            ZenlatorAssetLoader.Instance.Security = ZenlatorAssetLoader.CryptoMode.Encrypted;
+            Place("OptionButton#1", "Chair table");
+
+            Assert.Contains("mesh 16 vertices in 2 nodes", Scene);
+            var cached = File.ReadAllBytes(Path.Combine(DataDir, "assets", "asset-chair", "cache0.data"));
+            Assert.NotEqual("glTF", Encoding.ASCII.GetString(cached, 0, 4));
+            Assert.False(File.Exists(Path.Combine(DataDir, "assets", "asset-chair", "scene.glb")));
+        }
+
+        [Fact]
+        public void OnSceneLoadEventsRunWhenTheTargetIsPlaced()
+        {
+            OpenSurfaceVisor();
+            Place("OptionButton#2", "Gallery corner");
+
+            // The target's OnSceneLoad disables the plaque; the statue's turns it 90 degrees after a second.
+            Assert.False(Element("el-plaque").activeSelf);
+            Until(() => Scene.Contains("Statue (el-statue) active at (0 -1.4 1.5) rotation (0 225 0)"));
+        }
+
+        [Fact]
+        public void ATouchOnAnElementIsAClickThatRunsItsAction()
+        {
+            OpenSurfaceVisor();
+            Place("OptionButton#2", "Gallery corner");
+
+            Touch("el-painting");
+            Until(() => !Element("el-caption").activeSelf);
+            Touch("el-painting");
+            Until(() => Element("el-caption").activeSelf);
+            Touch("el-caption");
+            Until(() => Log.Contains("OpenURL: https://example.com/gallery/sunny-field"));
+        }
+
+        [Fact]
+        public void WalkingInAndOutOfAnElementsDistanceRaisesProximityEnterAndExit()
+        {
+            OpenSurfaceVisor();
+            PlaceGallery();
+
+            var narration = Element("el-narration").GetComponent<AudioSource>();
+            Device.Walk(0.25f, 1.05f);
+            Until(() => narration.isPlaying);
+            Device.Walk(0, -3);
+            // Paused before its end: it keeps its place.
+            Until(() => !narration.isPlaying);
+            Assert.True(narration.time > 0);
+        }
+
+        [Fact]
+        public void AFinishedAudioOrVideoRaisesMediaFinish()
+        {
+            OpenSurfaceVisor();
+            PlaceGallery();
+
+            // Near the painting the narration plays; when its second is over the painting grows by 1.25.
+            Device.Walk(0.25f, 1.05f);
+            Until(() => Element("el-painting").transform.localScale == new Vector3(0.5f, 0.25f, 1f));
+
+            // A tap plays the two-second clip; half a second after its end, its Reset clears the scene.
+            Touch("el-clip");
+            Until(() => Element("el-clip").GetComponentInChildren<VideoPlayer>().isPlaying);
+            Until(() => !Scene.Contains("target"));
+        }
+
+        [Fact]
+        public void DownloadsAreCachedAndReusedWhileAnErrorBodyIsNotCached()
+        {
+            OpenSurfaceVisor();
+            // The pin is a picture: asking for it as a model gets a 404.
+            var broken = JsonMapper.ToObject<Target>("{\"oid\":\"tgt-broken\",\"name\":\"Broken\",\"type\":0,\"events\":[],\"elements\":["
+                + "{\"oid\":\"el-broken\",\"name\":\"Broken\",\"enabled\":true,\"type\":1,\"asset\":{\"oid\":\"asset-pin\",\"filename\":\"pin.png\",\"type\":1}}]}");
+            ZenlatorDynamicLoader.Instance.LoadTarget(broken, ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
+            WaitFor("Visor", "Broken placed");
+            Assert.False(File.Exists(Path.Combine(DataDir, "assets", "asset-pin", "scene.glb")));
+
+            PlaceGallery();
+            Tap("_detectionButton");
+            Until(() => !Scene.Contains("target"));
+            Server.Dispose();
+            PlaceGallery();
+
+            Assert.Contains("picture 16x8", Scene);
+            Assert.Contains("mesh 16 vertices in 2 nodes", Scene);
+        }
+    }
+}
