@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -26,6 +27,10 @@ namespace Player
         private const float FloorFindSeconds = 1f;
         private const int CameraWidth = 640;
         private const int CameraHeight = 480;
+        private const float HoldSeconds = 1f;
+        private const float DragSeconds = 0.3f;
+        private const float FingerGap = 100f;
+        private const float PinchStartDistance = 400f;
 
         private static readonly float FocalLength = (float)(CameraWidth / 2 / System.Math.Tan(30 * Mathf.Deg2Rad));
         private static readonly XRCameraIntrinsics Intrinsics = new XRCameraIntrinsics(
@@ -36,6 +41,10 @@ namespace Player
         private float _yaw;
         private Vector3 _position;
         private float _sessionStart = -1f;
+        private Func<float, Vector2[]> _gesture;
+        private float _gestureStart;
+        private float _gestureSeconds;
+        private bool _gestureMoves;
 
         /// <summary>The device's orientation in degrees; a positive pitch looks down.</summary>
         public void Look(float pitch, float yaw)
@@ -57,8 +66,60 @@ namespace Player
             EngineHost.Touch(new Touch { position = pixel, phase = TouchPhase.Ended });
         }
 
+        /// <summary>A long press at a pixel: the finger stays about a second.</summary>
+        public void Hold(Vector2 pixel)
+        {
+            Gesture(HoldSeconds, false, t => new[] { pixel });
+        }
+
+        /// <summary>A drag from one pixel to another over about 0.3 s, with one finger or two side by side.</summary>
+        public void Swipe(Vector2 from, Vector2 to, int fingers)
+        {
+            Gesture(DragSeconds, true, t => Enumerable.Range(0, fingers)
+                .Select(finger => from + (to - from) * t + new Vector2(finger * FingerGap, 0f)).ToArray());
+        }
+
+        /// <summary>Two fingers around the screen's centre whose distance is multiplied by the factor over about 0.3 s.</summary>
+        public void Pinch(float factor)
+        {
+            var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Gesture(DragSeconds, true, t =>
+            {
+                var half = new Vector2(PinchStartDistance * Mathf.Lerp(1f, factor, t) / 2f, 0f);
+                return new[] { centre - half, centre + half };
+            });
+        }
+
+        /// <summary>From the next frame on, the fingers are where the gesture puts them at its share of time t.</summary>
+        private void Gesture(float seconds, bool moves, Func<float, Vector2[]> fingers)
+        {
+            _gesture = fingers;
+            _gestureStart = -1f;
+            _gestureSeconds = seconds;
+            _gestureMoves = moves;
+        }
+
         private void Update()
         {
+            if (_gesture != null)
+            {
+                var phase = TouchPhase.Began;
+                if (_gestureStart < 0f)
+                {
+                    _gestureStart = Time.time;
+                }
+                else
+                {
+                    phase = Time.time - _gestureStart >= _gestureSeconds ? TouchPhase.Ended : _gestureMoves ? TouchPhase.Moved : TouchPhase.Stationary;
+                }
+                var fingers = _gesture(Mathf.Clamp01((Time.time - _gestureStart) / _gestureSeconds));
+                EngineHost.Touch(fingers.Select((position, finger) => new Touch { fingerId = finger, position = position, phase = phase }).ToArray());
+                if (phase == TouchPhase.Ended)
+                {
+                    _gesture = null;
+                }
+            }
+
             // The program reads the attitude as Euler(90, 0, 0) * (x, y, -z, -w): this is its inverse.
             var rotation = Quaternion.Euler(_pitch, _yaw, 0f);
             var attitude = Quaternion.Euler(-90f, 0f, 0f) * rotation;

@@ -59,6 +59,8 @@ namespace Player
             (Views.Projects, "Projects", typeof(ProjectsViewController)),
             (Views.Visor, "Visor", typeof(VisorViewController)),
             (Views.Selection, "Selection", typeof(SelectionViewController)),
+            (Views.Transform, "Transform", typeof(TransformViewController)),
+            (Views.Watermark, "Watermark", typeof(WatermarkViewController)),
         };
 
         /// <summary>Views whose root is a button: the backdrop that closes them.</summary>
@@ -71,6 +73,30 @@ namespace Player
             ["_panel"] = new[] { typeof(ScrollRect) },
             ["_detectionAnim"] = new[] { typeof(CanvasGroup) },
         };
+
+        /// <summary>Parts that stand inside another part of their view, by field: the visor's controls, the help's button.</summary>
+        private static readonly Dictionary<string, string> PartParents = new Dictionary<string, string>
+        {
+            ["_detectionButton"] = "_controlsParent",
+            ["_contextualButton"] = "_controlsParent",
+            ["_backButton"] = "_controlsParent",
+            ["_hideHudButton"] = "_controlsParent",
+            ["_screenshotButton"] = "_controlsParent",
+            ["_gotItOverlayButton"] = "_helpOverlay",
+        };
+
+        /// <summary>The views' inspector values that are not parts: the transform screen's floating lift.</summary>
+        private static readonly (Type Controller, string Field, object Value)[] ViewValues =
+        {
+            (typeof(TransformViewController), "_startFloating", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f))),
+            (typeof(TransformViewController), "_startFloatingDuration", 0.3f),
+            (typeof(TransformViewController), "_stopFloating", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f))),
+            (typeof(TransformViewController), "_stopFloatingDuration", 0.3f),
+            (typeof(TransformViewController), "_floatingHeight", 0.1f),
+        };
+
+        /// <summary>Parts hidden until their view shows them.</summary>
+        private static readonly string[] HiddenParts = { "_helpOverlay" };
 
         /// <summary>Builds the scene and wakes it; its Start messages run with the first frame.</summary>
         public static NavigationController Build(PlayerSettings settings)
@@ -210,7 +236,12 @@ namespace Player
             {
                 view.AddComponent<Button>();
             }
-            Fill(view.AddComponent(controller), prefabs);
+            var component = view.AddComponent(controller);
+            foreach (var value in ViewValues.Where(v => v.Controller == controller))
+            {
+                Set(component, value.Field, value.Value);
+            }
+            Fill(component, prefabs);
             return view;
         }
 
@@ -229,17 +260,22 @@ namespace Player
                     {
                         continue;
                     }
+                    var parent = PartParents.TryGetValue(field.Name, out var parentField)
+                        ? ((t.GetField(parentField, Fields)?.GetValue(component) as GameObject)?.transform ?? component.transform)
+                        : component.transform;
                     if (field.Name.EndsWith("Prefab"))
                     {
                         field.SetValue(component, BuildPrefab(field.Name, prefabs));
                     }
                     else if (field.FieldType == typeof(GameObject))
                     {
-                        field.SetValue(component, NewChild(field.Name, component.transform, Extras(field.Name)));
+                        var part = NewChild(field.Name, parent, Extras(field.Name));
+                        part.SetActive(!HiddenParts.Contains(field.Name));
+                        field.SetValue(component, part);
                     }
                     else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
                     {
-                        field.SetValue(component, NewPart(field.Name, field.FieldType, component.transform, prefabs));
+                        field.SetValue(component, NewPart(field.Name, field.FieldType, parent, prefabs));
                     }
                 }
             }

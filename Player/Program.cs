@@ -12,12 +12,13 @@ namespace Player
     /// frames a second. After each frame that changed the screen it prints the top view. Standard
     /// input is the touch screen and the device's sensors: "tap name" taps a button of the top view,
     /// "back" is the device's back, "touch X Y" touches a pixel, "look PITCH YAW" turns the device,
-    /// "walk X Z" moves it, "scene" prints the AR scene, and "quit" or the end of input ends the program.
+    /// "walk X Z" moves it, "hold X Y", "swipe X1 Y1 X2 Y2 [FINGERS]" and "pinch FACTOR" are
+    /// gestures, "scene" prints the AR scene, and "quit" or the end of input ends the program.
     /// </summary>
     public static class Program
     {
         private const string Usage = "usage: Player.exe [--host URL] [--token JWT] [--data DIR] [--no-home] [--background-url URL] [--website URL] [--no-ar]";
-        private const string Commands = "Commands: tap <button>, back, touch X Y, look PITCH YAW, walk X Z, scene, quit";
+        private const string Commands = "Commands: tap <button>, back, touch X Y, hold X Y, swipe X1 Y1 X2 Y2 [FINGERS], pinch FACTOR, look PITCH YAW, walk X Z, scene, quit";
 
         public static int Main(string[] args)
         {
@@ -86,7 +87,7 @@ namespace Player
                     {
                         Console.WriteLine(Device.DescribeScene());
                     }
-                    else if (!Sense(device, command) && command != "")
+                    else if (command != "" && !Sense(device, command))
                     {
                         Console.WriteLine(Commands);
                     }
@@ -95,20 +96,27 @@ namespace Player
             }
         }
 
-        /// <summary>The device's commands with two numbers; false when the line is none of them.</summary>
+        /// <summary>The device's commands, with their numbers; false when the line is none of them.</summary>
         private static bool Sense(Device device, string command)
         {
             var words = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length != 3 || !float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var a)
-                || !float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var b))
+            var n = new float[words.Length - 1];
+            for (var i = 0; i < n.Length; i++)
             {
-                return false;
+                if (!float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i]))
+                {
+                    return false;
+                }
             }
-            switch (words[0])
+            switch (words[0] + " " + n.Length)
             {
-                case "look": device.Look(a, b); return true;
-                case "walk": device.Walk(a, b); return true;
-                case "touch": Device.Touch(new Vector2(a, b)); return true;
+                case "look 2": device.Look(n[0], n[1]); return true;
+                case "walk 2": device.Walk(n[0], n[1]); return true;
+                case "touch 2": Device.Touch(new Vector2(n[0], n[1])); return true;
+                case "hold 2": device.Hold(new Vector2(n[0], n[1])); return true;
+                case "swipe 4": device.Swipe(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), 1); return true;
+                case "swipe 5" when n[4] == 1 || n[4] == 2: device.Swipe(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), (int)n[4]); return true;
+                case "pinch 1": device.Pinch(n[0]); return true;
                 default: return false;
             }
         }

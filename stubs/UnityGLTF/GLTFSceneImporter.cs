@@ -24,8 +24,9 @@ namespace UnityGLTF
     /// <summary>
     /// Loads one glTF scene under SceneParent: a GameObject per node with its local TRS, a MeshFilter and
     /// MeshRenderer per triangle primitive (on the node itself, or on children "Primitive_i" when the mesh has
-    /// several), a MeshCollider when Collider is Mesh or MeshConvex. Materials are built through
-    /// ConstructMaterial, textures through ConstructTexture. No animation, skin, morph target or LOD.
+    /// several), a MeshCollider when Collider is Mesh or MeshConvex, and on the root a legacy Animation when
+    /// the file has animations (its clips are not sampled). Materials are built through ConstructMaterial,
+    /// textures through ConstructTexture. No skin, morph target or LOD.
     ///
     /// Axes: glTF is right-handed, the engine left-handed. The x axis is mirrored: a position or normal
     /// (x, y, z) becomes (-x, y, z), a rotation (x, y, z, w) becomes (x, -y, -z, w), scale is unchanged, and
@@ -272,6 +273,10 @@ namespace UnityGLTF
             foreach (var node in scene.VisualChildren)
             {
                 BuildNode(node, root.transform);
+            }
+            if (model.LogicalAnimations.Count > 0)
+            {
+                root.AddComponent<UnityEngine.Animation>();
             }
             root.SetActive(showScene);
             return root;

@@ -14,14 +14,14 @@ using Xunit;
 namespace Zenlator.Tests
 {
     /// <summary>The surface visor through the Player's scene, its device stand-in and the sample server.</summary>
-    public class VisorTests : PlayerTest
+    public abstract class SurfaceVisorTest : PlayerTest
     {
-        private Device Device => Object.FindObjectOfType<Device>();
+        protected Device Device => Object.FindObjectOfType<Device>();
 
-        private static string Scene => Device.DescribeScene();
+        protected static string Scene => Device.DescribeScene();
 
         /// <summary>Opens the museum's surface visor looking 45 degrees down, until the surface is found.</summary>
-        private void OpenSurfaceVisor(bool supportsAR = true)
+        protected void OpenSurfaceVisor(bool supportsAR = true)
         {
             StartPlayer(Server.ProjectToken("proj-museum"), supportsAR: supportsAR);
             WaitFor("Home");
@@ -34,7 +34,7 @@ namespace Zenlator.Tests
         }
 
         /// <summary>Places one of the two surface targets through Selection.</summary>
-        private void Place(string option, string name)
+        protected void Place(string option, string name)
         {
             Tap("_detectionButton");
             WaitFor("Selection", "\"Chair table\"", "\"Gallery corner\"");
@@ -43,14 +43,14 @@ namespace Zenlator.Tests
         }
 
         /// <summary>Places the gallery and waits for its audio, which loads after the scene is placed.</summary>
-        private void PlaceGallery()
+        protected void PlaceGallery()
         {
             Place("OptionButton#2", "Gallery corner");
             Until(() => Scene.Contains("audio 1.00 s"));
         }
 
         /// <summary>Runs frames until done; on a time-out tells the scene and the end of the log.</summary>
-        private void Until(System.Func<bool> done)
+        protected void Until(System.Func<bool> done)
         {
             try
             {
@@ -62,13 +62,20 @@ namespace Zenlator.Tests
             }
         }
 
-        private static GameObject Element(string oid) => GameObject.Find("SpawnPoint").transform.FindDeep(oid).gameObject;
+        protected static GameObject Element(string oid) => GameObject.Find("SpawnPoint").transform.FindDeep(oid).gameObject;
 
-        private static void Touch(string oid)
+        /// <summary>The screen pixel an element's centre is seen at.</summary>
+        protected static Vector2 Pixel(string oid)
         {
             var pixel = Camera.main.WorldToScreenPoint(Element(oid).transform.position);
-            Device.Touch(new Vector2(pixel.x, pixel.y));
+            return new Vector2(pixel.x, pixel.y);
         }
+
+        protected static void Touch(string oid) => Device.Touch(Pixel(oid));
+    }
+
+    public class VisorTests : SurfaceVisorTest
+    {
 
         [Fact]
         public void WithARTheFloorTheCameraLooksAtIsFoundAndLostAndTheTargetIsPlacedAtTheCrosshair()

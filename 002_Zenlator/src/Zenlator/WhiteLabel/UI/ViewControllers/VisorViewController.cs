@@ -325,7 +325,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
         public override void OnBack()
         {
-            if (GlobalConfig.Instance.UsesHome)
+            if (_allowsBack)
                 base.OnBack();
         }
 
@@ -711,6 +711,8 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
             if (_mode == TargetType.Marker || _mode == TargetType.QR)
                 SetScanningBarActive(true);
+            else
+                _detectionButton.Mode = SurfaceDetectionButton.ButtonMode.Elements;
         }
 
         private bool OnLongPress(Touch touch)
@@ -803,7 +805,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             // Take and save screenshot
 
             var config = GlobalConfig.Instance;
-            string fileName = String.Format(config.CompanyName + "_{0}.png", DateTime.Now.ToString("hhMMssfff"));
+            string fileName = config.CompanyName + String.Format("_{0}.png", DateTime.Now.ToString("HHmmssfff"));
 
             Texture2D tex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
             tex.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
