@@ -1,10 +1,12 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using QuanoNix.Model;
 using QuanoNix.Service;
 using QuanoNix.UI.Legacy;
+using Unity.Collections;
 using UnityEngine;
 using UnityEngine.SpatialTracking;
 using UnityEngine.Video;
@@ -16,9 +18,10 @@ namespace Player
     /// <summary>
     /// Stands in for the phone's sensors and AR session. The pose that `look` and `walk` give turns
     /// the gyroscope and moves the AR camera's pose driver (the device is held 1.4 m above the
-    /// floor). An enabled AR session receives a blank 640x480 camera frame with a 60 degree field
-    /// of view each frame and, about a second after it starts, finds the floor: one horizontal
-    /// plane of 10 m x 10 m, 1.4 m below the start pose. Nothing here decides for the program.
+    /// floor). An enabled AR session receives a 640x480 camera frame with a 60 degree field
+    /// of view each frame, showing what `camera` gives, and, about a second after it starts or is reset,
+    /// finds the floor: one horizontal plane of 10 m x 10 m, 1.4 m below the start pose, with feature points
+    /// on it. Nothing here decides for the program.
     /// </summary>
     public class Device : MonoBehaviour
     {
@@ -35,12 +38,13 @@ namespace Player
         private static readonly float FocalLength = (float)(CameraWidth / 2 / System.Math.Tan(30 * Mathf.Deg2Rad));
         private static readonly XRCameraIntrinsics Intrinsics = new XRCameraIntrinsics(
             new Vector2(FocalLength, FocalLength), new Vector2(CameraWidth / 2f, CameraHeight / 2f), new Vector2Int(CameraWidth, CameraHeight));
-        private static readonly byte[] BlankFrame = new byte[CameraWidth * CameraHeight * 3];
+        private byte[] _frame = new byte[CameraWidth * CameraHeight * 3];
 
         private float _pitch;
         private float _yaw;
         private Vector3 _position;
         private float _sessionStart = -1f;
+        private bool _floorFound;
         private Func<float, Vector2[]> _gesture;
         private float _gestureStart;
         private float _gestureSeconds;
@@ -57,6 +61,27 @@ namespace Player
         public void Walk(float x, float z)
         {
             _position = new Vector3(x, 0f, z);
+        }
+
+        /// <summary>The camera sees this picture (PNG or JPEG) from now on; null is a blank view.</summary>
+        public void Camera(string file)
+        {
+            Texture2D view = null;
+            if (file != null)
+            {
+                view = new Texture2D(2, 2);
+                view.LoadImage(File.ReadAllBytes(file));
+            }
+            EngineHost.CameraView = view;
+            // The AR camera's frame: the same view as RGB rows, top row first.
+            var pixels = new WebCamTexture(CameraWidth, CameraHeight).GetPixels32();
+            for (var i = 0; i < pixels.Length; i++)
+            {
+                var pixel = pixels[(CameraHeight - 1 - i / CameraWidth) * CameraWidth + i % CameraWidth];
+                _frame[i * 3] = pixel.r;
+                _frame[i * 3 + 1] = pixel.g;
+                _frame[i * 3 + 2] = pixel.b;
+            }
         }
 
         /// <summary>A tap at a screen pixel (origin bottom left): the finger lands, and lifts on the next frame.</summary>
@@ -138,23 +163,47 @@ namespace Player
                 _sessionStart = -1f;
                 return;
             }
-            if (_sessionStart < 0f)
+            var planes = session.GetComponent<ARPlaneManager>();
+            // A session that forgot its floor (a reset) starts looking again.
+            if (_sessionStart < 0f || _floorFound && planes.trackables.count == 0)
             {
                 _sessionStart = Time.time;
+                _floorFound = false;
             }
-            var planes = session.GetComponent<ARPlaneManager>();
-            if (planes != null && planes.trackables.count == 0 && Time.time - _sessionStart >= FloorFindSeconds)
+            if (!_floorFound && Time.time - _sessionStart >= FloorFindSeconds)
             {
-                var floor = new GameObject("Floor");
-                floor.transform.SetParent(session.transform, false);
-                floor.transform.localPosition = new Vector3(0f, -FloorDepth, 0f);
-                var plane = floor.AddComponent<ARPlane>();
-                plane.trackableId = new TrackableId(1, 1);
-                plane.alignment = PlaneAlignment.HorizontalUp;
-                plane.extents = new Vector2(FloorSize / 2f, FloorSize / 2f);
-                planes.Add(plane);
+                FindFloor(session);
             }
-            session.GetComponentInChildren<ARCameraManager>()?.ReceiveFrame(new XRCameraImage(CameraWidth, CameraHeight, BlankFrame), Intrinsics);
+            session.GetComponentInChildren<ARCameraManager>()?.ReceiveFrame(new XRCameraImage(CameraWidth, CameraHeight, _frame), Intrinsics);
+        }
+
+        /// <summary>The floor plane, and on it a grid of feature points every half metre around the start.</summary>
+        private void FindFloor(ARSession session)
+        {
+            var floor = new GameObject("Floor");
+            floor.transform.SetParent(session.transform, false);
+            floor.transform.localPosition = new Vector3(0f, -FloorDepth, 0f);
+            var plane = floor.AddComponent<ARPlane>();
+            plane.trackableId = new TrackableId(1, 1);
+            plane.alignment = PlaneAlignment.HorizontalUp;
+            plane.extents = new Vector2(FloorSize / 2f, FloorSize / 2f);
+            session.GetComponent<ARPlaneManager>().Add(plane);
+
+            const int side = 9;
+            var ids = new NativeArray<ulong>(side * side, Allocator.Persistent);
+            var points = new NativeArray<Vector3>(side * side, Allocator.Persistent);
+            for (var i = 0; i < side * side; i++)
+            {
+                ids[i] = (ulong)i + 1;
+                points[i] = new Vector3((i % side - side / 2) * 0.5f, -FloorDepth, (i / side - side / 2) * 0.5f);
+            }
+            var cloud = new GameObject("FeaturePoints").AddComponent<ARPointCloud>();
+            cloud.transform.SetParent(session.transform, false);
+            cloud.trackableId = new TrackableId(2, 1);
+            cloud.identifiers = new NativeSlice<ulong>(ids);
+            cloud.positions = new NativeSlice<Vector3>(points);
+            session.GetComponent<ARPointCloudManager>().Add(cloud);
+            _floorFound = true;
         }
 
         /// <summary>
@@ -164,7 +213,7 @@ namespace Player
         public static string DescribeScene()
         {
             var text = new StringBuilder("== scene ==");
-            var camera = Camera.main;
+            var camera = UnityEngine.Camera.main;
             foreach (var target in EngineHost.RootObjects.SelectMany(root => root.GetComponentsInChildren<TargetMetaData>(true)))
             {
                 text.Append($"\n  target {target.Data.Name} ({target.Data.Oid}){Pose(target.transform, camera)}");
@@ -177,7 +226,7 @@ namespace Player
             return text.ToString();
         }
 
-        private static string Pose(Transform transform, Camera camera)
+        private static string Pose(Transform transform, UnityEngine.Camera camera)
         {
             var text = $" at {Format(transform.position)} rotation {Format(transform.rotation.eulerAngles)} scale {Format(transform.lossyScale)}";
             if (camera == null)

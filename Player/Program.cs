@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -12,13 +13,13 @@ namespace Player
     /// frames a second. After each frame that changed the screen it prints the top view. Standard
     /// input is the touch screen and the device's sensors: "tap name" taps a button of the top view,
     /// "back" is the device's back, "touch X Y" touches a pixel, "look PITCH YAW" turns the device,
-    /// "walk X Z" moves it, "hold X Y", "swipe X1 Y1 X2 Y2 [FINGERS]" and "pinch FACTOR" are
+    /// "walk X Z" moves it, "camera FILE" or "camera none" is what its camera sees, "hold X Y", "swipe X1 Y1 X2 Y2 [FINGERS]" and "pinch FACTOR" are
     /// gestures, "scene" prints the AR scene, and "quit" or the end of input ends the program.
     /// </summary>
     public static class Program
     {
         private const string Usage = "usage: Player.exe [--host URL] [--token JWT] [--data DIR] [--no-home] [--background-url URL] [--website URL] [--no-ar]";
-        private const string Commands = "Commands: tap <button>, back, touch X Y, hold X Y, swipe X1 Y1 X2 Y2 [FINGERS], pinch FACTOR, look PITCH YAW, walk X Z, scene, quit";
+        private const string Commands = "Commands: tap <button>, back, touch X Y, hold X Y, swipe X1 Y1 X2 Y2 [FINGERS], pinch FACTOR, look PITCH YAW, walk X Z, camera FILE|none, scene, quit";
 
         public static int Main(string[] args)
         {
@@ -81,6 +82,18 @@ namespace Player
                         if (!DeviceScreen.Tap(navigation, command.Substring(4).Trim()))
                         {
                             Console.WriteLine("No button to tap: " + command.Substring(4).Trim());
+                        }
+                    }
+                    else if (command.StartsWith("camera "))
+                    {
+                        var file = command.Substring(7).Trim();
+                        try
+                        {
+                            device.Camera(file == "none" ? null : file);
+                        }
+                        catch (IOException e)
+                        {
+                            Console.WriteLine(e.Message);
                         }
                     }
                     else if (command == "scene")

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -326,10 +327,51 @@ namespace PlatformServer
             return JsonValue.Create(true);
         }
 
-        private object Otf(Call call)
+        private object Otf(Call call) => ProjectOtf(VisibleProject(call, call.Args[0])) is byte[] otf
+            ? new Binary { Bytes = otf, Type = "application/otf" } : throw new ApiException(404, "Project has no otf");
+
+        // The otf made from the project's marker pictures, or null without marker targets: "ZENOTF 2",
+        // then per marker target "<targetOid> <signature>", each line ending in "\n".
+        private byte[] ProjectOtf(JsonNode project)
         {
-            var path = Path.Combine(_dataDir, "otf", Str(VisibleProject(call, call.Args[0]), "oid") + ".otf");
-            return File.Exists(path) ? new Binary { Bytes = File.ReadAllBytes(path), Type = "application/otf" } : throw new ApiException(404, "Project has no otf");
+            var markers = TargetsOf(project).Where(t => (int?)t["type"] == 1 && Oid(t["marker"]?["asset"]) != null).ToList();
+            if (markers.Count == 0)
+            {
+                return null;
+            }
+            var text = new StringBuilder("ZENOTF 2\n");
+            foreach (var target in markers)
+            {
+                text.Append($"{Str(target, "oid")} {Signature(Find(_assets, Oid(target["marker"]["asset"])))}\n");
+            }
+            return Encoding.ASCII.GetBytes(text.ToString());
+        }
+
+        // A picture's 16x16 gray thumbnail by area averaging, rows top first, as 512 lowercase hex
+        // digits: cell (x*16/width, y*16/height) holds the mean of 0.299R+0.587G+0.114B over its pixels.
+        private string Signature(JsonNode asset)
+        {
+            var path = Path.Combine(_dataDir, "assets", Str(asset, "oid"), Str(asset, "filename"));
+            var sums = new double[256];
+            var counts = new int[256];
+            using (var picture = new Bitmap(path))
+            {
+                if (picture.Width < 16 || picture.Height < 16)
+                {
+                    throw new ApiException(500, $"Marker picture {Str(asset, "oid")} is smaller than 16x16");
+                }
+                for (int y = 0; y < picture.Height; y++)
+                {
+                    for (int x = 0; x < picture.Width; x++)
+                    {
+                        var color = picture.GetPixel(x, y);
+                        int cell = y * 16 / picture.Height * 16 + x * 16 / picture.Width;
+                        sums[cell] += 0.299 * color.R + 0.587 * color.G + 0.114 * color.B;
+                        counts[cell]++;
+                    }
+                }
+            }
+            return string.Concat(sums.Select((sum, cell) => ((int)Math.Round(sum / counts[cell], MidpointRounding.AwayFromZero)).ToString("x2")));
         }
 
         // The zip the offline store unpacks: assets/assets.json, assets/{oid}/{file}, otf/{oid}.otf, {oid}/project.json.
@@ -351,10 +393,12 @@ namespace PlatformServer
                             zip.CreateEntryFromFile(file, $"assets/{assetOid}/{file.Substring(dir.Length + 1).Replace('\\', '/')}");
                         }
                     }
-                    var otf = Path.Combine(_dataDir, "otf", oid + ".otf");
-                    if (File.Exists(otf))
+                    if (ProjectOtf(project) is byte[] otf)
                     {
-                        zip.CreateEntryFromFile(otf, $"otf/{oid}.otf");
+                        using (var entry = zip.CreateEntry($"otf/{oid}.otf").Open())
+                        {
+                            entry.Write(otf, 0, otf.Length);
+                        }
                     }
                     var full = (JsonObject)ProjectJson(project, true, true);
                     full["targets"] = new JsonArray(TargetsOf(project).Select(t => Resolve(t, true)).ToArray());

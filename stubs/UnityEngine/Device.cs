@@ -102,17 +102,34 @@ namespace UnityEngine
         public float longitude { get; internal set; }
     }
 
-    /// <summary>There is no location receiver: Start finds no fix and lastData stays at (0, 0).</summary>
+    public enum LocationServiceStatus
+    {
+        Stopped,
+        Initializing,
+        Running,
+        Failed
+    }
+
+    /// <summary>The receiver has the fix the host gives (EngineHost.Locate); until then a started service is initializing.</summary>
     public class LocationService
     {
-        public LocationInfo lastData { get; private set; }
+        internal static LocationInfo? Fix;
+
+        private bool _started;
+
+        public LocationInfo lastData => Fix ?? default(LocationInfo);
+
+        public LocationServiceStatus status => !_started ? LocationServiceStatus.Stopped
+            : Fix.HasValue ? LocationServiceStatus.Running : LocationServiceStatus.Initializing;
 
         public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters)
         {
+            _started = true;
         }
 
         public void Stop()
         {
+            _started = false;
         }
     }
 
@@ -123,7 +140,7 @@ namespace UnityEngine
         public bool isFrontFacing { get; internal set; }
     }
 
-    /// <summary>No device is listed; the default camera sees a blank view at the requested size.</summary>
+    /// <summary>No device is listed; the default camera sees the host's EngineHost.CameraView (blank when none) at the requested size.</summary>
     public class WebCamTexture : Texture
     {
         public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight)
@@ -153,12 +170,27 @@ namespace UnityEngine
 
         public void Stop() => isPlaying = false;
 
-        /// <summary>Black pixels, bottom row first.</summary>
-        public Color32[] GetPixels32() => new Color32[width * height];
+        /// <summary>What the camera sees, scaled to the texture's size, bottom row first; black when it sees nothing.</summary>
+        public Color32[] GetPixels32() => EngineHost.CameraView?.Scaled(width, height) ?? new Color32[width * height];
     }
 
     public partial class Texture2D
     {
+        /// <summary>The pixels scaled (nearest) to the size, bottom row first.</summary>
+        internal Color32[] Scaled(int toWidth, int toHeight)
+        {
+            var pixels = new Color32[toWidth * toHeight];
+            for (int y = 0; y < toHeight; y++)
+            {
+                for (int x = 0; x < toWidth; x++)
+                {
+                    int i = (y * height / toHeight * width + x * width / toWidth) * 4;
+                    pixels[y * toWidth + x] = new Color32(_pixels[i], _pixels[i + 1], _pixels[i + 2], _pixels[i + 3]);
+                }
+            }
+            return pixels;
+        }
+
         /// <summary>Copies the screen's pixels; nothing is rendered here, so the screen is black.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {

@@ -35,7 +35,16 @@ namespace UnityEngine
 
         public static int ScreenHeight { get; set; } = 1920;
 
-        /// <summary>The objects at the top of the hierarchy, active or not.</summary>
+        /// <summary>The device's position fix, in degrees.</summary>
+        public static void Locate(float latitude, float longitude)
+        {
+            LocationService.Fix = new LocationInfo { latitude = latitude, longitude = longitude };
+        }
+
+        /// <summary>What the device's camera sees; null is a blank view.</summary>
+        public static Texture2D CameraView { get; set; }
+
+                /// <summary>The objects at the top of the hierarchy, active or not.</summary>
         public static GameObject[] RootObjects => GameObjects.FindAll(go => go._parent == null && !go._destroyed).ToArray();
 
         /// <summary>Log lines (Debug.*); while nobody listens they go to Console.Out.</summary>
@@ -147,6 +156,8 @@ namespace UnityEngine
             PressedKeys.Clear();
             Input.KeysDown.Clear();
             TouchFrames.Clear();
+            CameraView = null;
+            LocationService.Fix = null;
             Time.frameCount = 0;
             Time.time = 0f;
             Time.deltaTime = 0f;

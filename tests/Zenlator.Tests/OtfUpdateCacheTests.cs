@@ -22,7 +22,7 @@ namespace Zenlator.Tests
             var project = Museum();
 
             var path = Answer<string>(done => Rest.GetProjectOtf(project, done));
-            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomainData, "otf", "proj-museum.otf")), File.ReadAllBytes(path));
+            Assert.Matches("^ZENOTF 2\ntgt-poster [0-9a-f]{512}\n$", File.ReadAllText(path));
 
             // A reused file is handed over at once, without a request.
             Server.Dispose();
@@ -43,11 +43,9 @@ namespace Zenlator.Tests
         public void AReplyThatIsNotAnOtfGivesNothingWhenNoOlderFileExists()
         {
             StartScene(Server.ProjectToken("proj-campus"));
-            var (projects, _) = Answer<Project[], RestError>(done => Rest.GetProjects(done));
+            var unknown = JsonMapper.ToObject<Project>("{\"oid\":\"proj-none\"}");
 
-            Assert.Null(Answer<string>(done => Rest.GetProjectOtf(projects.Single(), done)));
+            Assert.Null(Answer<string>(done => Rest.GetProjectOtf(unknown, done)));
         }
-
-        private static string AppDomainData => Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data");
     }
 }

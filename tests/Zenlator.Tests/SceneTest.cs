@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using QuanoNix.Service;
 using QuanoNix.Util;
@@ -18,6 +20,16 @@ namespace Zenlator.Tests
     /// </summary>
     public abstract class SceneTest : IDisposable
     {
+        static SceneTest()
+        {
+            // The runner loads the program from a shadow copy, away from the native tracker's stand-in
+            // that the build puts beside it: loaded here, the program's imports find it by its name.
+            dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libzenlator_native_sdk.so"), 2 | 0x100);
+        }
+
+        [DllImport("libdl.so.2")]
+        private static extern IntPtr dlopen(string file, int mode);
+
         protected readonly PlatformServer.Server Server;
         protected readonly string DataDir;
 
@@ -93,7 +105,12 @@ namespace Zenlator.Tests
             EngineHost.Reset();
             Server.Dispose();
             ZenlatorRestService.Instance = new DefaultRestService();
-            ZenlatorSmartRestService.Instance.DataOriginPolicy = ZenlatorSmartRestService.Policy.PreferablyOffline;
+            // The next test starts the app afresh: the plain singletons go with the engine's objects.
+            foreach (var type in typeof(SingletonBase<>).Assembly.GetTypes().Where(t => t.BaseType?.IsGenericType == true
+                && t.BaseType.GetGenericTypeDefinition() == typeof(SingletonBase<>)))
+            {
+                type.BaseType.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
             Directory.Delete(DataDir, true);
         }
     }

@@ -108,8 +108,8 @@ namespace Zenlator.Tests
 
             Tap("ProjectCard#1");
 
-            WaitFor("ModeSelection", "[_surfaceButton]", "[_spaceButton]");
-            Assert.DoesNotContain("_markerButton", Screen);
+            WaitFor("ModeSelection", "[_surfaceButton]", "[_markerButton]", "[_spaceButton]");
+            Assert.DoesNotContain("_qrButton", Screen);
             Back();
             WaitFor("Projects");
             Back();

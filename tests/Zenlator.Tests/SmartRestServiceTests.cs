@@ -33,7 +33,7 @@ namespace Zenlator.Tests
 
             var (targets, targetsError) = Answer<Target[], RestError>(done => ZenlatorSmartRestService.Instance.GetTargets("proj-campus", done));
             Assert.Null(targetsError);
-            Assert.Equal(new[] { "tgt-lobby", "tgt-hall" }, targets.Select(t => t.Oid).ToArray());
+            Assert.Equal(new[] { "tgt-lobby", "tgt-hall", "tgt-campus-map" }, targets.Select(t => t.Oid).ToArray());
         }
 
         [Fact]

@@ -657,7 +657,7 @@ namespace Zenlator.MobileSDK.ARManager
 			if (_mode is null) return;
 
 			// Dont bother getting the image if we dont need it
-			if (_mode.ReadFrame || _pointCloudMode == PointCloudMode.Static)
+			if (_mode.ReadFrame || _pointCloudMode == PointCloudMode.Static || _record)
 			{
 				if (_arCameraManager.TryGetLatestImage(out XRCameraImage xrCameraImage))
 				{

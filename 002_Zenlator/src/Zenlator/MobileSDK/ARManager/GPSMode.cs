@@ -30,6 +30,8 @@ namespace Zenlator.MobileSDK.ARManager {
         }
 
         public override void OnFrame(Transform camera, ImagePtr image = null, int channels = 0) {
+            // Before the first fix there is no position to go to.
+            if (_locationService.status != LocationServiceStatus.Running) return;
             var data = _locationService.lastData;
 
             var lastCoords = new GeoCoordinate(data.latitude, data.longitude);
