@@ -34,7 +34,7 @@ namespace Player
                 .SelectMany(b => b.GetComponentsInChildren<Text>()).ToList();
             foreach (var label in top.GetComponentsInChildren<Text>().Except(captions))
             {
-                if (label.isActiveAndEnabled && !string.IsNullOrEmpty(label.text))
+                if (label.isActiveAndEnabled && !string.IsNullOrEmpty(label.text) && !Faded(label.transform))
                 {
                     text.Append($"\n  {label.name}: \"{label.text}\"");
                 }
@@ -67,6 +67,20 @@ namespace Player
                 Debug.LogException(e);
             }
             return true;
+        }
+
+        /// <summary>Under a canvas group faded out to nothing.</summary>
+        private static bool Faded(Transform part)
+        {
+            for (; part != null; part = part.parent)
+            {
+                var group = part.GetComponent<CanvasGroup>();
+                if (group != null && group.alpha == 0f)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>The visible buttons by name; a name shared by several is numbered: Card#1, Card#2.</summary>

@@ -3,13 +3,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Microsoft.Azure.SpatialAnchors.Unity;
 using QuanoNix.Aux;
 using QuanoNix.Service;
+using QuanoNix.UI;
 using QuanoNix.UI.Legacy;
 using QuanoNix.Util;
 using SceneTrackingPlayer;
 using SceneTrackingPlayer.UI.Components;
 using SceneTrackingPlayer.UI.ViewControllers;
+using ZenlatorPlayer.UI.ViewControllers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SpatialTracking;
@@ -61,10 +64,14 @@ namespace Player
             (Views.Selection, "Selection", typeof(SelectionViewController)),
             (Views.Transform, "Transform", typeof(TransformViewController)),
             (Views.Watermark, "Watermark", typeof(WatermarkViewController)),
+            (Views.Scenes, "Scenes", typeof(ScenesViewController)),
+            (Views.SpacesVisor, "SpacesVisor", typeof(SpacesVisorViewController)),
+            (Views.RouteSelection, "RouteSelection", typeof(RouteSelectionViewController)),
+            (Views.NavigationEnd, "NavigationEnd", typeof(NavigationEndViewController)),
         };
 
         /// <summary>Views whose root is a button: the backdrop that closes them.</summary>
-        private static readonly int[] BackdropViews = { Views.Contextual, Views.Selection };
+        private static readonly int[] BackdropViews = { Views.Contextual, Views.Selection, Views.RouteSelection };
 
         /// <summary>Components a part needs beside the one its field names, by field.</summary>
         private static readonly Dictionary<string, Type[]> PartExtras = new Dictionary<string, Type[]>
@@ -72,6 +79,8 @@ namespace Player
             ["_detectionButton"] = new[] { typeof(Button) },
             ["_panel"] = new[] { typeof(ScrollRect) },
             ["_detectionAnim"] = new[] { typeof(CanvasGroup) },
+            ["_header"] = new[] { typeof(LayoutElement) },
+            ["_relocalizedText"] = new[] { typeof(Text) },
         };
 
         /// <summary>Parts that stand inside another part of their view, by field: the visor's controls, the help's button.</summary>
@@ -96,7 +105,7 @@ namespace Player
         };
 
         /// <summary>Parts hidden until their view shows them.</summary>
-        private static readonly string[] HiddenParts = { "_helpOverlay" };
+        private static readonly string[] HiddenParts = { "_helpOverlay", "_navigationBar" };
 
         /// <summary>Builds the scene and wakes it; its Start messages run with the first frame.</summary>
         public static NavigationController Build(PlayerSettings settings)
@@ -128,6 +137,7 @@ namespace Player
             Set(config, "_webSiteUrl", settings.WebSiteUrl);
             Set(config, "_bgUrl", settings.BackgroundUrl);
             Set(config, "_usesHome", settings.UsesHome);
+            Set(config, "_usesRoutes", true);
             var auth = scene.AddComponent<ZenlatorAuthManager>();
             if (settings.Token != null)
             {
@@ -178,6 +188,7 @@ namespace Player
             scene.AddComponent<Light>();
             scene.AddComponent<LightEstimation>();
             scene.AddComponent<ZenlatorTouchManager>();
+            Fill(scene.AddComponent<ZenlatorRouteService>(), prefabs);
             scene.AddComponent<ZenlatorSpawnPointManager>();
 
             var quad = new Mesh
@@ -286,7 +297,8 @@ namespace Player
         private static Component NewPart(string name, Type type, Transform parent, Transform prefabs)
         {
             var go = NewChild(name, parent, Extras(name));
-            var part = go.AddComponent(type);
+            var part = type == typeof(RectTransform) ? go.GetComponent<RectTransform>() : go.AddComponent(type);
+            go.SetActive(!HiddenParts.Contains(name));
             if (type.Assembly != typeof(GameObject).Assembly)
             {
                 Fill(part, prefabs);
@@ -307,28 +319,36 @@ namespace Player
             return part;
         }
 
-        /// <summary>The prefabs the views instantiate: cards, option rows, separator lines.</summary>
+        /// <summary>The prefabs that hold components, by field: the name and the components, the project's own filled in.</summary>
+        private static readonly Dictionary<string, (string Name, Type[] Components)> Prefabs = new Dictionary<string, (string, Type[])>
+        {
+            ["_projectCardPrefab"] = ("ProjectCard", new[] { typeof(Button), typeof(ProjectCard) }),
+            ["_sceneCardPrefab"] = ("SceneCard", new[] { typeof(Button), typeof(ProjectCard) }),
+            ["_buttonPrefab"] = ("OptionButton", new[] { typeof(Button), typeof(Image), typeof(OptionButton) }),
+            ["_optionButtonPrefab"] = ("OptionButton", new[] { typeof(Button), typeof(Image), typeof(OptionButton) }),
+            ["_spatialAnchorsPrefab"] = ("SpatialAnchors", new[] { typeof(SpatialAnchorManager) }),
+            ["_arrowPrefab"] = ("RouteArrow", new[] { typeof(RouteArrow) }),
+            ["_nodePrefab"] = ("RouteNode", new[] { typeof(RouteArrow) }),
+            ["_destinationPrefab"] = ("Destination", new[] { typeof(DestinationNode) }),
+        };
+
+        /// <summary>The prefabs the views and scene objects instantiate: cards, option rows, route marks, separator lines.</summary>
         private static GameObject BuildPrefab(string field, Transform prefabs)
         {
-            GameObject prefab;
-            switch (field)
+            if (!Prefabs.TryGetValue(field, out var prefab))
             {
-                case "_projectCardPrefab":
-                    prefab = NewChild("ProjectCard", prefabs);
-                    prefab.AddComponent<Button>();
-                    Fill(prefab.AddComponent<ProjectCard>(), prefabs);
-                    break;
-                case "_buttonPrefab":
-                case "_optionButtonPrefab":
-                    prefab = NewChild("OptionButton", prefabs);
-                    prefab.AddComponent<Button>();
-                    Fill(prefab.AddComponent<OptionButton>(), prefabs);
-                    break;
-                default:
-                    prefab = NewChild(field.TrimStart('_').Replace("Prefab", ""), prefabs);
-                    break;
+                return NewChild(field.TrimStart('_').Replace("Prefab", ""), prefabs);
             }
-            return prefab;
+            var go = NewChild(prefab.Name, prefabs);
+            foreach (var type in prefab.Components)
+            {
+                var component = go.AddComponent(type);
+                if (type.Assembly != typeof(GameObject).Assembly)
+                {
+                    Fill(component, prefabs);
+                }
+            }
+            return go;
         }
 
         private static GameObject NewChild(string name, Transform parent, params Type[] components)

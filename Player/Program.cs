@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
+using Microsoft.Azure.SpatialAnchors;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -13,13 +15,14 @@ namespace Player
     /// frames a second. After each frame that changed the screen it prints the top view. Standard
     /// input is the touch screen and the device's sensors: "tap name" taps a button of the top view,
     /// "back" is the device's back, "touch X Y" touches a pixel, "look PITCH YAW" turns the device,
-    /// "walk X Z" moves it, "camera FILE" or "camera none" is what its camera sees, "hold X Y", "swipe X1 Y1 X2 Y2 [FINGERS]" and "pinch FACTOR" are
+    /// "walk X Z" moves it, "camera FILE" or "camera none" is what its camera sees, "anchor ID X Y Z YAW" is where
+    /// the cloud anchor service finds an anchor, "hold X Y", "swipe X1 Y1 X2 Y2 [FINGERS]" and "pinch FACTOR" are
     /// gestures, "scene" prints the AR scene, and "quit" or the end of input ends the program.
     /// </summary>
     public static class Program
     {
         private const string Usage = "usage: Player.exe [--host URL] [--token JWT] [--data DIR] [--no-home] [--background-url URL] [--website URL] [--no-ar]";
-        private const string Commands = "Commands: tap <button>, back, touch X Y, hold X Y, swipe X1 Y1 X2 Y2 [FINGERS], pinch FACTOR, look PITCH YAW, walk X Z, camera FILE|none, scene, quit";
+        private const string Commands = "Commands: tap <button>, back, touch X Y, hold X Y, swipe X1 Y1 X2 Y2 [FINGERS], pinch FACTOR, look PITCH YAW, walk X Z, camera FILE|none, anchor ID X Y Z YAW, scene, quit";
 
         public static int Main(string[] args)
         {
@@ -100,7 +103,7 @@ namespace Player
                     {
                         Console.WriteLine(Device.DescribeScene());
                     }
-                    else if (command != "" && !Sense(device, command))
+                    else if (command != "" && !Sense(device, command) && !Anchor(command))
                     {
                         Console.WriteLine(Commands);
                     }
@@ -132,6 +135,20 @@ namespace Player
                 case "pinch 1": device.Pinch(n[0]); return true;
                 default: return false;
             }
+        }
+
+        /// <summary>"anchor ID X Y Z YAW": the cloud anchor service finds that anchor at that pose of the AR session's space.</summary>
+        private static bool Anchor(string command)
+        {
+            var words = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var n = new float[4];
+            if (words.Length != 6 || words[0] != "anchor"
+                || Enumerable.Range(0, 4).Any(i => !float.TryParse(words[i + 2], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i])))
+            {
+                return false;
+            }
+            CloudSpatialAnchorSession.AddKnownAnchor(words[1], new Pose(new Vector3(n[0], n[1], n[2]), Quaternion.Euler(0f, n[3], 0f)));
+            return true;
         }
     }
 }

@@ -443,12 +443,16 @@ namespace SceneTrackingPlayer.UI.ViewControllers
         private void OnDestinationReached(TargetRouteNode destination)
         {
             //Show reached destination text and animate
-            _relocalizedText.transform.GetComponent<Text>().text = string.Format(ZenlatorI18N.Instance["REACHED_DESTINATION_TEXT"], destination.Name);
+            _relocalizedText.transform.GetComponent<Text>().text = string.Format(ZenlatorI18N.Instance["REACHED_DESTINATION_TEXT"], destination.DisplayName);
             _relocalizedText.DOKill();
             _relocalizedText.DOFade(1f, 0.25f).OnComplete(() =>
             {
                 _relocalizedText.DOFade(0f, 0.25f).SetDelay(2f);
             });
+
+            var endView = ZenlatorUIManager.Instance.CreateView(UIViewType.NAVIGATION_END);
+            endView.GetComponent<NavigationEndViewController>().Init(destination.DisplayName, null);
+            NavigationController.PushView(endView);
         }
 
         private void TriggerElementsOnLoadedEvents(Target target, GameObject targetObj)

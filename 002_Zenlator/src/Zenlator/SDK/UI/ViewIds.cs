@@ -37,5 +37,6 @@ namespace Zenlator.SDK.UI
     {
         LOADING = Views.Loading,
         ROUTE_SELECT = Views.RouteSelection,
+        NAVIGATION_END = Views.NavigationEnd,
     }
 }

@@ -20,5 +20,6 @@ namespace Zenlator.WhiteLabel.UI
         public const int SpacesVisor = 11;
         public const int Projects = 12;
         public const int RouteSelection = 13;
+        public const int NavigationEnd = 14;
     }
 }
