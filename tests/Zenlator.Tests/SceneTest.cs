@@ -1,9 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Microsoft.Azure.SpatialAnchors;
 using QuanoNix.Service;
 using QuanoNix.Util;
 using SceneTrackingPlayer;
@@ -111,6 +113,8 @@ namespace Zenlator.Tests
             {
                 type.BaseType.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
+            // And the cloud anchor service forgets where the device saw anchors.
+            ((IDictionary)typeof(CloudSpatialAnchorSession).GetField("KnownAnchors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Directory.Delete(DataDir, true);
         }
     }

@@ -75,7 +75,7 @@ namespace QuanoNix.Model {
     public override bool Equals(object obj) {
       TargetRouteNode other = obj as TargetRouteNode;
       if (other != null) {
-        return Oid == other.Oid;
+        return Oid == null ? ReferenceEquals(this, other) : Oid == other.Oid;
       }
 
       return false;

@@ -457,14 +457,9 @@ namespace SceneTrackingPlayer.UI.ViewControllers
 
         private void TriggerElementsOnLoadedEvents(Target target, GameObject targetObj)
         {
-            // Triggers the element event once for each ON_LOADED event in the target; with no
-            // events nothing fires.
-            target?.Events?.Where(ev => ev.Type == QuanoNix.Model.EventType.OnSceneLoad)
-                .ToList()
-                .ForEach(ev =>
-                {
-                    ZenlatorEventManager.Instance.TriggerEvent(targetObj, null, QuanoNix.Model.EventType.OnSceneLoad);
-                });
+            // One trigger runs every OnSceneLoad event of the target; with none nothing fires.
+            if (target?.Events?.Any(ev => ev.Type == QuanoNix.Model.EventType.OnSceneLoad) == true)
+                ZenlatorEventManager.Instance.TriggerEvent(targetObj, null, QuanoNix.Model.EventType.OnSceneLoad);
         }
         private void CloudManager_OnLocateAnchorsCompleted(object sender, LocateAnchorsCompletedEventArgs args)
         {
