@@ -82,6 +82,23 @@ static void state_clear(tracker_state *t)
     t->current = NULL;
 }
 
+/* Start: keeps the callbacks and runs while the tracker is ready. Stop: runs no more. */
+static int state_start(tracker_state *t, detected_cb onDetected, pose_cb onPose, lost_cb onLost, int ready)
+{
+    t->on_detected = onDetected;
+    t->on_pose = onPose;
+    t->on_lost = onLost;
+    state_clear(t);
+    t->started = ready;
+    return t->started;
+}
+
+static void state_stop(tracker_state *t)
+{
+    t->started = 0;
+    state_clear(t);
+}
+
 /* Reports what this frame saw (seen == NULL: nothing). Callbacks may re-enter Stop/Destroy/Start, so the
  * state is updated before each callback and rechecked after it, and ids passed out are private copies. */
 static void state_report(tracker_state *t, const char *seen)
@@ -184,18 +201,12 @@ EXPORT void QRCodeTracker_Destroy(void)
 EXPORT int QRCodeTracker_Start(unsigned int mode, detected_cb onDetected, pose_cb onPose, lost_cb onLost)
 {
     (void)mode;
-    g_qr.on_detected = onDetected;
-    g_qr.on_pose = onPose;
-    g_qr.on_lost = onLost;
-    state_clear(&g_qr);
-    g_qr.started = g_qr.initialized && g_scanner;
-    return g_qr.started;
+    return state_start(&g_qr, onDetected, onPose, onLost, g_qr.initialized && g_scanner);
 }
 
 EXPORT void QRCodeTracker_Stop(void)
 {
-    g_qr.started = 0;
-    state_clear(&g_qr);
+    state_stop(&g_qr);
 }
 
 EXPORT void QRCodeTracker_ProcessFrame(const unsigned char *frame, unsigned int width, unsigned int height,
@@ -388,18 +399,12 @@ EXPORT int MarkerTracker_LoadOTF(const char *otfPath)
 EXPORT int MarkerTracker_Start(unsigned int mode, detected_cb onDetected, pose_cb onPose, lost_cb onLost)
 {
     (void)mode;
-    g_mk.on_detected = onDetected;
-    g_mk.on_pose = onPose;
-    g_mk.on_lost = onLost;
-    state_clear(&g_mk);
-    g_mk.started = g_mk.initialized && g_otf_loaded;
-    return g_mk.started;
+    return state_start(&g_mk, onDetected, onPose, onLost, g_mk.initialized && g_otf_loaded);
 }
 
 EXPORT void MarkerTracker_Stop(void)
 {
-    g_mk.started = 0;
-    state_clear(&g_mk);
+    state_stop(&g_mk);
 }
 
 EXPORT int MarkerTracker_GetKeypoints(void **address, int *size)
