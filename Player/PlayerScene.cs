@@ -280,9 +280,7 @@ namespace Player
                     }
                     else if (field.FieldType == typeof(GameObject))
                     {
-                        var part = NewChild(field.Name, parent, Extras(field.Name));
-                        part.SetActive(!HiddenParts.Contains(field.Name));
-                        field.SetValue(component, part);
+                        field.SetValue(component, PartObject(field.Name, parent));
                     }
                     else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
                     {
@@ -292,13 +290,18 @@ namespace Player
             }
         }
 
-        private static Type[] Extras(string field) => PartExtras.TryGetValue(field, out var extras) ? extras : new Type[0];
+        /// <summary>The child a field's part lives on, with the components it needs beside the part's own, hidden if the view hides it.</summary>
+        private static GameObject PartObject(string field, Transform parent)
+        {
+            var go = NewChild(field, parent, PartExtras.TryGetValue(field, out var extras) ? extras : new Type[0]);
+            go.SetActive(!HiddenParts.Contains(field));
+            return go;
+        }
 
         private static Component NewPart(string name, Type type, Transform parent, Transform prefabs)
         {
-            var go = NewChild(name, parent, Extras(name));
+            var go = PartObject(name, parent);
             var part = type == typeof(RectTransform) ? go.GetComponent<RectTransform>() : go.AddComponent(type);
-            go.SetActive(!HiddenParts.Contains(name));
             if (type.Assembly != typeof(GameObject).Assembly)
             {
                 Fill(part, prefabs);
