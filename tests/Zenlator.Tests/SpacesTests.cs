@@ -32,6 +32,15 @@ namespace Zenlator.Tests
             WaitFor("SpacesVisor", "Scene located", "[_resetButton]", "[_routeButton]");
         }
 
+        /// <summary>The route button, then Exit in the route selection, until the navigation bar shows.</summary>
+        private void ChooseExit()
+        {
+            Tap("_routeButton");
+            WaitFor("RouteSelection", "\"Exit\"");
+            Tap("OptionButton");
+            WaitFor("SpacesVisor", "[_cancelButton]");
+        }
+
         [Fact]
         public void TheLocatedAnchorPlacesTheHiddenSceneByItsStoredPose()
         {
@@ -116,6 +125,38 @@ namespace Zenlator.Tests
             Back();
             Until(() => Top != "SpacesVisor");
             Assert.DoesNotContain("target", Scene);
+        }
+
+        [Fact]
+        public void ASecondDestinationReplacesTheRunningRouteSoItsArrivalEndsOnce()
+        {
+            OpenHall();
+            Locate();
+            ChooseExit();
+            ChooseExit();
+
+            Device.Walk(1, 2);
+            WaitFor("SpacesVisor", "_distanceText: \"6.2 m\"");
+            Device.Walk(5, 5);
+
+            WaitFor("NavigationEnd");
+            Tap("_finishButton");
+            WaitFor("SpacesVisor", "You have reached Exit");
+            Assert.DoesNotContain(Navigation.GetViewControllers(), vc => vc is NavigationEndViewController);
+        }
+
+        [Fact]
+        public void AResetDuringARouteEndsTheRouteAndClosesTheBar()
+        {
+            OpenHall();
+            Locate();
+            ChooseExit();
+
+            Tap("_resetButton");
+
+            Assert.False(QuanoNix.Service.ZenlatorRouteService.Instance.IsOnRoute);
+            WaitFor("SpacesVisor", "Scene located");
+            Until(() => !Screen.Contains("[_cancelButton]"));
         }
     }
 }

@@ -76,6 +76,13 @@ namespace SceneTrackingPlayer.UI.Components
                 // so it cannot run mid-transition.
                 _transform.DOAnchorPosY(0, TransitionDuration).OnComplete(() => { _cancelButton.interactable = true; });
 
+                // A route already running is replaced: its handlers and distance loop go first.
+                ZenlatorRouteService.Instance.RecalculateRouteSubscriptor -= OnRecalculateRoute;
+                ZenlatorRouteService.Instance.RouteFinishSubscriptor -= OnRouteEnd;
+                if (_updateDistanceCoroutine != null)
+                {
+                    StopCoroutine(_updateDistanceCoroutine);
+                }
                 _updateDistanceCoroutine = StartCoroutine(UpdateDestinationDistance());
                 ZenlatorRouteService.Instance.RecalculateRouteSubscriptor += OnRecalculateRoute;
                 ZenlatorRouteService.Instance.RouteFinishSubscriptor += OnRouteEnd;

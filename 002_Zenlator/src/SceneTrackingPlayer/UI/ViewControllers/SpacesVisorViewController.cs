@@ -259,6 +259,11 @@ namespace SceneTrackingPlayer.UI.ViewControllers
             _cloudManager = null;
             _referenceAnchor = null;
             _routeButton.gameObject.SetActive(false);
+            // A running route ends as the bar's cancel button ends it, before its target goes.
+            if (ZenlatorRouteService.Instance.IsOnRoute)
+            {
+                _navigationBar.Close();
+            }
             ZenlatorSceneLoader.ClearTargets(false);
             _spaceTargetObject = null;
 
