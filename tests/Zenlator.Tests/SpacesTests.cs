@@ -90,9 +90,7 @@ namespace Zenlator.Tests
         {
             OpenHall();
             Locate();
-            Tap("_routeButton");
-            WaitFor("RouteSelection", "\"Exit\"");
-            Tap("OptionButton");
+            ChooseExit();
             WaitFor("SpacesVisor", "_destinationText: \"Exit\"", "_distanceText: \"8.4 m\"");
 
             // At the door: the ways to the middle and on to the exit are left.
@@ -113,10 +111,7 @@ namespace Zenlator.Tests
         {
             OpenHall();
             Locate();
-            Tap("_routeButton");
-            WaitFor("RouteSelection");
-            Tap("OptionButton");
-            WaitFor("SpacesVisor", "[_cancelButton]");
+            ChooseExit();
 
             Tap("_cancelButton");
             Until(() => !Screen.Contains("[_cancelButton]"));
