@@ -110,10 +110,11 @@ public class StaticPointCloudDrawer : MonoBehaviour
             var particles = new ParticleSystem.Particle[_particleSystem.particleCount];
             _particleSystem.GetParticles(particles);
             
-            while (index < Math.Min(index + MaxParticlesRefreshPerFrame, _particleSystem.particleCount))
+            var i = index;
+            while (i < Math.Min(index + MaxParticlesRefreshPerFrame, _particleSystem.particleCount))
             {
-                particles[index].remainingLifetime = 10f;
-                ++index;
+                particles[i].remainingLifetime = 10f;
+                ++i;
             }
             
             _particleSystem.SetParticles(particles);

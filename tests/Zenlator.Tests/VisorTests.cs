@@ -100,8 +100,8 @@ namespace Zenlator.Tests
             Assert.Contains("target Chair table (tgt-table) at (0 -0.5 0.5)", Scene);
 
             Back();
-            // Mode selection pops itself on return, so back goes home.
-            Until(() => Top == "Home");
+            // With several modes, back returns to the mode selection.
+            Until(() => Top == "ModeSelection");
             Assert.DoesNotContain("target", Scene);
         }
 

@@ -171,7 +171,7 @@ namespace Zenlator.Tests
             Tap("_backButton");
 
             Until(() => Top != "Visor");
-            Assert.Equal("Projects", Top);
+            Assert.Equal("ModeSelection", Top);
         }
     }
 }

@@ -44,43 +44,48 @@ namespace Zenlator.MobileSDK
             // reach image.Dispose().
             var image = camImage.ToRGB(camImage.dimensions);
             
-            for (var i = 0; i < cloud.identifiers.Value.Length; i++)
+            try
             {
-                var pointScreen = cam.WorldToScreenPoint(cloud.positions.Value[i]);
-                // Recentre the point: subtract half the capture size and add half the image size,
-                // so the screen centre lands on the image centre.
-                var pixelPosition = new Vector2Int((int) (pointScreen.x * widthRatio), (int) (pointScreen.y * widthRatio))
-                                    - realCaptureDims.Divide(2) + (imageDims.Divide(2));
-
-                // Points outside the capture area are skipped entirely. They are neither added nor
-                // recoloured.
-                if (pixelPosition.x < 0 || pixelPosition.x >= realCaptureDims.x || pixelPosition.y < 0 ||
-                    pixelPosition.y >= realCaptureDims.y) continue;
-
-                if (PointCloud.TryGetValue(cloud.identifiers.Value[i], out var point))
+                for (var i = 0; i < cloud.identifiers.Value.Length; i++)
                 {
-                    point.Position = cloud.positions.Value[i];
-                    point.Color = getPixel(image, pixelPosition, realCaptureDims, camImage.dimensions);
-                    PointCloud[cloud.identifiers.Value[i]] = point;
-                }
-                else
-                {
-                    var newPoint = new CloudPoint
+                    var pointScreen = cam.WorldToScreenPoint(cloud.positions.Value[i]);
+                    // Recentre the point: subtract half the capture size and add half the image size,
+                    // so the screen centre lands on the image centre.
+                    var pixelPosition = new Vector2Int((int) (pointScreen.x * widthRatio), (int) (pointScreen.y * widthRatio))
+                                        - realCaptureDims.Divide(2) + (imageDims.Divide(2));
+
+                    // Points outside the capture area are skipped entirely. They are neither added nor
+                    // recoloured.
+                    if (pixelPosition.x < 0 || pixelPosition.x >= realCaptureDims.x || pixelPosition.y < 0 ||
+                        pixelPosition.y >= realCaptureDims.y) continue;
+
+                    if (PointCloud.TryGetValue(cloud.identifiers.Value[i], out var point))
                     {
-                        Identifier = cloud.identifiers.Value[i],
-                        Position = cloud.positions.Value[i],
-                        Color = getPixel(image, pixelPosition, realCaptureDims, camImage.dimensions)
-                    };
-                    PointCloud.Add(cloud.identifiers.Value[i], newPoint);
-                    newPoints.Add(newPoint);
+                        point.Position = cloud.positions.Value[i];
+                        point.Color = getPixel(image, pixelPosition, realCaptureDims, camImage.dimensions);
+                        PointCloud[cloud.identifiers.Value[i]] = point;
+                    }
+                    else
+                    {
+                        var newPoint = new CloudPoint
+                        {
+                            Identifier = cloud.identifiers.Value[i],
+                            Position = cloud.positions.Value[i],
+                            Color = getPixel(image, pixelPosition, realCaptureDims, camImage.dimensions)
+                        };
+                        PointCloud.Add(cloud.identifiers.Value[i], newPoint);
+                        newPoints.Add(newPoint);
+                    }
                 }
+
+                // Fires only when new identifiers appear. Recolouring or moving known points raises no
+                // event.
+                if (newPoints.Count> 0) OnPointsAdded?.Invoke(newPoints.ToArray());
             }
-
-            // Fires only when new identifiers appear. Recolouring or moving known points raises no
-            // event.
-            if (newPoints.Count> 0) OnPointsAdded?.Invoke(newPoints.ToArray());
-
-            image.Dispose();
+            finally
+            {
+                image.Dispose();
+            }
         }
 
         /// <summary>

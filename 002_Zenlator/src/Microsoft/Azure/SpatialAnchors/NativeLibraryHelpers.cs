@@ -17,6 +17,7 @@ namespace Microsoft.Azure.SpatialAnchors
             // array.
             if (result_length == 1)
             {
+                System.Runtime.InteropServices.Marshal.FreeCoTaskMem(result);
                 return Array.Empty<string>();
             }
 

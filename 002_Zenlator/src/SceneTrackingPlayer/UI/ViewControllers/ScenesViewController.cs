@@ -47,7 +47,7 @@ namespace SceneTrackingPlayer.UI.ViewControllers
         public void Init(Project project, Target[] targets, bool allowBack)
         {
             _bigTitleText.text = project.Name;
-            _smallTitleText.text = project.Oid;
+            _smallTitleText.text = project.Name;
 
             _projectOid = project.Oid;
 

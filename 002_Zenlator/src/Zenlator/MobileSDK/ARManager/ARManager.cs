@@ -522,7 +522,7 @@ namespace Zenlator.MobileSDK.ARManager
 					if (!success) Debug.LogError("Error starting marker mode");
 					// Native point clouds are shown only when the mode has started, the current
 					// mode is ARFoundation and no cloud mode is already active.
-					if (_pointCloudMode == PointCloudMode.None && _currentARMode == ARMode.ARFoundation)
+					if (success && _pointCloudMode == PointCloudMode.None && _currentARMode == ARMode.ARFoundation)
 					{
 						SetPointCloudMode(PointCloudMode.ARFoundation);
 					}

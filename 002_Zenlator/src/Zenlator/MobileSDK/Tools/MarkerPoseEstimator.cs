@@ -36,15 +36,15 @@ namespace Zenlator.MobileSDK.Tools
             _scaleDistanceTh = ZenlatorPrefs.GetFloat("ScaleDistanceTh", DefaultScaleDistanceTh);
             _frameDistanceTh = ZenlatorPrefs.GetFloat("FrameDistanceTh", DefaultFrameDistanceTh);
 
-            _markerPoses = new CircularBuffer<Pose>(DefaultBufferSize);
-            _arPoses = new CircularBuffer<Pose>(DefaultBufferSize);
+            _markerPoses = new CircularBuffer<Pose>(_bufferSize);
+            _arPoses = new CircularBuffer<Pose>(_bufferSize);
         }
 
         public void OnPose(Pose markerPose, Pose arPose)
         {
             // If the AR Pose does not differ enough from last, discard the sample
             if (_arPoses.Count != 0 &&
-                (_arPoses[-1].position - arPose.position).magnitude < DefaultFrameDistanceTh) return;
+                (_arPoses[-1].position - arPose.position).magnitude < _frameDistanceTh) return;
 
             // Add pose to buffer
             _markerPoses.Add(markerPose);
@@ -53,7 +53,7 @@ namespace Zenlator.MobileSDK.Tools
             _arPoses.Add(arPose);
 
             // If the buffer is full, try to estimate model pose
-            if (_markerPoses.Count >= DefaultBufferSize)
+            if (_markerPoses.Count >= _bufferSize)
             {
                 // Update origin pose
                 _updateOrigin();
@@ -68,12 +68,12 @@ namespace Zenlator.MobileSDK.Tools
 
         private void _updateOrigin()
         {
-            // Only pairs whose AR positions lie more than 0.075 apart yield a scale sample. Closer
-            // pairs would divide small, noisy distances.
+            // Only pairs whose AR positions lie more than the scale distance threshold (0.075 by
+            // default) apart yield a scale sample. Closer pairs would divide small, noisy distances.
             _scales.AddRange(_markerPoses
                             .Zip(_arPoses, (mPose, aPose) => new {mPose, aPose})
                             .MakePairs()
-                            .Where(pair => (pair.Item1.aPose.position - pair.Item2.aPose.position).magnitude > DefaultScaleDistanceTh)
+                            .Where(pair => (pair.Item1.aPose.position - pair.Item2.aPose.position).magnitude > _scaleDistanceTh)
                             .Select(pair => _getScale(pair.Item1.mPose, pair.Item1.aPose, pair.Item2.mPose, pair.Item2.aPose))
                             .ToList());
                 
@@ -82,9 +82,9 @@ namespace Zenlator.MobileSDK.Tools
 
             var std = _scales.STD();
             Debug.Log($"Trying scale update with STD: {std}");
-            // Accumulated scales must agree within a standard deviation of 0.25 before any origin
-            // is reported.
-            if (std > DefaultMaxSTD) return;
+            // Accumulated scales must agree within the maximum standard deviation (0.25 by default)
+            // before any origin is reported.
+            if (std > _maxSTD) return;
 
             // The median limits the pull of outliers; the mean is only logged.
             var scale = _scales.Median();

@@ -263,15 +263,17 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
         /// </summary>
         IEnumerator UpdateBackgroundTexture(string url, Action<Texture2D, string> onDownloaded)
         {
-            var www = UnityWebRequestTexture.GetTexture(url);
-            yield return www.SendWebRequest();
-            if (www.isNetworkError || www.isHttpError)
+            using (var www = UnityWebRequestTexture.GetTexture(url))
             {
-                onDownloaded(null, www.error);
-            }
-            else
-            {
-                onDownloaded(((DownloadHandlerTexture)www.downloadHandler).texture, null);
+                yield return www.SendWebRequest();
+                if (www.isNetworkError || www.isHttpError)
+                {
+                    onDownloaded(null, www.error);
+                }
+                else
+                {
+                    onDownloaded(((DownloadHandlerTexture)www.downloadHandler).texture, null);
+                }
             }
         }
         

@@ -811,8 +811,8 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             tex.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
             tex.Apply();
 
-            Debug.Log("Permission result: " + NativeGallery.SaveImageToGallery(
-                tex, config.CompanyName, fileName));
+            var saveResult = NativeGallery.SaveImageToGallery(tex, config.CompanyName, fileName);
+            Debug.Log("Permission result: " + saveResult);
             Destroy(tex);
 
             // Hide watermark
@@ -820,7 +820,9 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
             NavigationController.PopViewController();
 
-            DisplayInfoMessage(String.Format(ZenlatorI18N.Instance["SCREENSHOT_SAVED"], fileName), 2f);
+            DisplayInfoMessage(saveResult == NativeGallery.Permission.Granted
+                ? String.Format(ZenlatorI18N.Instance["SCREENSHOT_SAVED"], fileName)
+                : ZenlatorI18N.Instance["EXTERNAL_STORAGE_PERMISSION_DENIED"], 2f);
         }
 
         private void ShowDetectEnvironment()
