@@ -71,6 +71,11 @@ namespace QuanoNix.Aux
                             cache.Directory.Create();
                         }
 
+                        // The index is read again, as another project's download may have
+                        // written it meanwhile.
+                        cache.Refresh();
+                        otfs = cache.Exists ? JsonMapper.ToObject<OtfUpdate[]>(File.ReadAllText(cachePath)).ToList() : new List<OtfUpdate>();
+
                         // Drops any older entry first so each project has at most one entry in the
                         // index.
                         otfs.RemoveAll(otf => otf.ProjectOid == project.Oid);
@@ -123,9 +128,11 @@ namespace QuanoNix.Aux
                 // The download is copied over the old file and then the temporary file is removed.
                 File.Copy(tmpFilePath, filePath, true);
                 File.Delete(tmpFilePath);
+                www.Dispose();
                 onDone(true);
             }
             else {
+                www.Dispose();
                 onDone(false);
             }
         }

@@ -63,7 +63,7 @@ namespace QuanoNix.Service
             {
                 _success = false;
             }
-            return true;
+            return _success;
         }
 
         protected override void CompleteContent()

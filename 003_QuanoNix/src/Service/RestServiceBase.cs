@@ -344,6 +344,8 @@ namespace QuanoNix.Service
                         }
                     }
                 }
+
+                request.Dispose();
             }
 
             private class ResponseWrapper<R> where R : class

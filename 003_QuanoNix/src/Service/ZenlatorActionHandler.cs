@@ -456,6 +456,7 @@ namespace QuanoNix.Service
                 yield return null;
             }
 
+            if (t == null) yield break;
             t.localPosition = to;
         }
 
@@ -503,6 +504,7 @@ namespace QuanoNix.Service
                     yield return null;
                 }
                 
+                if (t == null) yield break;
                 t.localRotation = to;
 
                 // One less step
@@ -539,6 +541,7 @@ namespace QuanoNix.Service
                 yield return null;
             }
 
+            if (t == null) yield break;
             t.localScale = to;
         }
 

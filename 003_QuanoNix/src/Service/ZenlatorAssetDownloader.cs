@@ -136,6 +136,7 @@ namespace QuanoNix.Service
 
                             yield return UnityGLTF.TaskExtensions.AsCoroutine(WriteAllBytesAsync(file.FullName, imageRequest.downloadHandler.data));
                         }
+                        imageRequest.Dispose();
                     }
                     // Download object, video or audio
                     else if (asset.Type == AssetType.Object3D)
@@ -169,6 +170,7 @@ namespace QuanoNix.Service
                         yield return compressedRequest.SendWebRequest();
                         // An error's body is not the asset: nothing stays cached.
                         if (compressedRequest.isHttpError || compressedRequest.isNetworkError) file.Delete();
+                        compressedRequest.Dispose();
                     }
                     else if (asset.Type == AssetType.Video)
                     {
@@ -188,6 +190,7 @@ namespace QuanoNix.Service
                         yield return compressedRequest.SendWebRequest();
                         // An error's body is not the asset: nothing stays cached.
                         if (compressedRequest.isHttpError || compressedRequest.isNetworkError) file.Delete();
+                        compressedRequest.Dispose();
                         
                     }
                     else if (asset.Type == AssetType.Audio)
@@ -207,6 +210,7 @@ namespace QuanoNix.Service
                         yield return compressedRequest.SendWebRequest();
                         // An error's body is not the asset: nothing stays cached.
                         if (compressedRequest.isHttpError || compressedRequest.isNetworkError) file.Delete();
+                        compressedRequest.Dispose();
                     }
                     else if (asset.Type == AssetType.Cubemap)
                     {
@@ -225,6 +229,7 @@ namespace QuanoNix.Service
 
                             yield return UnityGLTF.TaskExtensions.AsCoroutine(WriteAllBytesAsync(file.FullName, compressedRequest.downloadHandler.data));
                         }
+                        compressedRequest.Dispose();
                     }
                 }
 

@@ -247,7 +247,8 @@ namespace QuanoNix.Service
         /// </summary>
         private System.Collections.IEnumerator WaitForAudioEnd()
         {
-            yield return new WaitForSeconds(_audioSource.clip.length - _audioSource.time);
+            // A clip that failed to load counts as zero length, so the event still fires once.
+            yield return new WaitForSeconds(_audioSource.clip != null ? _audioSource.clip.length - _audioSource.time : 0);
 
             var target = gameObject.FindOwnerTargetObject();
             var element = gameObject.FindOwnerElementObject();
@@ -256,7 +257,7 @@ namespace QuanoNix.Service
 
             // With looping the AudioSource restarts on its own, so the watcher rearms itself to
             // raise the event again on each pass.
-            if (_loop)
+            if (_loop && _audioSource.clip != null)
             {
                 _endCoroutine = StartCoroutine(WaitForAudioEnd());
             }

@@ -77,10 +77,10 @@ namespace QuanoNix.Service
                                 {
                                     GameObject elementObject = elementTransform.gameObject;
                                     DistanceGauge gauge = elementObject.AddComponent<DistanceGauge>();
-                                    // Capturing evt gives each gauge its own event type, so one
-                                    // element can hold separate enter and exit gauges.
+                                    // Capturing evt gives each gauge its own event, so one element
+                                    // can hold separate gauges, each firing only its own action.
                                     gauge.OnDistanceEvent += (DistanceGauge.Event evt2) =>
-                                        CheckDistanceEvents(targetObject, elementObject, evt.Type, evt2);
+                                        CheckDistanceEvents(targetObject, elementObject, evt, evt2);
                                     // The distance parameter is divided by 100, so 150 gives a
                                     // trigger of 1.5 units.
                                     gauge.DistanceTrigger = distance / 100f;
@@ -116,7 +116,7 @@ namespace QuanoNix.Service
             _targetElementsEvents.Clear();
         }
 
-        public void TriggerEvent(GameObject targetObject, GameObject elementObject, EventType eventType)
+        public void TriggerEvent(GameObject targetObject, GameObject elementObject, EventType eventType, Event onlyEvent = null)
         {
             if (IsRunning)
             {
@@ -153,7 +153,7 @@ namespace QuanoNix.Service
                             {
                                 foreach (Event evt in events)
                                 {
-                                    if (evt.Type != eventType) continue;
+                                    if (evt.Type != eventType || (onlyEvent != null && evt != onlyEvent)) continue;
                                     evt.Action.Params["eventType"] = eventType;
                                     ZenlatorActionHandler.Instance.Do(evt.Action, targetObject, elementObject);
                                 }
@@ -178,15 +178,15 @@ namespace QuanoNix.Service
             return false;
         }
 
-        private bool CheckDistanceEvents(GameObject targetObject, GameObject elementObject, EventType wantedEvent,
+        private bool CheckDistanceEvents(GameObject targetObject, GameObject elementObject, Event wantedEvent,
             DistanceGauge.Event detectedEvent)
         {
 
-            if (detectedEvent == DistanceGauge.Event.Enter && wantedEvent == EventType.ProximityEnter)
-                TriggerEvent(targetObject, elementObject, EventType.ProximityEnter);
+            if (detectedEvent == DistanceGauge.Event.Enter && wantedEvent.Type == EventType.ProximityEnter)
+                TriggerEvent(targetObject, elementObject, EventType.ProximityEnter, wantedEvent);
 
-            else if (detectedEvent == DistanceGauge.Event.Exit && wantedEvent == EventType.ProximityExit)
-                TriggerEvent(targetObject, elementObject, EventType.ProximityExit);
+            else if (detectedEvent == DistanceGauge.Event.Exit && wantedEvent.Type == EventType.ProximityExit)
+                TriggerEvent(targetObject, elementObject, EventType.ProximityExit, wantedEvent);
 
             return false;
         }

@@ -103,7 +103,10 @@ namespace QuanoNix.Service
         public void CheckProjectUpToDate(string projectOid, Action<ProjectStatus> onResponse)
         {
             if (!SingletonBehaviour<ZenlatorAuthManager>.Instance.IsUserAuthenticated)
+            {
+                onResponse(ProjectStatus.Unknown);
                 return;
+            }
 
             var offlineProject = GetOfflineProject(projectOid);
             if (offlineProject == null)
@@ -259,6 +262,7 @@ namespace QuanoNix.Service
             
             if (request.isNetworkError || request.isHttpError)
             {
+                request.Dispose();
                 onComplete(false);
                 yield break;
             }
@@ -272,6 +276,7 @@ namespace QuanoNix.Service
             Directory.CreateDirectory(extractPath);
             
             yield return WriteAllBytesAsync(zipPath, request.downloadHandler.data).AsCoroutine();
+            request.Dispose();
             yield return UnzipAsync(zipPath,extractPath).AsCoroutine();
             File.Delete(zipPath);
 

@@ -66,6 +66,12 @@ namespace QuanoNix.Service
                     // start position.
                     OnShortPress.Invoke(touch);
                 }
+                // A cancelled touch is dropped without raising an event.
+                else if (touch.phase == TouchPhase.Canceled && _sceneTouches.TryGetValue(touch.fingerId, out var canceledTouch))
+                {
+                    StopCoroutine(canceledTouch.LongPressCoroutine);
+                    _sceneTouches.Remove(touch.fingerId);
+                }
             }
         }
 

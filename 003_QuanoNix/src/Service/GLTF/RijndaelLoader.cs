@@ -77,10 +77,12 @@ namespace QuanoNix.Service.GLTF
                 byte[] _key = new byte[32];
                 byte[] _iv = new byte[32];
                 var decryptor = rijn.CreateDecryptor(_key, _iv);
-                var crypto = new CryptoStream(src, decryptor, CryptoStreamMode.Read);
                 var mem = new MemoryStream();
-                crypto.CopyTo(mem);
-                crypto.Close();
+                using (src)
+                using (var crypto = new CryptoStream(src, decryptor, CryptoStreamMode.Read))
+                {
+                    crypto.CopyTo(mem);
+                }
 
                 return mem;
             }

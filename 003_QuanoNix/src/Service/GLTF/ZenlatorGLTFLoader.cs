@@ -61,7 +61,7 @@ namespace QuanoNix.Service.GLTF
 				// ended the load early.
 				if (loader != null)
 				{
-					sceneImporter.Dispose();
+					sceneImporter?.Dispose();
 					sceneImporter = null;
 					loader = null;
 				}
