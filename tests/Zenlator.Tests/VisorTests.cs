@@ -100,8 +100,8 @@ namespace Zenlator.Tests
             Assert.Contains("target Chair table (tgt-table) at (0 -0.5 0.5)", Scene);
 
             Back();
-            // With several modes, back returns to the mode selection.
-            Until(() => Top == "ModeSelection");
+            // Mode selection pops itself on return, so back goes home.
+            Until(() => Top == "Home");
             Assert.DoesNotContain("target", Scene);
         }
 

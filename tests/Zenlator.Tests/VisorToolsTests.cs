@@ -171,7 +171,7 @@ namespace Zenlator.Tests
             Tap("_backButton");
 
             Until(() => Top != "Visor");
-            Assert.Equal("ModeSelection", Top);
+            Assert.Equal("Projects", Top);
         }
     }
 }

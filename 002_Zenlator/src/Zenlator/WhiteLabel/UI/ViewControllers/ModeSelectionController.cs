@@ -67,9 +67,9 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
         {
             base.OnEntersForeground(newView);
             
-            // Coming back to this view after its only mode was opened right away pops it too, so
-            // Back returns past it to the previous screen. With several modes it stays to pick again.
-            if (!newView && _allowsBack && _modes.Length == 1)
+            // Coming back to this view after a mode was picked pops it too, so Back returns past
+            // it to the previous screen.
+            if (!newView && _allowsBack)
             {
                 NavigationController.PopViewController();
             }
