@@ -87,13 +87,14 @@ public class StaticPointCloudDrawer : MonoBehaviour
     }
     
     /// <summary>
-    /// Also stops the refresh loop, which is not restarted here, so particles added after a clear
-    /// are not refreshed.
+    /// Also restarts the refresh loop from the first particle, so particles added after a clear
+    /// are refreshed too.
     /// </summary>
     private bool OnClear(Void v)
     {
         StopAllCoroutines();
         _particleSystem.Clear();
+        StartCoroutine(RefreshParticlesLoop());
         return false;
     }
 

@@ -115,6 +115,28 @@ namespace Zenlator.Tests
         }
 
         [Fact]
+        public void PointsDrawnAfterAClearStayDrawnPastTheirFirstLifetime()
+        {
+            Boot();
+            Device.Camera(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", "asset-pin", "pin.png"));
+            StartSurfaces();
+            AR.SetPointCloudMode(ARManager.PointCloudMode.Static);
+            Until(() => AR.StaticPointCloud.Count > 0);
+
+            AR.ResetWorldMarkerTracking();
+            Until(() => AR.StaticPointCloud.Count > 0);
+
+            // A drawn point lives 10 s unless the drawer's refresh renews it.
+            var end = DateTime.UtcNow.AddSeconds(11);
+            while (DateTime.UtcNow < end)
+            {
+                EngineHost.Frame();
+            }
+            var particles = UnityEngine.Object.FindObjectOfType<StaticPointCloudDrawer>().GetComponent<ParticleSystem>();
+            Assert.Equal(AR.StaticPointCloud.Count, particles.particleCount);
+        }
+
+        [Fact]
         public void AResetSessionLosesTheFloorUntilTheSessionFindsItAgain()
         {
             Boot();
@@ -127,6 +149,38 @@ namespace Zenlator.Tests
             Until(() => lost == 1);
             Until(() => detected == 2);
             Assert.True(AR.ResetWorldMarkerTracking());
+        }
+
+        [Fact]
+        public void ABootWhileTheARCheckIsPendingReplacesItsRigsAndAnswersOnce()
+        {
+            StartPlayer(Server.ProjectToken("proj-museum"));
+            int first = 0, second = 0;
+            AR.Boot(features => first++);
+            var crosshair = (Component)AR.Crosshair;
+
+            AR.Boot(features => second++);
+
+            Until(() => second == 1);
+            for (var i = 0; i < 5; i++)
+            {
+                EngineHost.Frame();
+            }
+            Assert.Equal(0, first);
+            Assert.Equal(1, second);
+            Assert.True(crosshair == null);
+            Assert.True((Component)AR.Crosshair != null);
+        }
+
+        [Fact]
+        public void AMarkerModeWhoseOtfCannotBeLoadedReportsTheFailure()
+        {
+            Boot();
+
+            AR.StartMarkerMode(new QuanoNix.Model.Project(), (id, point) => { }, id => { }, ARMode.ARFoundation,
+                Path.Combine(DataDir, "missing.otf"));
+
+            Until(() => Log.Contains("Error: Error starting marker mode"));
         }
 
         private class FloatComparer : System.Collections.Generic.IEqualityComparer<float>

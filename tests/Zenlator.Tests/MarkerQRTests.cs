@@ -38,6 +38,21 @@ namespace Zenlator.Tests
         }
 
         [Fact]
+        public void ThroughTheWebcamTheTrackingResetDropsTheMarkersSpawnPointBeforeTheMarkerIsFoundAgain()
+        {
+            OpenVisor("proj-museum", "_markerButton", "Point the camera at the marker");
+            Device.Camera(Picture("assets", "asset-poster", "poster.png"));
+            Until(() => Scene.Contains("target Entrance poster"));
+            var spawnPoint = GameObject.Find("SpawnPoint");
+
+            // The AR manager's reset alone, without the visor's, which clears its own targets first.
+            Zenlator.MobileSDK.ARManager.ARManager.Instance.ResetWorldMarkerTracking();
+
+            Until(() => spawnPoint == null && Scene.Contains("target Entrance poster"));
+            Assert.Single(EngineHost.RootObjects, o => o.name == "SpawnPoint");
+        }
+
+        [Fact]
         public void ThroughARFoundationTheMarkerPlacesItsTargetOnTheFloorAndResetFindsItAgain()
         {
             OpenVisor("proj-campus", "_markerButton", "Point the camera at the marker");
@@ -68,6 +83,19 @@ namespace Zenlator.Tests
             Tap("_markerButton");
 
             Until(() => Log.Contains("Toast: The marker data could not be loaded"));
+        }
+
+        [Fact]
+        public void TheVerticalScanningBarIsSemiTransparentWhite()
+        {
+            var scanner = new GameObject("Scanner");
+            scanner.AddComponent<RectTransform>();
+            var ui = scanner.AddComponent<Zenlator.MobileSDK.UI.VerticalScanningUI>();
+            EngineHost.Frame();
+            ui.Scanning = true;
+
+            var bar = scanner.GetComponentInChildren<UnityEngine.UI.Image>().color;
+            Assert.Equal(new Color(1, 1, 1, 94 / 255f), bar);
         }
 
         [Fact]

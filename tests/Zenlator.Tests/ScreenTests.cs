@@ -117,6 +117,21 @@ namespace Zenlator.Tests
         }
 
         [Fact]
+        public void ACardTitleWiderThanItsRoomEndsAsTheEllipsis()
+        {
+            StartPlayer(UserToken("demo@example.com", "demo1234"), usesHome: false);
+            WaitFor("Projects", "[ProjectCard#1] \"Campus Guide\"");
+            var card = Navigation.GetComponentsInChildren<SceneTrackingPlayer.UI.Components.ProjectCard>()[0];
+            var title = card.GetComponentInChildren<Text>().rectTransform;
+
+            // No room at all: narrower than the ellipsis itself.
+            title.sizeDelta -= new Vector2(title.rect.width, 0);
+            card.SetTitle("Campus Guide");
+
+            WaitFor("Projects", "[ProjectCard#1] \"...\"");
+        }
+
+        [Fact]
         public void LoadingAnimatesItsDotsOnTopAndFadesOutWhenPopped()
         {
             StartPlayer(Server.ProjectToken("proj-museum"));

@@ -5,6 +5,7 @@ using UnityEngine;
 using Xunit;
 using Zenlator.SDK.UI;
 using Zenlator.WhiteLabel.UI;
+using Zenlator.WhiteLabel.UI.ViewControllers;
 
 namespace Zenlator.Tests
 {
@@ -83,6 +84,25 @@ namespace Zenlator.Tests
 
             Until(() => Log.Contains("Toast: This space is not available"));
             WaitFor("Home");
+        }
+
+        [Fact]
+        public void ASceneThatFailsToLoadBehindTheLoadingViewShowsTheErrorAndLeaves()
+        {
+            StartPlayer(Server.ProjectToken("proj-campus"));
+            WaitFor("Home");
+            Tap("_viewButton");
+            WaitFor("ModeSelection");
+            Tap("_spaceButton");
+            WaitFor("Scenes", "[SceneCard] \"Main hall\"");
+            Tap("SceneCard");
+            // The visor has the full target; the server goes before the scene is loaded.
+            Until(() => Log.Any(l => l.StartsWith("Server response") && l.Contains("\"data\":{\"oid\":\"tgt-hall\"")));
+            Server.Dispose();
+
+            Until(() => Log.Contains("Toast: Network error"));
+            // The loading view and the visor are both gone.
+            Until(() => !Navigation.GetViewControllers().Any(vc => vc is SpacesVisorViewController || vc is LoadingViewController));
         }
 
         [Fact]

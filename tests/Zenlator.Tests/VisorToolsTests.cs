@@ -119,6 +119,22 @@ namespace Zenlator.Tests
         }
 
         [Fact]
+        public void PinchesKeepTheScaleBetweenItsLimits()
+        {
+            OpenSurfaceVisor();
+            Place("OptionButton#2", "Gallery corner");
+            var statue = EditStatue();
+
+            foreach (var (factor, scale) in new[] { (2f, 2f), (2f, 2f), (0.01f, 0.05f) })
+            {
+                Device.Pinch(factor);
+                Until(() => Input.touches.Length > 0);
+                Until(() => Input.touches.Length == 0);
+                Assert.Equal(scale, statue.transform.localScale.x, 3);
+            }
+        }
+
+        [Fact]
         public void DoneKeepsTheChangeAndLandsTheElementWhileTrashRemovesIt()
         {
             OpenSurfaceVisor();

@@ -99,7 +99,7 @@ namespace Zenlator.MobileSDK
 
             var pixelIndex = (correctedPosition.y * (int) camDimensions.x + correctedPosition.x) * 3;
 
-            if (pixelIndex < 0 || pixelIndex > image.Length) throw new Exception("Invalid array access");
+            if (pixelIndex < 0 || pixelIndex + 2 >= image.Length) throw new Exception("Invalid array access");
 
             return new Color32(image[pixelIndex], image[pixelIndex + 1], image[pixelIndex + 2], 255);
         }

@@ -10,7 +10,7 @@ namespace Microsoft.Azure.SpatialAnchors
     {
         public CloudSpatialException() 
         {
-            this.ErrorCode = CloudSpatialErrorCode.MetadataTooLarge;
+            this.ErrorCode = CloudSpatialErrorCode.Unknown;
         }
 
         public CloudSpatialException(CloudSpatialErrorCode code)

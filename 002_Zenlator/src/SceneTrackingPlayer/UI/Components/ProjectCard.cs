@@ -36,10 +36,11 @@ namespace SceneTrackingPlayer.UI.Components
             {
                 var width = _title.rectTransform.rect.width;
                 var length = _text.Length;
-                while (StringUtil.GetStringLength(_text, _title.font, _title.fontSize, _title.fontStyle) > width)
+                while (length > 0 && StringUtil.GetStringLength(_text, _title.font, _title.fontSize, _title.fontStyle) > width)
                 {
                     // One character is dropped per pass and "..." re-added: "Building Alpha"
-                    // becomes "Building Alp...", "Building Al..." and so on until it fits.
+                    // becomes "Building Alp...", "Building Al..." and so on until it fits, or down
+                    // to "..." alone.
                     _text = _text.Substring(0, --length).TrimEnd() + "...";
                 }
                 _title.text = _text;

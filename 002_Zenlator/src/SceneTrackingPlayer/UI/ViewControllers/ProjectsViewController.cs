@@ -92,6 +92,14 @@ namespace SceneTrackingPlayer.UI.ViewControllers
 
                     ZenlatorSmartRestService.Instance.GetTargets(project.Oid, (targets, error) =>
                     {
+                        // Without its targets the project is listed instead, as with more projects.
+                        if (error != null)
+                        {
+                            ToastHelper.ShowToast(string.Join("\n", error.Messages), true);
+                            RefreshList();
+                            return;
+                        }
+
                         var view = ZenlatorUIManager.Instance.CreateView((int)ViewType.Spaces);
                         view.GetComponent<ScenesViewController>().Init(project, targets, true);
                         NavigationController.PushView(view);

@@ -301,6 +301,9 @@ namespace SceneTrackingPlayer.UI.ViewControllers
         public void OnLoadError(RestError error)
         {
             ToastHelper.ShowToast(string.Join("\n", error.Messages), true);
+            //Pop all views till VISOR
+            NavigationController.PopViewControllersWhile(vc => vc != this);
+            NavigationController.PopViewController();
         }
 
         public void OnTargetSceneEvent(Target target, GameObject targetGameObject, SceneLoaderEvent ev)

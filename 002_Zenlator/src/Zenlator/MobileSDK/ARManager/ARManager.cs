@@ -117,6 +117,14 @@ namespace Zenlator.MobileSDK.ARManager
 		public void Boot(Action<ARMode> onBoot = null)
 		{
 			if (_bootCoroutine != null) StopCoroutine(_bootCoroutine);
+			// A boot still waiting for the AR support check is dropped with the rigs it made.
+			if (_bootARFoundationCoroutine != null && !Booted)
+			{
+				StopCoroutine(_bootARFoundationCoroutine);
+				Destroy(_arCrosshair.gameObject);
+				Destroy(_arLegacyInstance);
+				if (_arFoundationInstance != null) Destroy(_arFoundationInstance);
+			}
 			
 			_bootCoroutine = StartCoroutine(BootCoroutine(onBoot));
 		}
@@ -689,6 +697,7 @@ namespace Zenlator.MobileSDK.ARManager
 								FileMode.Create));
 							bw.Write(texture.EncodeToJPG());
 							bw.Close();
+							Destroy(texture);
 
 							Matrix4x4 rotate = Matrix4x4.Rotate( Quaternion.Euler( 0, 0, -90 ) ); 
 							Matrix4x4 transformRhLh = Matrix4x4.identity;

@@ -82,9 +82,7 @@ namespace Zenlator.MobileSDK.ARManager {
                     onDone(true);
                 }
                 else {
-                    // This throws from inside the configuration callback, so the caller's onDone
-                    // never sees a false value.
-                    throw new InvalidOperationException("An error has occurred when configuring marker detection.");
+                    onDone(false);
                 }
             }, otfFile);
         }

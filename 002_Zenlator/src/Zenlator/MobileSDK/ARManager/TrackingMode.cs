@@ -115,8 +115,9 @@ namespace Zenlator.MobileSDK.ARManager {
                 }
             }
             else {
-                // In image-marker mode the inverse pose gives the camera's pose relative to the
-                // marker.
+                // In image-marker mode the tracker's pose is the camera's pose in the marker's
+                // space, as in the AR Foundation path; its inverse is the marker's pose relative
+                // to the camera, which OnDetected inverts back onto the camera.
                 OnDetected?.Invoke(lastDetectedTargetId, CompensateRotation(
                     tx, Rotation
                 ).inverse.ToPose());
@@ -128,6 +129,9 @@ namespace Zenlator.MobileSDK.ARManager {
         /// </summary>
         public virtual void Reset() {
             Debug.Log("Reset");
+            foreach (var spawnPoint in _trackingSpawnPoints.Values)
+                if (spawnPoint)
+                    UnityEngine.GameObject.Destroy(spawnPoint.gameObject);
             _trackingSpawnPoints.Clear();
             PoseEstimator.Reset();
         }

@@ -10,7 +10,7 @@ namespace Zenlator.MobileSDK.NativeSDK
     {
         public static Matrix4x4 IntPtrToMatrix(IntPtr ptr, bool fixOpencv) {
             // A null pose yields Matrix4x4.zero. Otherwise exactly 16 doubles are read from ptr.
-            if (ptr.ToInt32() == 0) return Matrix4x4.zero;
+            if (ptr == IntPtr.Zero) return Matrix4x4.zero;
             
             var mat = new double[16];
             Marshal.Copy(ptr, mat, 0, 16);

@@ -64,8 +64,9 @@ namespace Zenlator.MobileSDK.Tools
                 else if (rotation == -90 || rotation == -270)
                 {
                     // The rect is turned a quarter here, so its own width lies along the parent's
-                    // height and the axes are swapped.
-                    if (rectRatio < _feeder.AspectRatio)
+                    // height and the axes are swapped: the parent's ratio is set against the
+                    // inverse aspect.
+                    if (rectRatio < 1f / _feeder.AspectRatio)
                     {
                         rectTransform.sizeDelta = new Vector2(parentRect.height, parentRect.height / _feeder.AspectRatio);
                     }

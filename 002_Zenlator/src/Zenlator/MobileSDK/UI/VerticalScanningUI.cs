@@ -13,7 +13,7 @@ namespace Zenlator.MobileSDK.UI
         [SerializeField] private float _upwardsScanningTime = 3.0f;
         [SerializeField] private float _downwardsScanningTime = 1.5f;
         [SerializeField] private float _scanningBarThickness = 220.0f;
-        [SerializeField] private Color _scanningBarColor = new Color(255, 255, 255, 94); 
+        [SerializeField] private Color _scanningBarColor = new Color32(255, 255, 255, 94); 
 
         private GameObject _bar;
         private RectTransform _barTransform;

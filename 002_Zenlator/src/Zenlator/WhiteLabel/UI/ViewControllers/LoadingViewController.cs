@@ -36,6 +36,8 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
         #region Private Attributes
 
         private Color _activeDotColor;
+
+        private Sequence[] _dotAnims = new Sequence[0];
         
         #endregion
 
@@ -58,6 +60,9 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             _dot1.color = _inactiveDotColor;
             _dot2.color = _inactiveDotColor;
             _dot3.color = _inactiveDotColor;
+
+            // The loops of an earlier showing end before new ones start.
+            foreach (var anim in _dotAnims) anim.Kill();
 
             // Each loop lasts 0.1 + 0.05 + 0.35 + 0.4 = 0.9 s for every dot, and the leading and
             // trailing waits shift dots by 0.2 s, so they stay staggered across loops.
@@ -85,6 +90,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             dot3Anim.Append(_dot3.DOColor(_inactiveDotColor, DotFadeOutTime));
             dot3Anim.SetLoops(-1);
             dot3Anim.Play();
+            _dotAnims = new[] { dot1Anim, dot2Anim, dot3Anim };
         }
 
         public override void OnBack()
@@ -98,8 +104,12 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
         public override void OnPopped()
         {
-            // The base pop is deferred until the 0.6 s fade has ended.
-            View.GetComponent<CanvasGroup>().DOFade(0f, 0.6f).OnComplete(() => base.OnPopped());
+            // The base pop is deferred until the 0.6 s fade has ended; the dot loops end with it.
+            View.GetComponent<CanvasGroup>().DOFade(0f, 0.6f).OnComplete(() =>
+            {
+                foreach (var anim in _dotAnims) anim.Kill();
+                base.OnPopped();
+            });
         }
 
         #endregion

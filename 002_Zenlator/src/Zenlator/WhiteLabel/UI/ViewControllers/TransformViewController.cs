@@ -411,6 +411,9 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             // The pivot is the bottom centre of the bounds, so the object keeps its base where it
             // is while it grows or shrinks.
             scalePivot.y -= bounds.extents.y;
+            // The object's scale stays between MinScale and MaxScale over any number of pinches.
+            var currentScale = _controlledObject.transform.localScale.x;
+            scale = Mathf.Clamp(scale, MinScale / currentScale, MaxScale / currentScale);
 
             ScaleAround(_controlledObject, scalePivot, _controlledObject.transform.localScale * scale);
             
