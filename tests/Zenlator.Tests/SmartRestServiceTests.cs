@@ -37,6 +37,17 @@ namespace Zenlator.Tests
         }
 
         [Fact]
+        public void AssetDataComesFromTheServerWhileTheOfflineStoreIsClosed()
+        {
+            Login();
+            ZenlatorSmartRestService.Instance.DataOriginPolicy = Policy.PreferablyOffline;
+
+            var (asset, error) = Answer<Asset, RestError>(done => ZenlatorSmartRestService.Instance.GetAssetData("asset-painting", done));
+            Assert.Null(error);
+            Assert.Equal("painting.png", asset.Filename);
+        }
+
+        [Fact]
         public void OfflineOnlyAnswersTheOfflineStoresRefusal()
         {
             Login();

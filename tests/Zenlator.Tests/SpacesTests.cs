@@ -1,5 +1,10 @@
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Azure.SpatialAnchors;
+using QuanoNix.Service;
+using QuanoNix.UI;
+using QuanoNix.Util;
 using SceneTrackingPlayer.UI.ViewControllers;
 using UnityEngine;
 using Xunit;
@@ -138,6 +143,24 @@ namespace Zenlator.Tests
             Tap("_finishButton");
             WaitFor("SpacesVisor", "You have reached Exit");
             Assert.DoesNotContain(Navigation.GetViewControllers(), vc => vc is NavigationEndViewController);
+        }
+
+        [Fact]
+        public void TheDestinationShownOnlyWhenNearIsHiddenWhileFar()
+        {
+            OpenHall();
+            Locate();
+            ChooseExit();
+            var route = typeof(ZenlatorRouteService).GetField("_currentRoute", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ZenlatorRouteService.Instance);
+            var elements = (IList)route.GetType().GetField("_elements", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(route);
+            var destination = (DestinationNode)elements[elements.Count - 1];
+
+            // The device is still at the start, metres from the exit.
+            destination.CurrentVisibility = RouteElement.Visibility.VisibleWhenNear;
+            EngineHost.Frame();
+
+            Assert.Equal(Vector2.zero, destination.transform.FindDeep("_insideCircle").GetComponent<RectTransform>().sizeDelta);
+            Assert.Equal(Vector2.zero, destination.transform.FindDeep("_flag").GetComponent<RectTransform>().sizeDelta);
         }
 
         [Fact]

@@ -195,9 +195,10 @@ namespace Zenlator.Tests
         public void DownloadsAreCachedAndReusedWhileAnErrorBodyIsNotCached()
         {
             OpenSurfaceVisor();
-            // The pin is a picture: asking for it as a model gets a 404.
+            // The pin is a picture: asking for it as a model gets a 404, as does a picture the server does not have.
             var broken = JsonMapper.ToObject<Target>("{\"oid\":\"tgt-broken\",\"name\":\"Broken\",\"type\":0,\"events\":[],\"elements\":["
-                + "{\"oid\":\"el-broken\",\"name\":\"Broken\",\"enabled\":true,\"type\":1,\"asset\":{\"oid\":\"asset-pin\",\"filename\":\"pin.png\",\"type\":1}}]}");
+                + "{\"oid\":\"el-broken\",\"name\":\"Broken\",\"enabled\":true,\"type\":1,\"asset\":{\"oid\":\"asset-pin\",\"filename\":\"pin.png\",\"type\":1}},"
+                + "{\"oid\":\"el-gone\",\"name\":\"Gone\",\"enabled\":true,\"type\":0,\"asset\":{\"oid\":\"asset-gone\",\"filename\":\"gone.png\",\"type\":0}}]}");
             ZenlatorDynamicLoader.Instance.LoadTarget(broken, ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
             WaitFor("Visor", "Broken placed");
             Assert.False(File.Exists(Path.Combine(DataDir, "assets", "asset-pin", "scene.glb")));
@@ -210,6 +211,85 @@ namespace Zenlator.Tests
 
             Assert.Contains("picture 16x8", Scene);
             Assert.Contains("mesh 16 vertices in 2 nodes", Scene);
+        }
+
+        [Fact]
+        public void ATargetWithoutEventsStillRunsItsElementsOnSceneLoad()
+        {
+            OpenSurfaceVisor();
+            var target = JsonMapper.ToObject<Target>("{\"oid\":\"tgt-note\",\"name\":\"Note\",\"type\":0,\"elements\":["
+                + "{\"oid\":\"el-note\",\"name\":\"Note\",\"enabled\":true,\"type\":2,\"label\":{\"oid\":\"lb-note\",\"type\":1,\"text\":\"Note\"},"
+                + "\"events\":[{\"oid\":\"ev-note\",\"type\":5,\"action\":{\"type\":2,\"targetElement\":{\"oid\":\"el-note\",\"type\":2}}}]}]}");
+            ZenlatorDynamicLoader.Instance.LoadTarget(target, ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
+            WaitFor("Visor", "Note placed");
+
+            Until(() => !Element("el-note").activeSelf);
+        }
+
+        [Fact]
+        public void AVideoFlaggedAsNotChromaIsShownAndAFailingStreamIsTriedOnce()
+        {
+            OpenSurfaceVisor();
+            var target = JsonMapper.ToObject<Target>("{\"oid\":\"tgt-videos\",\"name\":\"Videos\",\"type\":0,\"events\":[],\"elements\":["
+                + "{\"oid\":\"el-flagged\",\"name\":\"Flagged\",\"enabled\":true,\"type\":4,\"asset\":{\"oid\":\"asset-clip\",\"filename\":\"clip.mp4\",\"type\":8,\"metadata\":{\"isChromaVideo\":false}}},"
+                + "{\"oid\":\"el-gone\",\"name\":\"Gone\",\"enabled\":true,\"type\":4,\"asset\":{\"oid\":\"asset-gone\",\"filename\":\"gone.mp4\",\"type\":8}}]}");
+            ZenlatorDynamicLoader.Instance.LoadTarget(target, ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
+            WaitFor("Visor", "Videos placed");
+
+            var flagged = Element("el-flagged").GetComponentInChildren<VideoPlayer>();
+            Until(() => flagged.isPrepared);
+            Assert.True(flagged.GetComponent<MeshRenderer>().enabled);
+            // The unknown clip fails twice from the cache, then once streamed, and is left there.
+            Until(() => Log.Count(line => line.Contains("Error Playing video")) == 3);
+            var end = System.DateTime.UtcNow.AddSeconds(1);
+            Until(() => System.DateTime.UtcNow > end);
+            Assert.Equal(3, Log.Count(line => line.Contains("Error Playing video")));
+        }
+
+        [Fact]
+        public void ALabelShownAgainReplacesItsShadowMesh()
+        {
+            OpenSurfaceVisor();
+            Place("OptionButton#2", "Gallery corner");
+            var shadow = Element("el-caption").transform.FindDeep("_meshFilter").GetComponent<MeshFilter>();
+            Until(() => shadow.sharedMesh != null);
+            var first = shadow.sharedMesh;
+
+            Touch("el-painting");
+            Until(() => !Element("el-caption").activeSelf);
+            Touch("el-painting");
+            Until(() => Element("el-caption").activeSelf && shadow.sharedMesh != first);
+            Assert.True(first == null);
+        }
+
+        [Fact]
+        public void AnImageTextureIsReadFromItsDownloadAndAnUnknownAssetGivesNone()
+        {
+            StartPlayer(Server.ProjectToken("proj-museum"));
+            WaitFor("Home");
+
+            var painting = ZenlatorAssetLoader.Instance.DownloadImageAsTextureTask("asset-painting");
+            var unknown = ZenlatorAssetLoader.Instance.DownloadImageAsTextureTask("asset-unknown");
+            Until(() => painting.IsCompleted && unknown.IsCompleted);
+            Assert.Equal(16, painting.Result.width);
+            Assert.Null(unknown.Result);
+        }
+
+        [Fact]
+        public void ALoopingActionRunsEachCallbackOncePerPeriodAlsoAfterAllCallbacksWereCleared()
+        {
+            StartScene();
+            var handler = ZenlatorActionHandler.Instance;
+            handler.UnregisterAllActionCallbacks();
+            var runs = 0;
+            handler.RegisterActionCallback(ActionType.Reset, (action, target, element) => runs++);
+            handler.RegisterActionCallback(ActionType.Reset, (action, target, element) => runs++);
+
+            handler.Do(JsonMapper.ToObject<Action>("{\"type\":13,\"params\":{\"time\":0.05,\"loop\":true}}"), new GameObject("Target"), null);
+
+            // Two runs a period: 2, 4, 6... and not 2, 6, 14.
+            PumpUntil(() => runs >= 10);
+            Assert.Equal(10, runs);
         }
     }
 }

@@ -24,8 +24,9 @@ namespace QuanoNix.Aux {
 
     public Texture2D Image {
       set {
-        // Release texture if exists
+        // Release texture if exists; the texture already shown stays as it is
         Texture2D storedTexture = _planeRenderer.material.mainTexture as Texture2D;
+        if (storedTexture == value) return;
         if (storedTexture != null && _refCount.ContainsKey(storedTexture)) {
             int usage = _refCount[storedTexture] - 1;
             _refCount[storedTexture] = usage;

@@ -55,9 +55,11 @@ namespace QuanoNix.Model {
       get {
         if (_contentDict == null) {
           _contentDict = new Dictionary<string, object>();
-          foreach (JsonData jData in _content) {
-            foreach (KeyValuePair<string, JsonData> entry in jData) {
-              _contentDict.Add(entry.Key, JsonUtils.ParseJsonData(entry.Value));
+          if (_content != null) {
+            foreach (JsonData jData in _content) {
+              foreach (KeyValuePair<string, JsonData> entry in jData) {
+                _contentDict.Add(entry.Key, JsonUtils.ParseJsonData(entry.Value));
+              }
             }
           }
         }

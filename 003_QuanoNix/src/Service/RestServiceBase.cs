@@ -316,8 +316,9 @@ namespace QuanoNix.Service
                     try
                     {
                         // Every response is expected as an envelope of code, status, data and
-                        // messages; only data and messages are passed on.
-                        wrapper = JsonMapper.ToObject<ResponseWrapper<R>>(jsonText);
+                        // messages; only data and messages are passed on. A body that maps to
+                        // null, such as a JSON null, is an envelope with neither.
+                        wrapper = JsonMapper.ToObject<ResponseWrapper<R>>(jsonText) ?? new ResponseWrapper<R> { messages = new string[0] };
                     }
                     catch (JsonException e)
                     {

@@ -104,7 +104,10 @@ namespace QuanoNix.Service
         /// </summary>
         public void UnregisterAllActionCallbacks()
         {            
-            _actionHandlers.Clear();
+            foreach (List<ActionCallback> callbacks in _actionHandlers.Values)
+            {
+                callbacks.Clear();
+            }
         }
 
         /// <summary>
@@ -142,11 +145,11 @@ namespace QuanoNix.Service
             Debug.Log(String.Format("Executing action: {0} on target {1} and element: {2}", action, target?.name, element?.name));
             cbk(action, target, element);
            
-            // Post action again if it is set to loop,
-            // except for animate actions. 
+            // Post action again if it is set to loop, once for all its type's
+            // callbacks (by the first one), except for animate actions. 
             float time;
             bool loop;
-            if(bInLoop && action.GetParam<float>("time", out time) && action.GetParam<bool>("loop", out loop) 
+            if(bInLoop && _actionHandlers[action.Type].IndexOf(cbk) == 0 && action.GetParam<float>("time", out time) && action.GetParam<bool>("loop", out loop) 
                 && action.Type != ActionType.Animate && loop && time > Mathf.Epsilon)
             {
                 Scheduler.Instance.PostActionDelay(() => { Do(action, target, element); }, time);

@@ -229,12 +229,20 @@ namespace QuanoNix.Service
                 }
 
                 // Callbacks run once whatever the outcome, and the entry is then removed, so the
-                // next request for the oid starts a fresh download.
+                // next request for the oid starts a fresh download. One that throws does not keep
+                // the others from running.
                 if (_onAssetDownloadedCallbacks.TryGetValue(asset.Oid, out var callbacks))
                 {
                     foreach (var callback in callbacks)
                     {
-                        callback();
+                        try
+                        {
+                            callback();
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogException(e);
+                        }
                     }
 
                     _onAssetDownloadedCallbacks.Remove(asset.Oid);
@@ -242,9 +250,9 @@ namespace QuanoNix.Service
             }
 
             /// <summary>
-            /// Completes with the image decoded into a new texture. The file is read from the plain
-            /// filename path rather than the app filename used for caching. If asset data cannot be
-            /// fetched, the task never completes.
+            /// Completes with the image decoded into a new texture, read from the app filename the
+            /// download caches it under. If asset data cannot be fetched or the file was not
+            /// downloaded, it completes with null.
             /// </summary>
             public Task<Texture2D> DownloadImageAsTextureTask(string assetOid)
             {
@@ -257,8 +265,8 @@ namespace QuanoNix.Service
                         DownloadAsset(asset, null, null, () =>
                         {
                             // Load asset as a Texture2D
-                            var assetPath = Path.Combine(AssetDir, asset.Oid, asset.Filename);
-                            var bytes = File.ReadAllBytes(assetPath);
+                            var assetPath = Path.Combine(AssetDir, asset.Oid, asset.GetAppFileName(SingletonBehaviour<ZenlatorAssetLoader>.Instance.Security == ZenlatorAssetLoader.CryptoMode.Encrypted));
+                            var bytes = File.Exists(assetPath) ? File.ReadAllBytes(assetPath) : null;
 
                             Texture2D texture = null;
 
@@ -272,6 +280,10 @@ namespace QuanoNix.Service
 
                             tcs.SetResult(texture);
                         });
+                    }
+                    else
+                    {
+                        tcs.SetResult(null);
                     }
                 });
 

@@ -366,12 +366,13 @@ namespace QuanoNix.Service
                     // Choose how to load depending on element type
                     if (element.Type == ElementType.Image2D)
                     {
-                        var bytes = File.ReadAllBytes(path);
+                        // A picture whose download failed has no file and keeps the blank texture.
+                        var bytes = File.Exists(path) ? File.ReadAllBytes(path) : null;
 
                         // The 2x2 size is a placeholder. LoadImage resizes the texture to match
                         // the decoded image.
                         Texture2D texture2d = new Texture2D(2, 2);
-                        texture2d.LoadImage(bytes);
+                        if (bytes != null) texture2d.LoadImage(bytes);
                         elementObject = GameObject.Instantiate(ZenlatorAssetLoader.Instance._default2DElement);
                         // Created objects stay inactive until placement applies element.Enabled.
                         elementObject.SetActive(false);

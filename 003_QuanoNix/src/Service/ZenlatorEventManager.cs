@@ -98,9 +98,8 @@ namespace QuanoNix.Service
                 }
 
                 _targetElementsEvents[targetObject] = elementsEventsMapping;
-                // Targets without events store null. TryGetValue then succeeds in TriggerEvent, so
-                // the foreach there would be given null.
-                _targetEvents[targetObject] = (Event[])target.Events?.Clone();
+                // Targets without events store an empty array, so TriggerEvent finds none to run.
+                _targetEvents[targetObject] = (Event[])target.Events?.Clone() ?? new Event[0];
             }
         }
 

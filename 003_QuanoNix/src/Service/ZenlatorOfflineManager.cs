@@ -375,7 +375,7 @@ namespace QuanoNix.Service
             }
 
             // Check if there is an assets file already created
-            if (project.Launchpad != null && File.Exists(offlineAssetsPath))
+            if (File.Exists(offlineAssetsPath))
             {
                 offlineAssets = JsonMapper.ToObject<Asset[]>(File.ReadAllText(offlineAssetsPath));
             }

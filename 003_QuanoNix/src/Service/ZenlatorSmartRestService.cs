@@ -69,7 +69,7 @@ namespace QuanoNix.Service
                 {
                     // A missing asset is turned into an offline error here so that InvokeResponse
                     // can fall through to the online answer under PreferablyOffline.
-                    offlineResult = assets.FirstOrDefault((a) => a.Oid == assetOid);
+                    offlineResult = assets?.FirstOrDefault((a) => a.Oid == assetOid);
                     if (offlineResult == null) offlineError = new RestError("Offline projects error");
                     offlineDone = true;
                 });
@@ -284,7 +284,7 @@ namespace QuanoNix.Service
                         var targetReached = false;
                         ZenlatorOfflineManager.Instance.GetProjectTargets(projects[i].Oid, (targets) =>
                         {
-                            var target = targets.FirstOrDefault((t) => t.Oid == targetOid);
+                            var target = targets?.FirstOrDefault((t) => t.Oid == targetOid);
                             if (target != null)
                             {
                                 offlineResult = target;
@@ -388,13 +388,12 @@ namespace QuanoNix.Service
                         var targetReached = false;
                         ZenlatorOfflineManager.Instance.GetProjectTargets(projects[i].Oid, (targets) =>
                         {
-                            // A target whose Datasheets or Elements is null would throw inside
-                            // SelectMany; the null-conditional on the query result does not guard
-                            // against that, because SelectMany itself never returns null.
-                            var tdss = targets.SelectMany((t) => t.Datasheets)?.ToArray();
+                            // No targets, and a target or element whose Datasheets or Elements is
+                            // null, add nothing.
+                            var tdss = targets?.SelectMany((t) => t.Datasheets ?? new Datasheet[0])?.ToArray();
                             if (tdss != null) datasheets.AddRange(tdss);
 
-                            var eds = targets.SelectMany((t) => t.Elements).SelectMany((e) => e.Datasheets)?.ToArray();
+                            var eds = targets?.SelectMany((t) => t.Elements ?? new Element[0]).SelectMany((e) => e.Datasheets ?? new Datasheet[0])?.ToArray();
                             if (eds != null) datasheets.AddRange(eds);
 
                             targetReached = true;
@@ -489,13 +488,13 @@ namespace QuanoNix.Service
                         var targetReached = false;
                         ZenlatorOfflineManager.Instance.GetProjectTargets(projects[i].Oid, (targets) =>
                         {
-                            var target = targets.FirstOrDefault((t) => t.Oid == targetOid);
+                            var target = targets?.FirstOrDefault((t) => t.Oid == targetOid);
                             if (target != null)
                             {
                                 // A matching target with no datasheets yields an empty list rather
                                 // than null, which still counts as an offline success and
                                 // suppresses the online fallback under PreferablyOffline.
-                                offlineResult = target.Datasheets.ToList();
+                                offlineResult = (target.Datasheets ?? new Datasheet[0]).ToList();
                                 offlineDone = true;
                             }
                             targetReached = true;
@@ -588,14 +587,14 @@ namespace QuanoNix.Service
                         var targetReached = false;
                         ZenlatorOfflineManager.Instance.GetProjectTargets(projects[i].Oid, (targets) =>
                         {
-                            var target = targets.FirstOrDefault((t) => t.Oid == targetOid);
+                            var target = targets?.FirstOrDefault((t) => t.Oid == targetOid);
                             // Null-propagation covers both a target that is missing from this
                             // project and a target without Elements, so either case simply moves
                             // on to the next project.
                             var element = target?.Elements?.FirstOrDefault((e) => e.Oid == elementOid);
                             if (element != null)
                             {
-                                offlineResult = element.Datasheets.ToList();
+                                offlineResult = (element.Datasheets ?? new Datasheet[0]).ToList();
                                 offlineDone = true;
                             }
                             targetReached = true;
@@ -690,12 +689,12 @@ namespace QuanoNix.Service
                         var targetReached = false;
                         ZenlatorOfflineManager.Instance.GetProjectTargets(projects[i].Oid, (targets) =>
                         {
-                            var tdss = targets.SelectMany((t) => t.Datasheets)?.ToArray();
+                            var tdss = targets?.SelectMany((t) => t.Datasheets ?? new Datasheet[0])?.ToArray();
                             // Each datasheet must have a non-null Template, otherwise the Global
                             // filter throws inside the callback and targetReached is never set.
                             if (tdss != null) datasheets.AddRange(tdss.Where((ds) => ds.Template.Global));
 
-                            var eds = targets.SelectMany((t) => t.Elements).SelectMany((e) => e.Datasheets)?.ToArray();
+                            var eds = targets?.SelectMany((t) => t.Elements ?? new Element[0]).SelectMany((e) => e.Datasheets ?? new Datasheet[0])?.ToArray();
                             if (eds != null) datasheets.AddRange(eds.Where((ds) => ds.Template.Global));
 
                             targetReached = true;

@@ -114,7 +114,8 @@ namespace QuanoNix.Service
             {
 	            _video.GetComponent<MeshRenderer>().enabled = false;
 	            // The first object in _showOnInit stays visible while the others are hidden; the
-	            // mesh stays off until a prepare coroutine enables it for chroma video.
+	            // mesh stays off until a prepare coroutine enables it for chroma video, and is on
+	            // again at once for a normal one.
 	            foreach (var c in _showOnInit.Skip(1))
 	            {
 		            c.SetActive(false);
@@ -142,6 +143,7 @@ namespace QuanoNix.Service
 	            else
 	            {
 		            _videoType = VideoType.Normal;
+		            _video.GetComponent<MeshRenderer>().enabled = true;
 	            }
             }
             else
@@ -269,7 +271,8 @@ namespace QuanoNix.Service
 	        {
 		        DownloadAndPrepareVideo();
 	        }
-	        else
+	        // Streaming is tried once; its own error leaves the video unplayable.
+	        else if (_video.url != _url)
 	        {
 		        _video.source = VideoSource.Url;
 		        _video.url = _url;

@@ -148,9 +148,10 @@ namespace QuanoNix.UI
                     break;
                 case Visibility.VisibleWhenNear:
                     gameObject.SetActive(true);
-                    // Starting at zero lets the first Show grow the circles from nothing.
+                    // Starting at zero lets the first Show grow the circles and the flag from nothing.
                     _outsideCircle.sizeDelta = Vector2.zero;
                     _insideCircle.sizeDelta = Vector2.zero;
+                    _flag.sizeDelta = Vector2.zero;
                     break;
                 case Visibility.AlwaysVisible:
                     gameObject.SetActive(true);

@@ -38,6 +38,11 @@ namespace QuanoNix.UI.Components
         private MeshFilter _meshFilter;
 
         /// <summary>
+        /// Shadow mesh made by the last rebuild, destroyed when the next one replaces it.
+        /// </summary>
+        private Mesh _shadowMesh;
+
+        /// <summary>
         /// Tesselates mesh to build round corner rectangle.
         /// </summary>
         /// <param name="vh">Vertex helper instance</param>
@@ -220,7 +225,8 @@ namespace QuanoNix.UI.Components
 
             // The shadow is rebuilt from the same corners and radius on every mesh population, so
             // it matches the graphic's outline.
-            _meshFilter.mesh = CreateShadowMesh(corner1, corner2, _radius);
+            if (_shadowMesh != null) DestroyImmediate(_shadowMesh);
+            _meshFilter.mesh = _shadowMesh = CreateShadowMesh(corner1, corner2, _radius);
         }
 
         /// <summary>
