@@ -96,15 +96,20 @@ namespace Zenlator.Tests
             Assert.False(AR.RaycastWorldSurfaces(new Vector2(540, 960), out hit));
         }
 
-        [Fact]
-        public void TheStaticPointCloudTakesTheFeaturePointsInViewInTheCamerasColoursAndDrawsThem()
+        /// <summary>Surfaces with the camera on the red pin and the static point cloud, until it holds points.</summary>
+        private void StartStaticPointCloud()
         {
             Boot();
             Device.Camera(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", "asset-pin", "pin.png"));
             StartSurfaces();
-
             AR.SetPointCloudMode(ARManager.PointCloudMode.Static);
             Until(() => AR.StaticPointCloud.Count > 0);
+        }
+
+        [Fact]
+        public void TheStaticPointCloudTakesTheFeaturePointsInViewInTheCamerasColoursAndDrawsThem()
+        {
+            StartStaticPointCloud();
             EngineHost.Frame();
 
             Assert.All(AR.StaticPointCloud.Values, point => Assert.Equal(new Color32(230, 60, 40, 255), point.Color));
@@ -117,11 +122,7 @@ namespace Zenlator.Tests
         [Fact]
         public void PointsDrawnAfterAClearStayDrawnPastTheirFirstLifetime()
         {
-            Boot();
-            Device.Camera(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "assets", "asset-pin", "pin.png"));
-            StartSurfaces();
-            AR.SetPointCloudMode(ARManager.PointCloudMode.Static);
-            Until(() => AR.StaticPointCloud.Count > 0);
+            StartStaticPointCloud();
 
             AR.ResetWorldMarkerTracking();
             Until(() => AR.StaticPointCloud.Count > 0);

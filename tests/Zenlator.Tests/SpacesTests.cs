@@ -20,6 +20,14 @@ namespace Zenlator.Tests
         /// <summary>Campus, Home, Mode selection, the Scenes list with the hall's card, then its visor until the scene is loaded.</summary>
         private void OpenHall()
         {
+            TapHallCard();
+            WaitFor("SpacesVisor", "[_backButton]");
+            Until(() => Scene.Contains("target Main hall"));
+        }
+
+        /// <summary>Campus, Home, Mode selection, then the hall's card on the Scenes list.</summary>
+        private void TapHallCard()
+        {
             StartPlayer(Server.ProjectToken("proj-campus"));
             WaitFor("Home");
             Tap("_viewButton");
@@ -27,8 +35,6 @@ namespace Zenlator.Tests
             Tap("_spaceButton");
             WaitFor("Scenes", "[SceneCard] \"Main hall\"");
             Tap("SceneCard");
-            WaitFor("SpacesVisor", "[_backButton]");
-            Until(() => Scene.Contains("target Main hall"));
         }
 
         /// <summary>The device sees the hall's anchor at (1, 0, 2), turned 90 degrees.</summary>
@@ -94,13 +100,7 @@ namespace Zenlator.Tests
         [Fact]
         public void ASceneThatFailsToLoadBehindTheLoadingViewShowsTheErrorAndLeaves()
         {
-            StartPlayer(Server.ProjectToken("proj-campus"));
-            WaitFor("Home");
-            Tap("_viewButton");
-            WaitFor("ModeSelection");
-            Tap("_spaceButton");
-            WaitFor("Scenes", "[SceneCard] \"Main hall\"");
-            Tap("SceneCard");
+            TapHallCard();
             // The visor has the full target; the server goes before the scene is loaded.
             Until(() => Log.Any(l => l.StartsWith("Server response") && l.Contains("\"data\":{\"oid\":\"tgt-hall\"")));
             Server.Dispose();

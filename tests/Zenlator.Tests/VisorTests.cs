@@ -49,6 +49,13 @@ namespace Zenlator.Tests
             Until(() => Scene.Contains("audio 1.00 s"));
         }
 
+        /// <summary>Loads a target given as the server's JSON on a new spawn point, until it is placed.</summary>
+        protected void LoadTarget(string json, string name)
+        {
+            ZenlatorDynamicLoader.Instance.LoadTarget(JsonMapper.ToObject<Target>(json), ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
+            WaitFor("Visor", name + " placed");
+        }
+
         /// <summary>Runs frames until done; on a time-out tells the scene and the end of the log.</summary>
         protected void Until(System.Func<bool> done)
         {
@@ -196,11 +203,9 @@ namespace Zenlator.Tests
         {
             OpenSurfaceVisor();
             // The pin is a picture: asking for it as a model gets a 404, as does a picture the server does not have.
-            var broken = JsonMapper.ToObject<Target>("{\"oid\":\"tgt-broken\",\"name\":\"Broken\",\"type\":0,\"events\":[],\"elements\":["
+            LoadTarget("{\"oid\":\"tgt-broken\",\"name\":\"Broken\",\"type\":0,\"events\":[],\"elements\":["
                 + "{\"oid\":\"el-broken\",\"name\":\"Broken\",\"enabled\":true,\"type\":1,\"asset\":{\"oid\":\"asset-pin\",\"filename\":\"pin.png\",\"type\":1}},"
-                + "{\"oid\":\"el-gone\",\"name\":\"Gone\",\"enabled\":true,\"type\":0,\"asset\":{\"oid\":\"asset-gone\",\"filename\":\"gone.png\",\"type\":0}}]}");
-            ZenlatorDynamicLoader.Instance.LoadTarget(broken, ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
-            WaitFor("Visor", "Broken placed");
+                + "{\"oid\":\"el-gone\",\"name\":\"Gone\",\"enabled\":true,\"type\":0,\"asset\":{\"oid\":\"asset-gone\",\"filename\":\"gone.png\",\"type\":0}}]}", "Broken");
             Assert.False(File.Exists(Path.Combine(DataDir, "assets", "asset-pin", "scene.glb")));
 
             PlaceGallery();
@@ -217,11 +222,9 @@ namespace Zenlator.Tests
         public void ATargetWithoutEventsStillRunsItsElementsOnSceneLoad()
         {
             OpenSurfaceVisor();
-            var target = JsonMapper.ToObject<Target>("{\"oid\":\"tgt-note\",\"name\":\"Note\",\"type\":0,\"elements\":["
+            LoadTarget("{\"oid\":\"tgt-note\",\"name\":\"Note\",\"type\":0,\"elements\":["
                 + "{\"oid\":\"el-note\",\"name\":\"Note\",\"enabled\":true,\"type\":2,\"label\":{\"oid\":\"lb-note\",\"type\":1,\"text\":\"Note\"},"
-                + "\"events\":[{\"oid\":\"ev-note\",\"type\":5,\"action\":{\"type\":2,\"targetElement\":{\"oid\":\"el-note\",\"type\":2}}}]}]}");
-            ZenlatorDynamicLoader.Instance.LoadTarget(target, ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
-            WaitFor("Visor", "Note placed");
+                + "\"events\":[{\"oid\":\"ev-note\",\"type\":5,\"action\":{\"type\":2,\"targetElement\":{\"oid\":\"el-note\",\"type\":2}}}]}]}", "Note");
 
             Until(() => !Element("el-note").activeSelf);
         }
@@ -230,11 +233,9 @@ namespace Zenlator.Tests
         public void AVideoFlaggedAsNotChromaIsShownAndAFailingStreamIsTriedOnce()
         {
             OpenSurfaceVisor();
-            var target = JsonMapper.ToObject<Target>("{\"oid\":\"tgt-videos\",\"name\":\"Videos\",\"type\":0,\"events\":[],\"elements\":["
+            LoadTarget("{\"oid\":\"tgt-videos\",\"name\":\"Videos\",\"type\":0,\"events\":[],\"elements\":["
                 + "{\"oid\":\"el-flagged\",\"name\":\"Flagged\",\"enabled\":true,\"type\":4,\"asset\":{\"oid\":\"asset-clip\",\"filename\":\"clip.mp4\",\"type\":8,\"metadata\":{\"isChromaVideo\":false}}},"
-                + "{\"oid\":\"el-gone\",\"name\":\"Gone\",\"enabled\":true,\"type\":4,\"asset\":{\"oid\":\"asset-gone\",\"filename\":\"gone.mp4\",\"type\":8}}]}");
-            ZenlatorDynamicLoader.Instance.LoadTarget(target, ZenlatorSpawnPointManager.Instance.CreateSpawnPoint());
-            WaitFor("Visor", "Videos placed");
+                + "{\"oid\":\"el-gone\",\"name\":\"Gone\",\"enabled\":true,\"type\":4,\"asset\":{\"oid\":\"asset-gone\",\"filename\":\"gone.mp4\",\"type\":8}}]}", "Videos");
 
             var flagged = Element("el-flagged").GetComponentInChildren<VideoPlayer>();
             Until(() => flagged.isPrepared);
