@@ -30,13 +30,4 @@ namespace QuanoNix.Model
     Unset = Test,
     Paid = 1
   }
-
-  /// <summary>
-  /// Explicit numbers keep stored values stable.
-  /// </summary>
-  public enum UserType
-  {
-    Creative = 0,
-    Developer = 1
-  }
 }
