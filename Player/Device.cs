@@ -241,7 +241,7 @@ namespace Player
         {
             switch (type)
             {
-                case ElementType.Image2D:
+                case ElementType.Object2D:
                     var picture = element.GetComponent<Renderer>()?.sharedMaterial?.mainTexture;
                     return picture == null ? "picture none" : $"picture {picture.width}x{picture.height}";
                 case ElementType.Object3D:

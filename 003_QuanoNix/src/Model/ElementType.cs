@@ -9,7 +9,6 @@ namespace QuanoNix.Model
     /// Explicit numbers keep serialized values stable.
     /// </summary>
     Object2D = 0,
-    Image2D = Object2D,
     Object3D = 1,
     Label = 2,
     Audio = 3,

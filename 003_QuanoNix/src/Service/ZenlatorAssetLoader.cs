@@ -364,7 +364,7 @@ namespace QuanoNix.Service
                         element.Asset.GetAppFileName(encrypted));
 
                     // Choose how to load depending on element type
-                    if (element.Type == ElementType.Image2D)
+                    if (element.Type == ElementType.Object2D)
                     {
                         // A picture whose download failed has no file and keeps the blank texture.
                         var bytes = File.Exists(path) ? File.ReadAllBytes(path) : null;
@@ -442,7 +442,7 @@ namespace QuanoNix.Service
 	            }
 	            else
 	            {
-	                if (element.Type == ElementType.Image2D)
+	                if (element.Type == ElementType.Object2D)
 	                {
 	                    elementObject = GameObject.Instantiate(ZenlatorAssetLoader.Instance._default2DElement);
 	                    elementObject.SetActive(false);
