@@ -413,11 +413,11 @@ namespace QuanoNix.Service
             var candidateRoots = new string[] { authoredFolder, publicFolder };
             foreach (string root in candidateRoots)
             {
-                var rootFI = new DirectoryInfo(root);
-                if (!rootFI.Exists)
+                var rootDI = new DirectoryInfo(root);
+                if (!rootDI.Exists)
                     continue;
 
-                var projectFolders = rootFI.GetDirectories();
+                var projectFolders = rootDI.GetDirectories();
                 foreach (DirectoryInfo di in projectFolders)
                 {
                     var projectFile = Path.Combine(di.FullName, ProjectFileName);
@@ -478,17 +478,17 @@ namespace QuanoNix.Service
             var publicAssetsPath = Path.Combine(Application.persistentDataPath, OfflineFolderName, PublicProjectsFolderName, AssetsFileName);
             var offlineAssetsPath = Path.Combine(Application.persistentDataPath, OfflineFolderName, SingletonBehaviour<ZenlatorLicenseManager>.Instance.ID, AssetsFileName);
             
-            Asset[] publistAssets = null;
+            Asset[] publicAssets = null;
             Asset[] offlineAssets = null;
             
             // Check if there is an assets file already created
             if (File.Exists(publicAssetsPath))
             {
-                publistAssets = JsonMapper.ToObject<Asset[]>(File.ReadAllText(publicAssetsPath));
+                publicAssets = JsonMapper.ToObject<Asset[]>(File.ReadAllText(publicAssetsPath));
             }
             else
             {
-                publistAssets = new Asset[0];
+                publicAssets = new Asset[0];
             }
                 
             if (File.Exists(offlineAssetsPath))
@@ -499,7 +499,7 @@ namespace QuanoNix.Service
             {
                 offlineAssets = new Asset[0];
             }
-            return offlineAssets.Union(publistAssets, new LambdaEqualityComparer<Asset>((asset1, asset2) => asset1.Oid == asset2.Oid)).ToArray();
+            return offlineAssets.Union(publicAssets, new LambdaEqualityComparer<Asset>((asset1, asset2) => asset1.Oid == asset2.Oid)).ToArray();
         }
 
         private bool GetHasOfflineData(string projectOid)

@@ -167,13 +167,13 @@ namespace QuanoNix.Service
             // Try to find a route to the closest destination
             foreach (var destination in _destinations)
             {
-                var aux = GetRoute(userPosition, destination, _ways);
-                var length = GetRouteLength(aux);
+                var candidateRoute = GetRoute(userPosition, destination, _ways);
+                var length = GetRouteLength(candidateRoute);
 
                 if (!float.IsInfinity(length) && length < minLength)
                 {
                     minLength = length;
-                    route = aux;
+                    route = candidateRoute;
                 }
             }
 
@@ -260,13 +260,13 @@ namespace QuanoNix.Service
                 {
                     // Get closest node
                     var closestNodeIndex = -1;
-                    var closestNodeSqrMagitude = float.MaxValue;
+                    var closestNodeSqrMagnitude = float.MaxValue;
                     for (var i = 0; i < nodes.Count; i++)
                     {
                         var sqrMagnitude = Vector3.SqrMagnitude(nodes[i].Position - origin);
-                        if(sqrMagnitude < closestNodeSqrMagitude)
+                        if(sqrMagnitude < closestNodeSqrMagnitude)
                         {
-                            closestNodeSqrMagitude = sqrMagnitude;
+                            closestNodeSqrMagnitude = sqrMagnitude;
                             closestNodeIndex = i;
                         }
                     }
@@ -323,40 +323,40 @@ namespace QuanoNix.Service
             out List<TargetRouteWay> connectedWays
         )
         {
-            var stackNodes = new List<TargetRouteNode>();
-            var stackWays = new HashSet<TargetRouteWay>();
+            var nodesToVisit = new List<TargetRouteNode>();
+            var waysFound = new HashSet<TargetRouteWay>();
             connectedNodes = new List<TargetRouteNode>();
 
-            stackNodes.Add(node);
+            nodesToVisit.Add(node);
 
-            while (stackNodes.Count > 0)
+            while (nodesToVisit.Count > 0)
             {
                 foreach (var way in ways)
                 {
                     // Ways are treated as undirected: either end can lead to the other.
-                    if (way.Node1.Equals(stackNodes[0]))
+                    if (way.Node1.Equals(nodesToVisit[0]))
                     {
                         if (!connectedNodes.Contains(way.Node2))
                         {
-                            stackNodes.Add(way.Node2);
-                            stackWays.Add(way);
+                            nodesToVisit.Add(way.Node2);
+                            waysFound.Add(way);
                         }
                     }
-                    else if (way.Node2.Equals(stackNodes[0]))
+                    else if (way.Node2.Equals(nodesToVisit[0]))
                     {
                         if (!connectedNodes.Contains(way.Node1))
                         {
-                            stackNodes.Add(way.Node1);
-                            stackWays.Add(way);
+                            nodesToVisit.Add(way.Node1);
+                            waysFound.Add(way);
                         }
                     }
                 }
 
-                connectedNodes.Add(stackNodes[0]);
-                stackNodes.RemoveAt(0);
+                connectedNodes.Add(nodesToVisit[0]);
+                nodesToVisit.RemoveAt(0);
             }
 
-            connectedWays = Enumerable.ToList(stackWays);
+            connectedWays = waysFound.ToList();
         }
 
         /// <summary>

@@ -390,11 +390,11 @@ namespace QuanoNix.Service
                         {
                             // No targets, and a target or element whose Datasheets or Elements is
                             // null, add nothing.
-                            var tdss = targets?.SelectMany((t) => t.Datasheets ?? new Datasheet[0])?.ToArray();
-                            if (tdss != null) datasheets.AddRange(tdss);
+                            var targetDatasheets = targets?.SelectMany((t) => t.Datasheets ?? new Datasheet[0])?.ToArray();
+                            if (targetDatasheets != null) datasheets.AddRange(targetDatasheets);
 
-                            var eds = targets?.SelectMany((t) => t.Elements ?? new Element[0]).SelectMany((e) => e.Datasheets ?? new Datasheet[0])?.ToArray();
-                            if (eds != null) datasheets.AddRange(eds);
+                            var elementDatasheets = targets?.SelectMany((t) => t.Elements ?? new Element[0]).SelectMany((e) => e.Datasheets ?? new Datasheet[0])?.ToArray();
+                            if (elementDatasheets != null) datasheets.AddRange(elementDatasheets);
 
                             targetReached = true;
                         });
@@ -689,13 +689,13 @@ namespace QuanoNix.Service
                         var targetReached = false;
                         ZenlatorOfflineManager.Instance.GetProjectTargets(projects[i].Oid, (targets) =>
                         {
-                            var tdss = targets?.SelectMany((t) => t.Datasheets ?? new Datasheet[0])?.ToArray();
+                            var targetDatasheets = targets?.SelectMany((t) => t.Datasheets ?? new Datasheet[0])?.ToArray();
                             // Each datasheet must have a non-null Template, otherwise the Global
                             // filter throws inside the callback and targetReached is never set.
-                            if (tdss != null) datasheets.AddRange(tdss.Where((ds) => ds.Template.Global));
+                            if (targetDatasheets != null) datasheets.AddRange(targetDatasheets.Where((ds) => ds.Template.Global));
 
-                            var eds = targets?.SelectMany((t) => t.Elements ?? new Element[0]).SelectMany((e) => e.Datasheets ?? new Datasheet[0])?.ToArray();
-                            if (eds != null) datasheets.AddRange(eds.Where((ds) => ds.Template.Global));
+                            var elementDatasheets = targets?.SelectMany((t) => t.Elements ?? new Element[0]).SelectMany((e) => e.Datasheets ?? new Datasheet[0])?.ToArray();
+                            if (elementDatasheets != null) datasheets.AddRange(elementDatasheets.Where((ds) => ds.Template.Global));
 
                             targetReached = true;
                         });
