@@ -13,7 +13,7 @@ namespace QuanoNix.Model
         /// Default name of a video asset.
         /// </summary>
         [JsonIgnore]
-        private const string DefaultVideopFilename = "video.mp4";
+        private const string DefaultVideoFilename = "video.mp4";
 
         /// <summary>
         /// Default name of a 3d unencrypted 3d model asset.
@@ -101,7 +101,7 @@ namespace QuanoNix.Model
             else if(Type == AssetType.Video)
             {
                 // Videos always use the fixed video name.
-                return DefaultVideopFilename;
+                return DefaultVideoFilename;
             }
             // All other types use Filename as read from the JSON, which may be null.
             return Filename;

@@ -28,9 +28,9 @@ namespace QuanoNix.Model {
     public string Name {
       get {
         if (_name == null && _content != null && _content.IsObject) {
-          JsonData tempJson = _content["name"];
-          if (tempJson != null && tempJson.IsString) {
-            _name = tempJson.GetString();
+          JsonData nameJson = _content["name"];
+          if (nameJson != null && nameJson.IsString) {
+            _name = nameJson.GetString();
           }
         }
 

@@ -118,15 +118,15 @@ namespace QuanoNix.Service
         /// <param name="element"> Target to evaluate behaviour in</param>
         public void Do(QuanoNix.Model.Action action, GameObject target, GameObject element)
         {            
-            _actionHandlers[action.Type].ForEach((obj) =>
+            _actionHandlers[action.Type].ForEach((callback) =>
             {
                 if(action.Delay > 0)
                 {
-                    Scheduler.Instance.PostActionDelay(() => { ExecuteActionCallback(obj, action, target, element); }, action.Delay);
+                    Scheduler.Instance.PostActionDelay(() => { ExecuteActionCallback(callback, action, target, element); }, action.Delay);
                 }
                 else
                 {
-                    ExecuteActionCallback(obj, action, target, element);
+                    ExecuteActionCallback(callback, action, target, element);
                 }
             });
         }

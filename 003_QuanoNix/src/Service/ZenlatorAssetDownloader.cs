@@ -305,9 +305,9 @@ namespace QuanoNix.Service
             /// </summary>
             private IEnumerator DownloadImageAsTextureCoroutine(string assetOid, Action<Texture> onDownloaded)
             {
-                var tcs = DownloadImageAsTextureTask(assetOid);
-                while (!tcs.IsCompleted) yield return null;  // wait for task
-                onDownloaded?.Invoke(tcs.Result);
+                var task = DownloadImageAsTextureTask(assetOid);
+                while (!task.IsCompleted) yield return null;  // wait for task
+                onDownloaded?.Invoke(task.Result);
             }
 
             [Obsolete]

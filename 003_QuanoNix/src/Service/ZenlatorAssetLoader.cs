@@ -75,14 +75,14 @@ namespace QuanoNix.Service
 	        {
 	            public class HierarchyElement
 	            {
-	                public HierarchyElement(Element element, GameObject obj)
+	                public HierarchyElement(Element element, GameObject elementObject)
 	                {
 	                    Element = element;
-	                    Obj = obj;
+	                    ElementObject = elementObject;
 	                }
 
 	                public Element Element { get; private set; }
-	                public GameObject Obj { get; private set; }
+	                public GameObject ElementObject { get; private set; }
 	            }
 
 	            readonly Dictionary<string, List<HierarchyElement>> _hierarchyData;
@@ -252,8 +252,8 @@ namespace QuanoNix.Service
 	            if (parentObject == null) return;
 	            foreach (HierarchyData.HierarchyElement hierarchyElement in hierarchy.GetChildren(parentObject.name))
 	            {
-	                float accumOpacity = PlaceGameObjectElement(hierarchyElement.Element, hierarchyElement.Obj, parentObject, parentAccumOpacity);
-	                BuildHierarchy(hierarchy, hierarchyElement.Obj, accumOpacity);
+	                float accumOpacity = PlaceGameObjectElement(hierarchyElement.Element, hierarchyElement.ElementObject, parentObject, parentAccumOpacity);
+	                BuildHierarchy(hierarchy, hierarchyElement.ElementObject, accumOpacity);
 	            }
 	        }
 
@@ -276,7 +276,7 @@ namespace QuanoNix.Service
 	                return accumOpacity;
 	            }
 	            // A null element object returns 0, so its registered children are never placed,
-	            // since a null Obj has no name to look up.
+	            // since a null ElementObject has no name to look up.
 	            return 0;
 	        }
 

@@ -79,8 +79,8 @@ namespace QuanoNix.Service
                                     DistanceGauge gauge = elementObject.AddComponent<DistanceGauge>();
                                     // Capturing evt gives each gauge its own event, so one element
                                     // can hold separate gauges, each firing only its own action.
-                                    gauge.OnDistanceEvent += (DistanceGauge.Event evt2) =>
-                                        CheckDistanceEvents(targetObject, elementObject, evt, evt2);
+                                    gauge.OnDistanceEvent += (DistanceGauge.Event detectedEvent) =>
+                                        CheckDistanceEvents(targetObject, elementObject, evt, detectedEvent);
                                     // The distance parameter is divided by 100, so 150 gives a
                                     // trigger of 1.5 units.
                                     gauge.DistanceTrigger = distance / 100f;

@@ -127,12 +127,12 @@ namespace QuanoNix.Service
 	            // colour; otherwise the video plays as normal.
 	            if (isChromaVideo && hasChromaKey && ColorUtility.TryParseHtmlString(key, out var chromaKey))
 	            {
-		            var asSlope = _asset.GetMetaData<float>("slope", out var lastSlope);
-		            var asThreshold = _asset.GetMetaData<float>("threshold", out var lastThreshold);
+		            var hasSlope = _asset.GetMetaData<float>("slope", out var assetSlope);
+		            var hasThreshold = _asset.GetMetaData<float>("threshold", out var assetThreshold);
 		            
 		            // Missing metadata falls back to the defaults, slope 0.63 and threshold 0.65.
-		            var slope = asSlope ? lastSlope : DefaultSlope;
-		            var threshold = asThreshold ? lastThreshold : DefaultThreshold;
+		            var slope = hasSlope ? assetSlope : DefaultSlope;
+		            var threshold = hasThreshold ? assetThreshold : DefaultThreshold;
 		            
 		            keyingColor = chromaKey;
 		            this.slope = slope;

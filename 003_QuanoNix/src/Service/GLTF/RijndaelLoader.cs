@@ -74,9 +74,9 @@ namespace QuanoNix.Service.GLTF
                 rijn.BlockSize = 256;
                 rijn.KeySize = 256;
                 // Placeholder values: supply the real 32-byte key and IV.
-                byte[] _key = new byte[32];
-                byte[] _iv = new byte[32];
-                var decryptor = rijn.CreateDecryptor(_key, _iv);
+                byte[] key = new byte[32];
+                byte[] iv = new byte[32];
+                var decryptor = rijn.CreateDecryptor(key, iv);
                 var mem = new MemoryStream();
                 using (src)
                 using (var crypto = new CryptoStream(src, decryptor, CryptoStreamMode.Read))

@@ -47,12 +47,12 @@ namespace QuanoNix.Service.GLTF
 				sceneImporter.KeepCPUCopyOfTexture = false;
 				// The callback disposes the importer and clears loader, so the finally block below
 				// skips a second Dispose.
-				yield return sceneImporter.LoadScene(-1, options.InitiallyVisible, (obj, exception) =>
+				yield return sceneImporter.LoadScene(-1, options.InitiallyVisible, (loadedScene, exception) =>
 				{
 					sceneImporter.Dispose();
 					sceneImporter = null;
 					loader = null;					
-					onLoadComplete.Invoke(obj);
+					onLoadComplete.Invoke(loadedScene);
 				});
 			}
 			finally

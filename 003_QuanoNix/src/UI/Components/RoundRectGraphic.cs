@@ -289,7 +289,7 @@ namespace QuanoNix.UI.Components
             triangles[28] = 11;
             triangles[29] = 10;
 
-            float pi2 = Mathf.PI / 2f;
+            float halfPi = Mathf.PI / 2f;
 
             // corner 1 tesselation
             int triangleCenterVertex = 2;
@@ -301,7 +301,7 @@ namespace QuanoNix.UI.Components
             // 10, 270 to 360 around 9 from 11 to 8, and 0 to 90 around 3 from 7 to 1.
             for (i = 0; i < cornerPoints; i++)
             {
-                float angle = pi2 + (pi2 / 21f) * (i + 1);
+                float angle = halfPi + (halfPi / 21f) * (i + 1);
                 vertexIndex = 12 + i;
                 vertices[vertexIndex] = new Vector3((float)(corner1.x + radius + Mathf.Cos(angle) * radius), (float)(corner2.y - radius + Mathf.Sin(angle) * radius), 0f);
                 // Each triangle joins the previous rim point, the corner center and the new point;
@@ -322,7 +322,7 @@ namespace QuanoNix.UI.Components
             triangleVertex1 = 5;
             for (i = 0; i < cornerPoints; i++)
             {
-                float angle = Mathf.PI + (pi2 / 21f) * (i + 1);
+                float angle = Mathf.PI + (halfPi / 21f) * (i + 1);
                 vertexIndex = 32 + i;
                 vertices[vertexIndex] = new Vector3((float)(corner1.x + radius + Mathf.Cos(angle) * radius), (float)(corner1.y + radius + Mathf.Sin(angle) * radius), 0f);
                 // Each corner's block starts 63 indices (21 triangles) after the previous one: 30,
@@ -341,7 +341,7 @@ namespace QuanoNix.UI.Components
             triangleVertex1 = 11;
             for (i = 0; i < cornerPoints; i++)
             {
-                float angle = 3 * pi2 + (pi2 / 21f) * (i + 1);
+                float angle = 3 * halfPi + (halfPi / 21f) * (i + 1);
                 vertexIndex = 52 + i;
                 vertices[vertexIndex] = new Vector3((float)(corner2.x - radius + Mathf.Cos(angle) * radius), (float)(corner1.y + radius + Mathf.Sin(angle) * radius), 0f);
                 triangles[30 + 126 + (i * 3)] = triangleVertex1;
@@ -358,7 +358,7 @@ namespace QuanoNix.UI.Components
             triangleVertex1 = 7;
             for (i = 0; i < cornerPoints; i++)
             {
-                float angle = (pi2 / 21f) * (i + 1);
+                float angle = (halfPi / 21f) * (i + 1);
                 vertexIndex = 72 + i;
                 vertices[vertexIndex] = new Vector3((float)(corner2.x - radius + Mathf.Cos(angle) * radius), (float)(corner2.y - radius + Mathf.Sin(angle) * radius), 0f);
                 triangles[30 + 189 + (i * 3)] = triangleVertex1;
