@@ -64,8 +64,7 @@ namespace QuanoNix.Model {
     [JsonIgnore]
     public Vector3 Rotation {
       get {
-        Vector3 rotation = MathUtils.ConvertThreejsEulerToUnity(new Vector3(_rx, _ry, _rz));
-        return rotation;
+        return MathUtils.ConvertThreejsEulerToUnity(new Vector3(_rx, _ry, _rz));
       }
     }
   }

@@ -206,7 +206,7 @@ namespace QuanoNix.Service
             if(metaData != null)
             {
                 // Iterate through target elements
-                foreach (QuanoNix.Model.Element elem in metaData.Data.Elements)
+                foreach (Element elem in metaData.Data.Elements)
                 {                    
                     GameObject targetElement = target.transform.FindDeep(elem.Oid)?.gameObject;                    
                     if(targetElement != null)
@@ -226,7 +226,7 @@ namespace QuanoNix.Service
             if (metaData != null)
             {
                 // Iterate through target elements
-                foreach (QuanoNix.Model.Element elem in metaData.Data.Elements)
+                foreach (Element elem in metaData.Data.Elements)
                 {
                     GameObject targetElement = target.transform.FindDeep(elem.Oid)?.gameObject;
                     if (targetElement != null)
@@ -407,7 +407,7 @@ namespace QuanoNix.Service
                         WrapMode mode = (loop && action.Delay < Mathf.Epsilon) ? WrapMode.Loop : WrapMode.Once;
                         if(!anim.IsPlaying(animation) || anim[animation].wrapMode != mode)
                         {
-                            anim[animation].wrapMode = anim[animation].wrapMode = mode;                        
+                            anim[animation].wrapMode = mode;                        
                             anim.Play(animation, PlayMode.StopAll);
                         }                   
                     }

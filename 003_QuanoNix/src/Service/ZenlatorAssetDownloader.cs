@@ -134,7 +134,7 @@ namespace QuanoNix.Service
                                 file.Directory.Create();
                             }
 
-                            yield return UnityGLTF.TaskExtensions.AsCoroutine(WriteAllBytesAsync(file.FullName, imageRequest.downloadHandler.data));
+                            yield return WriteAllBytesAsync(file.FullName, imageRequest.downloadHandler.data).AsCoroutine();
                         }
                         imageRequest.Dispose();
                     }
@@ -227,7 +227,7 @@ namespace QuanoNix.Service
                                 file.Directory.Create();
                             }
 
-                            yield return UnityGLTF.TaskExtensions.AsCoroutine(WriteAllBytesAsync(file.FullName, compressedRequest.downloadHandler.data));
+                            yield return WriteAllBytesAsync(file.FullName, compressedRequest.downloadHandler.data).AsCoroutine();
                         }
                         compressedRequest.Dispose();
                     }

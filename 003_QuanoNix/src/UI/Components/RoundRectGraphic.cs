@@ -143,7 +143,7 @@ namespace QuanoNix.UI.Components
             {
                 // i / 21 runs from 1/21 to 20/21, so the points lie strictly inside the quarter
                 // arc from -90 to -180 degrees around vertex 8; the arc ends are vertices 9 and 0.
-                float angle = -(Mathf.PI / 2f) * (1f + (float)i / 21f);
+                float angle = -(Mathf.PI / 2f) * (1f + i / 21f);
                 vertex.position = new Vector2(corner1.x + _radius + Mathf.Cos(angle) * _radius, corner1.y + _radius + Mathf.Sin(angle) * _radius);
                 vertex.color = color;
                 vh.AddVert(vertex);
@@ -154,7 +154,7 @@ namespace QuanoNix.UI.Components
             {
                 // Quarter arc from 0 to -90 degrees around vertex 11, between vertex 3 and vertex
                 // 10.
-                float angle = -(Mathf.PI / 2f) * ((float)j / 21f);
+                float angle = -(Mathf.PI / 2f) * (j / 21f);
                 vertex.position = new Vector2(corner2.x - _radius + Mathf.Cos(angle) * _radius, corner1.y + _radius + Mathf.Sin(angle) * _radius);
                 vertex.color = color;
                 vh.AddVert(vertex);
@@ -165,7 +165,7 @@ namespace QuanoNix.UI.Components
             {
                 // Quarter arc from 90 to 180 degrees around vertex 4, between vertex 5 and vertex
                 // 1.
-                float angle = (Mathf.PI / 2f) * (1f + (float)i / 21f);
+                float angle = (Mathf.PI / 2f) * (1f + i / 21f);
                 vertex.position = new Vector2(corner1.x + _radius + Mathf.Cos(angle) * _radius, corner2.y - _radius + Mathf.Sin(angle) * _radius);
                 vertex.color = color;
                 vh.AddVert(vertex);
@@ -175,7 +175,7 @@ namespace QuanoNix.UI.Components
             for (int j = 1; j <= CornerPoints; j++)
             {
                 // Quarter arc from 0 to 90 degrees around vertex 7, between vertex 2 and vertex 6.
-                float angle = (Mathf.PI / 2f) * ((float)j / 21f);
+                float angle = (Mathf.PI / 2f) * (j / 21f);
                 vertex.position = new Vector2(corner2.x - _radius + Mathf.Cos(angle) * _radius, corner2.y - _radius + Mathf.Sin(angle) * _radius);
                 vertex.color = color;
                 vh.AddVert(vertex);
@@ -238,7 +238,6 @@ namespace QuanoNix.UI.Components
             // rectangles plus 21 per corner. The shadow numbers its vertices differently from the
             // UI mesh.
             int vertexCount = 92;
-            int cornerPoints = 20;
             Mesh m = new Mesh();
             Vector3[] vertices = new Vector3[vertexCount];
             // Vertices 2, 3, 6 and 9 are the arc centers; the rest are the straight-edge endpoints
@@ -294,16 +293,15 @@ namespace QuanoNix.UI.Components
             // corner 1 tesselation
             int triangleCenterVertex = 2;
             int triangleVertex1 = 0;
-            int triangleVertex2 = 0;
             int vertexIndex = 0;
             int i;
             // Arcs: 90 to 180 degrees around vertex 2 from 0 to 4, 180 to 270 around 6 from 5 to
             // 10, 270 to 360 around 9 from 11 to 8, and 0 to 90 around 3 from 7 to 1.
-            for (i = 0; i < cornerPoints; i++)
+            for (i = 0; i < CornerPoints; i++)
             {
                 float angle = halfPi + (halfPi / 21f) * (i + 1);
                 vertexIndex = 12 + i;
-                vertices[vertexIndex] = new Vector3((float)(corner1.x + radius + Mathf.Cos(angle) * radius), (float)(corner2.y - radius + Mathf.Sin(angle) * radius), 0f);
+                vertices[vertexIndex] = new Vector3(corner1.x + radius + Mathf.Cos(angle) * radius, corner2.y - radius + Mathf.Sin(angle) * radius, 0f);
                 // Each triangle joins the previous rim point, the corner center and the new point;
                 // the first previous point is the fixed arc start.
                 triangles[30 + (i * 3)] = triangleVertex1;
@@ -311,7 +309,7 @@ namespace QuanoNix.UI.Components
                 triangles[32 + (i * 3)] = vertexIndex;
                 triangleVertex1 = vertexIndex;
             }
-            // After the loop i equals cornerPoints, so this writes the 21st triangle, closing the
+            // After the loop i equals CornerPoints, so this writes the 21st triangle, closing the
             // fan onto the arc's other end.
             triangles[30 + (i * 3)] = triangleVertex1;
             triangles[31 + (i * 3)] = triangleCenterVertex;
@@ -320,11 +318,11 @@ namespace QuanoNix.UI.Components
             // corner 2 tesselation
             triangleCenterVertex = 6;
             triangleVertex1 = 5;
-            for (i = 0; i < cornerPoints; i++)
+            for (i = 0; i < CornerPoints; i++)
             {
                 float angle = Mathf.PI + (halfPi / 21f) * (i + 1);
                 vertexIndex = 32 + i;
-                vertices[vertexIndex] = new Vector3((float)(corner1.x + radius + Mathf.Cos(angle) * radius), (float)(corner1.y + radius + Mathf.Sin(angle) * radius), 0f);
+                vertices[vertexIndex] = new Vector3(corner1.x + radius + Mathf.Cos(angle) * radius, corner1.y + radius + Mathf.Sin(angle) * radius, 0f);
                 // Each corner's block starts 63 indices (21 triangles) after the previous one: 30,
                 // 93, 156 and 219. The last ends at 282, the array length.
                 triangles[30 + 63 + (i * 3)] = triangleVertex1;
@@ -339,11 +337,11 @@ namespace QuanoNix.UI.Components
             // corner 3 tesselation
             triangleCenterVertex = 9;
             triangleVertex1 = 11;
-            for (i = 0; i < cornerPoints; i++)
+            for (i = 0; i < CornerPoints; i++)
             {
                 float angle = 3 * halfPi + (halfPi / 21f) * (i + 1);
                 vertexIndex = 52 + i;
-                vertices[vertexIndex] = new Vector3((float)(corner2.x - radius + Mathf.Cos(angle) * radius), (float)(corner1.y + radius + Mathf.Sin(angle) * radius), 0f);
+                vertices[vertexIndex] = new Vector3(corner2.x - radius + Mathf.Cos(angle) * radius, corner1.y + radius + Mathf.Sin(angle) * radius, 0f);
                 triangles[30 + 126 + (i * 3)] = triangleVertex1;
                 triangles[31 + 126 + (i * 3)] = triangleCenterVertex;
                 triangles[32 + 126 + (i * 3)] = vertexIndex;
@@ -356,11 +354,11 @@ namespace QuanoNix.UI.Components
             // corner 4 tesselation
             triangleCenterVertex = 3;
             triangleVertex1 = 7;
-            for (i = 0; i < cornerPoints; i++)
+            for (i = 0; i < CornerPoints; i++)
             {
                 float angle = (halfPi / 21f) * (i + 1);
                 vertexIndex = 72 + i;
-                vertices[vertexIndex] = new Vector3((float)(corner2.x - radius + Mathf.Cos(angle) * radius), (float)(corner2.y - radius + Mathf.Sin(angle) * radius), 0f);
+                vertices[vertexIndex] = new Vector3(corner2.x - radius + Mathf.Cos(angle) * radius, corner2.y - radius + Mathf.Sin(angle) * radius, 0f);
                 triangles[30 + 189 + (i * 3)] = triangleVertex1;
                 triangles[31 + 189 + (i * 3)] = triangleCenterVertex;
                 triangles[32 + 189 + (i * 3)] = vertexIndex;
