@@ -52,7 +52,7 @@ namespace QuanoNix.Aux
 
             // Get otf file from server
             var restService = ZenlatorRestService.Instance;
-            var authManager = SingletonBehaviour<ZenlatorAuthManager>.Instance;
+            var authManager = ZenlatorAuthManager.Instance;
             // The token travels in the query string, so the log line below leaves it out of the
             // printed URL.
             var url = $"{restService.ApiUrl}/projects/{project.Oid}/targets/otf?token=" + authManager.Token;
@@ -103,7 +103,7 @@ namespace QuanoNix.Aux
         
         private void SendWebRequest(UnityWebRequest www, string filePath, Action<bool> onDone)
         {
-            SingletonBehaviour<Scheduler>.Instance.PostCoroutine(SendWebRequestHelper(www, filePath, onDone));
+            Scheduler.Instance.PostCoroutine(SendWebRequestHelper(www, filePath, onDone));
         }
 
         /// <summary>

@@ -65,17 +65,17 @@ namespace QuanoNix.Service
             {
                 get
                 {
-                    if (SingletonBehaviour<ZenlatorAuthManager>.Instance == null)
+                    if (ZenlatorAuthManager.Instance == null)
                     {
                         Debug.Log("No auth token has been provided!");
                         return null;
                     }
 
-                    return SingletonBehaviour<ZenlatorAuthManager>.Instance.Token;
+                    return ZenlatorAuthManager.Instance.Token;
                 }
             }
 
-            private string AssetDir => SingletonBehaviour<ZenlatorAssetLoader>.Instance.AssetDir;
+            private string AssetDir => ZenlatorAssetLoader.Instance.AssetDir;
 
             /// <summary>
             /// The first request for an oid starts the download coroutine. Later ones only add
@@ -106,7 +106,7 @@ namespace QuanoNix.Service
             private IEnumerator DownloadAssetCoroutine(Asset asset, string containerType, string containerOid)
             {
                 // Check if it exists in local storage
-                var hasSecurity = SingletonBehaviour<ZenlatorAssetLoader>.Instance.Security == ZenlatorAssetLoader.CryptoMode.Encrypted;
+                var hasSecurity = ZenlatorAssetLoader.Instance.Security == ZenlatorAssetLoader.CryptoMode.Encrypted;
                 // The cache name depends on the encryption mode, so the same asset can be cached
                 // under different names in each mode.
                 var filePath = Path.Combine(AssetDir, asset.Oid, asset.GetAppFileName(hasSecurity));
@@ -270,7 +270,7 @@ namespace QuanoNix.Service
                         DownloadAsset(asset, null, null, () =>
                         {
                             // Load asset as a Texture2D
-                            var assetPath = Path.Combine(AssetDir, asset.Oid, asset.GetAppFileName(SingletonBehaviour<ZenlatorAssetLoader>.Instance.Security == ZenlatorAssetLoader.CryptoMode.Encrypted));
+                            var assetPath = Path.Combine(AssetDir, asset.Oid, asset.GetAppFileName(ZenlatorAssetLoader.Instance.Security == ZenlatorAssetLoader.CryptoMode.Encrypted));
                             var bytes = File.Exists(assetPath) ? File.ReadAllBytes(assetPath) : null;
 
                             Texture2D texture = null;
@@ -317,11 +317,11 @@ namespace QuanoNix.Service
 
                 string filepath = Path.Combine(AssetDir, assetOid, filename);
 
-                if (File.Exists(filepath) && SingletonBase<ZenlatorAssetDownloader>.Instance.Mode != DownloadMode.Always)
+                if (File.Exists(filepath) && ZenlatorAssetDownloader.Instance.Mode != DownloadMode.Always)
                 {
                     texBytes = File.ReadAllBytes(filepath);
                 }
-                else if (SingletonBase<ZenlatorAssetDownloader>.Instance.Mode != DownloadMode.Never)
+                else if (ZenlatorAssetDownloader.Instance.Mode != DownloadMode.Never)
                 {
                     var tokenToUse = token ?? Token;
                     string texurl = ZenlatorRestService.Instance.ApiUrl + "/assets/" + assetOid + "/" + Uri.EscapeUriString(filename) + "?token=" + tokenToUse;
@@ -367,8 +367,8 @@ namespace QuanoNix.Service
             /// </summary>
             private bool CheckMustDownload(string filePath)
             {
-                if (SingletonBase<ZenlatorAssetDownloader>.Instance.Mode == DownloadMode.Always ||
-                    (SingletonBase<ZenlatorAssetDownloader>.Instance.Mode == DownloadMode.IfNotPresent && !File.Exists(filePath)))
+                if (ZenlatorAssetDownloader.Instance.Mode == DownloadMode.Always ||
+                    (ZenlatorAssetDownloader.Instance.Mode == DownloadMode.IfNotPresent && !File.Exists(filePath)))
                 {
                     return true;
                 }

@@ -66,10 +66,10 @@ namespace QuanoNix.Service
             // Until the clip is loaded, Play only records a forced request and Pause, Stop and
             // Toggle do nothing.
             _ready = false;
-            SingletonBase<ZenlatorAssetDownloader>.Instance.DownloadAsset(asset, _containerType, _containerOid, () =>
+            ZenlatorAssetDownloader.Instance.DownloadAsset(asset, _containerType, _containerOid, () =>
             {
                 var filePath = Path.Combine(
-                    SingletonBehaviour<ZenlatorAssetLoader>.Instance.AssetDir,
+                    ZenlatorAssetLoader.Instance.AssetDir,
                     asset.Oid,
                     asset.Filename);
 
@@ -253,7 +253,7 @@ namespace QuanoNix.Service
             var target = gameObject.FindOwnerTargetObject();
             var element = gameObject.FindOwnerElementObject();
                     
-            SingletonBase<ZenlatorEventManager>.Instance.TriggerEvent(target, element, QuanoNix.Model.EventType.MediaFinish);
+            ZenlatorEventManager.Instance.TriggerEvent(target, element, QuanoNix.Model.EventType.MediaFinish);
 
             // With looping the AudioSource restarts on its own, so the watcher rearms itself to
             // raise the event again on each pass.

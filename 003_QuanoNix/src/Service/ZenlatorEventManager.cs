@@ -24,8 +24,8 @@ namespace QuanoNix.Service
             // The guard keeps the touch handler from being subscribed twice.
             if (!IsRunning)
             {
-                if (SingletonBehaviour<ZenlatorTouchManager>.Instance)
-                    SingletonBehaviour<ZenlatorTouchManager>.Instance.OnShortPress += CheckTargetClicks;
+                if (ZenlatorTouchManager.Instance)
+                    ZenlatorTouchManager.Instance.OnShortPress += CheckTargetClicks;
 
                 IsRunning = true;
             }
@@ -35,8 +35,8 @@ namespace QuanoNix.Service
         {
             if (IsRunning)
             {
-                if (SingletonBehaviour<ZenlatorTouchManager>.Instance)
-                    SingletonBehaviour<ZenlatorTouchManager>.Instance.OnShortPress -= CheckTargetClicks;
+                if (ZenlatorTouchManager.Instance)
+                    ZenlatorTouchManager.Instance.OnShortPress -= CheckTargetClicks;
 
                 IsRunning = false;
             }
@@ -165,7 +165,7 @@ namespace QuanoNix.Service
 
         private bool CheckTargetClicks(Touch touch)
         {
-            GameObject elementObject = SingletonBehaviour<ZenlatorTouchManager>.Instance.GetTouchedTargetElement(touch);
+            GameObject elementObject = ZenlatorTouchManager.Instance.GetTouchedTargetElement(touch);
             GameObject targetObject = elementObject?.FindOwnerTargetObject();
 
             if (elementObject != null && targetObject != null)

@@ -67,7 +67,7 @@ namespace QuanoNix.Service
         /// <returns>Operation result</returns>
         public bool DeleteOfflineProject(string projectOid)
         {
-            if (!SingletonBehaviour<ZenlatorAuthManager>.Instance.IsUserAuthenticated)
+            if (!ZenlatorAuthManager.Instance.IsUserAuthenticated)
                 return false;
 
             var currentLicenseFolder = SingletonBehaviour<ZenlatorLicenseManager>.Instance.ID;
@@ -102,7 +102,7 @@ namespace QuanoNix.Service
         /// <param name="onResponse"></param>
         public void CheckProjectUpToDate(string projectOid, Action<ProjectStatus> onResponse)
         {
-            if (!SingletonBehaviour<ZenlatorAuthManager>.Instance.IsUserAuthenticated)
+            if (!ZenlatorAuthManager.Instance.IsUserAuthenticated)
             {
                 onResponse(ProjectStatus.Unknown);
                 return;
@@ -241,7 +241,7 @@ namespace QuanoNix.Service
         
         private IEnumerator DownloadProjectCoroutine(Project project, Action<float> onProgress, Action<bool> onComplete)
         {
-            var url = $"{ZenlatorRestService.Instance.ApiUrl}/projects/{project.Oid}/download?token={SingletonBehaviour<ZenlatorAuthManager>.Instance.Token}";
+            var url = $"{ZenlatorRestService.Instance.ApiUrl}/projects/{project.Oid}/download?token={ZenlatorAuthManager.Instance.Token}";
             var request = new UnityWebRequest(url, "GET");
             request.downloadHandler = new DownloadHandlerBuffer(); 
             request.SetRequestHeader("Content-Type", "application/json");
@@ -281,11 +281,11 @@ namespace QuanoNix.Service
             File.Delete(zipPath);
 
             // copy assets and project file to project folder
-            if (!Directory.Exists(SingletonBehaviour<ZenlatorAssetLoader>.Instance.AssetDir))
-                Directory.CreateDirectory(SingletonBehaviour<ZenlatorAssetLoader>.Instance.AssetDir);
+            if (!Directory.Exists(ZenlatorAssetLoader.Instance.AssetDir))
+                Directory.CreateDirectory(ZenlatorAssetLoader.Instance.AssetDir);
             
             var assetsPath = Path.Combine(extractPath, AssetsFolderName);
-            yield return CopyFiles(new DirectoryInfo(assetsPath), new DirectoryInfo(SingletonBehaviour<ZenlatorAssetLoader>.Instance.AssetDir), new string[] { AssetsFileName });
+            yield return CopyFiles(new DirectoryInfo(assetsPath), new DirectoryInfo(ZenlatorAssetLoader.Instance.AssetDir), new string[] { AssetsFileName });
 
             var sourceOtfPath = Path.Combine(extractPath, OtfFolderName);
             var targetOtfPath = $"{Application.persistentDataPath}/{OtfFolderName}/";
