@@ -1,10 +1,7 @@
 using QuanoNix;
 using QuanoNix.Model;
-using Zenlator.FileManager;
 using Zenlator.MobileSDK;
 using Zenlator.SDK;
-using Zenlator.SDK.Manager;
-using Zenlator.SDK.TrackingStrategy;
 using Zenlator.SDK.UI;
 using SceneTrackingPlayer.UI.ViewControllers;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Excavation.Scripts.Rest.Modules;
 using QuanoNix.Model;
 using QuanoNix.Service;
 using QuanoNix.Util;
@@ -8,7 +7,6 @@ using Zenlator.SDK.UI;
 using Zenlator.SDK.Util.ToastPlugin;
 using Zenlator.WhiteLabel;
 using Zenlator.WhiteLabel.UI.ViewControllers;
-using ZenlatorSDK.Api;
 using ZenlatorSDK.Rest;
 using SceneTrackingPlayer.UI.Components;
 using UnityEngine;

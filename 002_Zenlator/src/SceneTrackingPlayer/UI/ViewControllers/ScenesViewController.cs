@@ -1,12 +1,10 @@
 using System.Linq;
-using Excavation.Scripts.Rest.Modules;
 using QuanoNix.Model;
 using QuanoNix.Service;
 using QuanoNix.Util;
 using Zenlator.SDK.UI;
 using Zenlator.SDK.Util.ToastPlugin;
 using Zenlator.WhiteLabel;
-using ZenlatorSDK.Api;
 using ZenlatorSDK.Rest;
 using SceneTrackingPlayer.UI.Components;
 using Ixlatia.Model;

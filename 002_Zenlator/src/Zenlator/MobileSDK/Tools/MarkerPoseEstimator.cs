@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenlator.SDK.Util;
 using UnityEngine;
-using Void = QuanoNix.Util.Void;
 
 namespace Zenlator.MobileSDK.Tools
 {

@@ -14,7 +14,6 @@ using DG.Tweening;
 using Zenlator.SDK;
 using SceneTrackingPlayer.UI.ViewControllers;
 using Zenlator.WhiteLabel.UI.Components;
-using Object = System.Object;
 
 namespace Zenlator.WhiteLabel.UI.ViewControllers
 {
