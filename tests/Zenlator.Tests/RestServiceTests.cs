@@ -53,7 +53,7 @@ namespace Zenlator.Tests
             Assert.Null(datasheetsError);
             Assert.NotEmpty(datasheets);
 
-            var (projects, _) = Answer<Project[], RestError>(done => Rest.GetProjectsWithLauchpads(done));
+            var (projects, _) = Answer<Project[], RestError>(done => Rest.GetProjectsWithLaunchpads(done));
             Assert.Equal("CAMPUS01", projects.Single(p => p.Launchpad != null).Launchpad.ShareCode);
         }
 

@@ -98,7 +98,7 @@ namespace SceneTrackingPlayer
             RestCall<System.Collections.Generic.List<QuanoNix.Model.DatasheetRef>>("datasheets?token=" + Token, UnityWebRequest.kHttpVerbGET, null, onResponse);
         }
 
-        public void GetProjectsWithLauchpads(System.Action<QuanoNix.Model.Project[], RestError> onResponse)
+        public void GetProjectsWithLaunchpads(System.Action<QuanoNix.Model.Project[], RestError> onResponse)
         {
             RestCall<QuanoNix.Model.Project[]>("projects?withLaunchpads=true&token=" + Token, UnityWebRequest.kHttpVerbGET, null, onResponse);
         }

@@ -97,9 +97,9 @@ namespace Zenlator.MobileSDK
                                  Vector2 camDimensions)
         {
             var rotationAngle = -GeometryUtils.GetRotationAngle();
-            var imageCenter = (screenDimensions - Vector2.one) / 2f;
-            var otherCenter = (camDimensions - Vector2.one) / 2f;
-            var uvCorrectPixel = (position - imageCenter).Rotate(rotationAngle) + otherCenter;
+            var screenCenter = (screenDimensions - Vector2.one) / 2f;
+            var camCenter = (camDimensions - Vector2.one) / 2f;
+            var uvCorrectPixel = (position - screenCenter).Rotate(rotationAngle) + camCenter;
             var correctedPosition = uvCorrectPixel.ToVector2Int();
 
             var pixelIndex = (correctedPosition.y * (int) camDimensions.x + correctedPosition.x) * 3;

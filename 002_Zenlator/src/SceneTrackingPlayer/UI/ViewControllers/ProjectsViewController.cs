@@ -131,10 +131,10 @@ namespace SceneTrackingPlayer.UI.ViewControllers
             {
                 var p = _projects[i];
 
-                var scene = Instantiate(_projectCardPrefab, _content, false).GetComponent<ProjectCard>();
+                var card = Instantiate(_projectCardPrefab, _content, false).GetComponent<ProjectCard>();
 
-                scene.SetTitle(p.Name);
-                scene.OnClick = async () =>
+                card.SetTitle(p.Name);
+                card.OnClick = async () =>
                 {
                     var targets = await AsyncZenlatorSmartRestService.Instance.GetTargets(p.Oid);
 

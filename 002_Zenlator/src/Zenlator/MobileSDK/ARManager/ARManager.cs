@@ -519,11 +519,11 @@ namespace Zenlator.MobileSDK.ARManager
 			_currentARMode = arMode;
 			_mode = Modes[typeof(MarkerMode)];
 			(_mode as MarkerMode)?.Start(project, GetCameraTransform(),
-				(s, point) =>
+				(oid, spawnPoint) =>
 				{
 					// Native point clouds are hidden as soon as a marker is found.
 					if (_pointCloudMode == PointCloudMode.ARFoundation) SetPointCloudMode(PointCloudMode.None);
-					onDetected(s, point);
+					onDetected(oid, spawnPoint);
 				},
 				onLost, arMode, (success) =>
 				{
@@ -702,13 +702,13 @@ namespace Zenlator.MobileSDK.ARManager
 							Matrix4x4 rotate = Matrix4x4.Rotate( Quaternion.Euler( 0, 0, -90 ) ); 
 							Matrix4x4 transformRhLh = Matrix4x4.identity;
 							transformRhLh.m22 = -1;
-							Matrix4x4 transformZFlip = Matrix4x4.identity;
-							transformZFlip.m00 = -1;
+							Matrix4x4 transformXFlip = Matrix4x4.identity;
+							transformXFlip.m00 = -1;
 							// Builds the pose written next to each recorded JPEG: the camera's
 							// local-to-world matrix, transposed, with the X axis negated, the Z
 							// axis negated and a -90 degree roll applied. The result is written as
 							// four tab-separated rows, one row per line.
-							Matrix4x4 mirrorViewMatrix = rotate * transformRhLh * Camera.main.transform.localToWorldMatrix.transpose * transformZFlip;
+							Matrix4x4 mirrorViewMatrix = rotate * transformRhLh * Camera.main.transform.localToWorldMatrix.transpose * transformXFlip;
 							var file = new StreamWriter(Path.Combine(Application.persistentDataPath, "recordings",
 								$"{this._recordFrameIdx:D6}.txt"));
 							for (int i = 0; i < 4; ++i)
@@ -763,12 +763,12 @@ namespace Zenlator.MobileSDK.ARManager
 
 		private ARPointCloud GetARPointCloud()
 		{
-			int numPoints = _arPointCloudManager.trackables.count;
-			foreach (var value in _arPointCloudManager.trackables)
+			int cloudsLeft = _arPointCloudManager.trackables.count;
+			foreach (var pointCloud in _arPointCloudManager.trackables)
 			{
 				// Returns the last trackable in enumeration order. Returns null when there are
 				// none.
-				if (--numPoints == 0) return value;
+				if (--cloudsLeft == 0) return pointCloud;
 			}
 
 			return null;

@@ -38,9 +38,9 @@ namespace Zenlator.MobileSDK.ARManager {
 
             // Distance and bearing from the origin to the latest fix; the bearing is in degrees
             // from north, so sine gives the east offset (x) and cosine the north offset (z).
-            var temp = _origin.DistanceAndBearingTo(lastCoords);
-            var x = (float) (Math.Sin(temp[1] * (Math.PI / 180.0)) * temp[0]);
-            var z = (float) (Math.Cos(temp[1] * (Math.PI / 180.0)) * temp[0]);
+            var distanceAndBearing = _origin.DistanceAndBearingTo(lastCoords);
+            var x = (float) (Math.Sin(distanceAndBearing[1] * (Math.PI / 180.0)) * distanceAndBearing[0]);
+            var z = (float) (Math.Cos(distanceAndBearing[1] * (Math.PI / 180.0)) * distanceAndBearing[0]);
             var position = new Vector3(x, DefaultY, z);
 
             var rotation = GyroscopeToUnity(Input.gyro.attitude);

@@ -150,11 +150,11 @@ namespace Zenlator.MobileSDK.NativeSDK
         }
         
         [MonoPInvokeCallback(typeof(ZenlatorNativeSDK.OnMarkerDetectedNative))]
-        private static void OnMarkerDetectedNativeCallback(string target, IntPtr pose, bool initial)
+        private static void OnMarkerDetectedNativeCallback(string target, IntPtr pose, bool relocalized)
         {
             // Start must have been given non-null handlers, or Invoke throws here on the native
             // callback.
-            Instance._onMarkerDetected.Invoke(target, NativeUtils.IntPtrToMatrix(pose, true), initial);
+            Instance._onMarkerDetected.Invoke(target, NativeUtils.IntPtrToMatrix(pose, true), relocalized);
         }
 
         [MonoPInvokeCallback(typeof(ZenlatorNativeSDK.OnMarkerLostNative))]

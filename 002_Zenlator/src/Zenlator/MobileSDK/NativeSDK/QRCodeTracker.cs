@@ -103,9 +103,9 @@ namespace Zenlator.MobileSDK.NativeSDK
         /// handlers must be non-null, and poses are converted with fixOpencv set.
         /// </summary>
         [MonoPInvokeCallback(typeof(ZenlatorNativeSDK.OnQRCodeDetectedNative))]
-        private static void OnQRCodeDetectedNativeCallback(string target, IntPtr pose, bool initial)
+        private static void OnQRCodeDetectedNativeCallback(string target, IntPtr pose, bool relocalized)
         {
-            Instance._onQRCodeDetected.Invoke(target, NativeUtils.IntPtrToMatrix(pose, true), initial);
+            Instance._onQRCodeDetected.Invoke(target, NativeUtils.IntPtrToMatrix(pose, true), relocalized);
         }
 
         [MonoPInvokeCallback(typeof(ZenlatorNativeSDK.OnQRCodeLostNative))]

@@ -7,11 +7,11 @@ namespace Zenlator.SDK.Util {
         /// 1080x1920 gives 1080x810. A zero y or x causes a division by zero.
         /// </summary>
         public static Vector2Int Fit(Vector2Int src, Vector2Int target) {
-            float targetAspect = (float) src.x / src.y;
-            float screenAspect = (float) target.x / target.y;
+            float srcAspect = (float) src.x / src.y;
+            float targetAspect = (float) target.x / target.y;
 
 
-            if (targetAspect > screenAspect) {
+            if (srcAspect > targetAspect) {
                 return new Vector2Int(target.x, (int) (src.y * ((float) target.x / src.x)));
             }
             else {

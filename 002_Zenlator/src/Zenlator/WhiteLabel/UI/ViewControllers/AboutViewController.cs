@@ -32,7 +32,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 		/// <summary>
 		/// Holds the scaler value from before this screen changed it, so OnPopped can put it back.
 		/// </summary>
-		private float _oldMatchWitdhOrHeight;
+		private float _oldMatchWidthOrHeight;
 		
 		public override void OnEntersForeground(bool newView)
 		{
@@ -43,7 +43,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 			{
 				Screen.orientation = ScreenOrientation.Portrait;
 				var canvasScaler = NavigationController.gameObject.GetComponent<CanvasScaler>();
-				_oldMatchWitdhOrHeight = canvasScaler.matchWidthOrHeight;
+				_oldMatchWidthOrHeight = canvasScaler.matchWidthOrHeight;
 				// A value of 1 makes the canvas scale by screen height while the screen is in
 				// portrait.
 				canvasScaler.matchWidthOrHeight = 1;
@@ -146,7 +146,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 		{
 			base.OnPopped();
 			// Restores the match value saved on entry.
-			NavigationController.gameObject.GetComponent<CanvasScaler>().matchWidthOrHeight = _oldMatchWitdhOrHeight;
+			NavigationController.gameObject.GetComponent<CanvasScaler>().matchWidthOrHeight = _oldMatchWidthOrHeight;
 		}
 
 	}

@@ -382,8 +382,8 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
         private bool OnRotate(Vector2 swipeDelta)
         {
             var camForward = Camera.main.transform.forward;
-            var camRight = Vector3.up;
-            var camUp = Vector3.Cross(camRight, camForward);
+            var worldUp = Vector3.up;
+            var camRight = Vector3.Cross(worldUp, camForward);
             
             // Only the dominant swipe axis is applied, so a diagonal swipe turns the object about
             // one axis only. Horizontal swipes spin it about world up, and vertical swipes tilt it
@@ -392,12 +392,12 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             {
                 // Rotation pivots on the visual centre of the renderers, not on the transform
                 // origin, so an offset model spins in place.
-                _controlledObject.transform.RotateAround(GetRendererBounds(_controlledObject).center, camRight,
+                _controlledObject.transform.RotateAround(GetRendererBounds(_controlledObject).center, worldUp,
                     -swipeDelta.x * RotateSwipeSensibility);
             }
             else
             {
-                _controlledObject.transform.RotateAround(GetRendererBounds(_controlledObject).center, camUp,
+                _controlledObject.transform.RotateAround(GetRendererBounds(_controlledObject).center, camRight,
                     swipeDelta.y * RotateSwipeSensibility);
             }
             

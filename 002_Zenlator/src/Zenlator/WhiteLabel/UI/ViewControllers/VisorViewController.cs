@@ -231,7 +231,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
                     var go = ZenlatorUIManager.Instance.CreateView(ViewControllerType.Contextual);
                     NavigationController.PushView(go);
 
-                    var ContextualVC = go.GetComponent<ContextualViewController>();
+                    var contextualVC = go.GetComponent<ContextualViewController>();
                     var optionsList = new List<OptionButton.Option>();
 
                     optionsList.Add(new OptionButton.Option { Text = ZenlatorI18N.Instance.Get("RESET_OPTION"), Tag = ResetOption });
@@ -241,7 +241,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
                     optionsList.Add(new OptionButton.Option { Text = ZenlatorI18N.Instance.Get("HELP_OPTION"), Tag = HelpOption });
 
-                    ContextualVC.Init(optionsList.ToArray(), OnOptionSelected, ContextualMenuPosition);
+                    contextualVC.Init(optionsList.ToArray(), OnOptionSelected, ContextualMenuPosition);
                 });
 
                 _gotItOverlayButton.onClick.AddListener(() =>
@@ -454,9 +454,9 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
                             return;
                         }
 
-                        ZenlatorSmartRestService.Instance.GetTarget(oids[0], (target, error2) =>
+                        ZenlatorSmartRestService.Instance.GetTarget(oids[0], (target, targetError) =>
                         {
-                            if (error2 != null || target == null)
+                            if (targetError != null || target == null)
                             {
                                 DisplayInfoMessage(ZenlatorI18N.Instance["QR_NOT_FOUND"], 2f);
                                 SetScanningBarActive(false);
@@ -624,8 +624,8 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
                     yield return null;
                 }
 
-                float y2 = parentRectTransform.rect.height - rectTransform.rect.height;
-                rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, y2);
+                float topY = parentRectTransform.rect.height - rectTransform.rect.height;
+                rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, topY);
 
                 currentTime = 0f;
 
