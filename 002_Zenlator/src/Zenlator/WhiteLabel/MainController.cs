@@ -24,7 +24,7 @@ namespace Zenlator.WhiteLabel
             
             if (GlobalConfig.Instance.UsesHome)
             {
-                initialView = ZenlatorUIManager.Instance.CreateView<ZenlatorUIManager.DefaultViews>(ZenlatorUIManager.DefaultViews.Landing);
+                initialView = ZenlatorUIManager.Instance.CreateView(ZenlatorUIManager.DefaultViews.Landing);
             }
             else
             {
@@ -34,12 +34,12 @@ namespace Zenlator.WhiteLabel
                 if (projects.Length == 1)
                 {
                     var targets = await AsyncZenlatorSmartRestService.Instance.GetTargets(projects[0].Oid);
-                    initialView = ZenlatorUIManager.Instance.CreateView<ZenlatorUIManager.DefaultViews>(ZenlatorUIManager.DefaultViews.Mode);
+                    initialView = ZenlatorUIManager.Instance.CreateView(ZenlatorUIManager.DefaultViews.Mode);
                     initialView.GetComponent<ModeSelectionController>().Init(projects[0], targets, false);
                 }
                 else
                 {
-                    initialView = ZenlatorUIManager.Instance.CreateView<ZenlatorUIManager.DefaultViews>(ZenlatorUIManager.DefaultViews.Projects);
+                    initialView = ZenlatorUIManager.Instance.CreateView(ZenlatorUIManager.DefaultViews.Projects);
                     initialView.GetComponent<ProjectsViewController>().Init(projects, false);
                 }
             }

@@ -76,10 +76,10 @@ namespace SceneTrackingPlayer.UI.ViewControllers
                 _backButton.onClick.AddListener(() => NavigationController.PopViewController());
                 _backButton.gameObject.SetActive(_allowsBack);
 
-                var logo = GlobalConfig.Instance.CompanyLogo as Texture2D;
+                var logo = GlobalConfig.Instance.CompanyLogo;
                 _logo.sprite = Sprite.Create(logo, new Rect(0, 0, logo.width, logo.height), Vector2.zero);
                 
-                var bg = GlobalConfig.Instance.AboutImage as Texture2D;
+                var bg = GlobalConfig.Instance.AboutImage;
                 _background.sprite = Sprite.Create(bg, new Rect(0, 0, bg.width, bg.height), Vector2.zero);
                 
                 // A single project skips the list entirely and pushes the spaces view, with back

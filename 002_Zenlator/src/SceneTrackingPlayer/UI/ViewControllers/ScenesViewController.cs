@@ -71,10 +71,10 @@ namespace SceneTrackingPlayer.UI.ViewControllers
 
             if (newView)
             {
-                var logo = GlobalConfig.Instance.CompanyLogo as Texture2D;
+                var logo = GlobalConfig.Instance.CompanyLogo;
                 _logo.sprite = Sprite.Create(logo, new Rect(0, 0, logo.width, logo.height), Vector2.zero);
                 
-                var bg = GlobalConfig.Instance.AboutImage as Texture2D;
+                var bg = GlobalConfig.Instance.AboutImage;
                 _background.sprite = Sprite.Create(bg, new Rect(0, 0, bg.width, bg.height), Vector2.zero);
                 
                 _backButton.onClick.AddListener(() => NavigationController.PopViewController());

@@ -398,14 +398,12 @@ namespace SceneTrackingPlayer.UI.ViewControllers
 
         private void ConfigureCriteria()
         {
-            var criteria = new AnchorLocateCriteria
+            _anchorLocateCriteria = new AnchorLocateCriteria
             {
                 BypassCache = true,
                 RequestedCategories = AnchorDataCategory.Spatial,
                 Identifiers = _spaceTarget.Space.Anchors.Select(element => element.AnchorId).ToArray()
             };
-            
-            _anchorLocateCriteria = criteria;
         }
 
         /// <summary>

@@ -85,8 +85,7 @@ namespace Zenlator.MobileSDK.ARManager {
                     // lies on the surface.
                     var projOrientation = Vector3.ProjectOnPlane(contraRotatedPose.forward, infoPlane.Normal);
 
-                    Quaternion newRot;
-                    newRot = new Quaternion();
+                    var newRot = new Quaternion();
                     newRot.SetLookRotation(projOrientation, infoPlane.Normal);
 
                     newPose.position = infoPlane.Position;

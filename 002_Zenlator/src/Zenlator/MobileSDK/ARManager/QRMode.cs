@@ -34,7 +34,7 @@ namespace Zenlator.MobileSDK.ARManager {
             base.Start(camera, onDetected, onLost, mode);
             QRCodeTracker.Instance.Initialize(GetParamsForQRCodeTracking(mode));
             return QRCodeTracker.Instance.Start(
-                Zenlator.MobileSDK.NativeSDK.QRCodeTracker.Mode.OpticalFlow,
+                QRCodeTracker.Mode.OpticalFlow,
                    OnDetection,
                 OnPose,
                 (id) => OnLost(id)

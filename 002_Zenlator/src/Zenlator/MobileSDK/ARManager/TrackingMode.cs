@@ -60,7 +60,7 @@ namespace Zenlator.MobileSDK.ARManager {
                 if (_trackingSpawnPoints.TryGetValue(id, out var spawnPoint)) {
                     _trackingSpawnPoints.Remove(id);
                     if (spawnPoint)
-                        UnityEngine.GameObject.Destroy(spawnPoint.gameObject);
+                        GameObject.Destroy(spawnPoint.gameObject);
                 }
 
                 onLost(id);
@@ -131,7 +131,7 @@ namespace Zenlator.MobileSDK.ARManager {
             Debug.Log("Reset");
             foreach (var spawnPoint in _trackingSpawnPoints.Values)
                 if (spawnPoint)
-                    UnityEngine.GameObject.Destroy(spawnPoint.gameObject);
+                    GameObject.Destroy(spawnPoint.gameObject);
             _trackingSpawnPoints.Clear();
             PoseEstimator.Reset();
         }

@@ -76,10 +76,10 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 					_companyLogo.sprite = Sprite.Create(logo, new Rect(0, 0, logo.width, logo.height), Vector2.zero);
 					var layout = _companyLogo.GetComponent<LayoutElement>();
 					var ratioLogo = (float) logo.width / logo.height;
-					// 1.6666666 is 100/60, the shape of the logo box. Narrower logos are fitted to
+					// MaxLogoWidth / MaxLogoHeight (100/60) is the shape of the logo box. Narrower logos are fitted to
 					// the height: 200x200 becomes 60x60. Wider ones are fitted to the width:
 					// 400x100 becomes 100x25.
-					if (ratioLogo < 1.6666666f)
+					if (ratioLogo < MaxLogoWidth / MaxLogoHeight)
 					{
 						layout.minHeight = MaxLogoHeight;
 						layout.preferredHeight = MaxLogoHeight;

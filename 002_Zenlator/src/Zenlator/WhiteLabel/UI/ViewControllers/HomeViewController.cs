@@ -200,8 +200,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
         private void OnOptionSelected(OptionButton.Option option)
         {
-            var optionTag = option.Tag;
-            switch (optionTag)
+            switch (option.Tag)
             {
                 // Only the About tag is handled; other tags are ignored.
                 case AboutOption:
