@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuanoNix.Util;
 
 namespace Zenlator.MobileSDK
 {
@@ -38,7 +37,7 @@ namespace Zenlator.MobileSDK
             if (this.gameObject.activeSelf)
             {
                 Transform t = this.gameObject.transform;
-                return SingletonBehaviour<ZenlatorSpawnPointManager>.Instance.CreateSpawnPoint(t.localPosition, t.localRotation, t.localScale);
+                return ZenlatorSpawnPointManager.Instance.CreateSpawnPoint(t.localPosition, t.localRotation, t.localScale);
             }
             return null;                
         }

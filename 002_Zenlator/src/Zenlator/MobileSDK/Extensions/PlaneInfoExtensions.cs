@@ -1,4 +1,3 @@
-using QuanoNix.Util;
 using Zenlator.MobileSDK;
 
 namespace Zenlator.MobileSDK.Extensions
@@ -10,7 +9,7 @@ namespace Zenlator.MobileSDK.Extensions
         /// </summary>
         public static SpawnPoint CreateSpawnPoint(this PlaneInfo planeInfo)
         {
-            return SingletonBehaviour<ZenlatorSpawnPointManager>.Instance.CreateSpawnPoint(planeInfo.Position, planeInfo.Rotation);
+            return ZenlatorSpawnPointManager.Instance.CreateSpawnPoint(planeInfo.Position, planeInfo.Rotation);
         }
     }
 }

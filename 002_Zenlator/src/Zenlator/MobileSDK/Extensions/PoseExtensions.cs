@@ -1,4 +1,3 @@
-using QuanoNix.Util;
 using Zenlator.MobileSDK;
 using Zenlator.MobileSDK.Tools;
 using UnityEngine;
@@ -9,7 +8,7 @@ namespace Zenlator.MobileSDK.Extensions
     {
         public static SpawnPoint CreateSpawnPoint(this Pose pose)
         {
-            return SingletonBehaviour<ZenlatorSpawnPointManager>.Instance.CreateSpawnPoint(pose);
+            return ZenlatorSpawnPointManager.Instance.CreateSpawnPoint(pose);
         }
 
         public static void ApplyToGameObject(this Pose pose, GameObject obj, float duration = 0)

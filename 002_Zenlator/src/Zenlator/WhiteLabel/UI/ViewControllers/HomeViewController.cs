@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using QuanoNix.Util;
 using Zenlator.SDK.I18N;
 using Zenlator.SDK.UI;
 using Zenlator.SDK.Util;
@@ -64,7 +63,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             {
                 new OptionButton.Option
                 {
-                    Text = SingletonBehaviour<ZenlatorI18N>.Instance.Get("ABOUT_OPTION"),
+                    Text = ZenlatorI18N.Instance.Get("ABOUT_OPTION"),
                     Tag = AboutOption
                 }
             };
@@ -84,10 +83,10 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             // stack duplicate handlers.
             if (newView) 
             {
-                var companyLogo = SingletonBehaviour<GlobalConfig>.Instance.CompanyLogo;
+                var companyLogo = GlobalConfig.Instance.CompanyLogo;
                 
                 // Check if background is static or downloaded
-                if (String.IsNullOrWhiteSpace(SingletonBehaviour<GlobalConfig>.Instance.BackgroundUrl))
+                if (String.IsNullOrWhiteSpace(GlobalConfig.Instance.BackgroundUrl))
                 {
                     StaticBackgroundInit();
                 }
@@ -131,10 +130,10 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
                     }
                 }
                 
-                if (SingletonBehaviour<GlobalConfig>.Instance.UsesAbout)
+                if (GlobalConfig.Instance.UsesAbout)
                 {
                     var colors = _contextualButton.colors;
-                    colors.pressedColor = SingletonBehaviour<GlobalConfig>.Instance.CompanyColor;
+                    colors.pressedColor = GlobalConfig.Instance.CompanyColor;
                     _contextualButton.colors = colors;
                     
                     _contextualButton.onClick.AddListener(() =>
@@ -162,11 +161,11 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
             // The menu button is disabled while projects load and enabled again afterwards; an
             // exception from the awaits leaves it disabled.
             _contextualButton.interactable = false;
-            var projects = await SingletonBase<AsyncZenlatorSmartRestService>.Instance.GetProjects();
+            var projects = await AsyncZenlatorSmartRestService.Instance.GetProjects();
             // A single project skips the project list and goes straight to mode selection.
             if (projects.Length == 1)
             {
-                var targets = await SingletonBase<AsyncZenlatorSmartRestService>.Instance.GetTargets(projects[0].Oid);
+                var targets = await AsyncZenlatorSmartRestService.Instance.GetTargets(projects[0].Oid);
                 var modeSelector = ZenlatorUIManager.Instance.CreateView((int)ViewId.ModeSelection);
                 modeSelector.GetComponent<ModeSelectionController>()
                             .Init(projects[0], targets, true);
@@ -213,7 +212,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
         private void StaticBackgroundInit()
         {
-            var bgImage = SingletonBehaviour<GlobalConfig>.Instance.BackgroundImage;
+            var bgImage = GlobalConfig.Instance.BackgroundImage;
             
             if (bgImage && _bgImage)
             {
@@ -229,7 +228,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
         
         private void DynamicBackgroundInit()
         {
-            var config = SingletonBehaviour<GlobalConfig>.Instance;
+            var config = GlobalConfig.Instance;
             
             // Black until the download ends, then faded to white over 3 s so the image appears
             // untinted; on failure it stays black.

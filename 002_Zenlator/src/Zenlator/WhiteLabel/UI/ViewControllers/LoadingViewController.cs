@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using QuanoNix.Util;
 using UnityEngine.UI;
 using DG.Tweening;
 using Zenlator.SDK.UI;
@@ -55,7 +54,7 @@ namespace Zenlator.WhiteLabel.UI.ViewControllers
 
             Screen.orientation = ScreenOrientation.Portrait;
             // The active colour is read on each showing, so it follows the current config.
-            _activeDotColor = SingletonBehaviour<GlobalConfig>.Instance.CompanyColor;
+            _activeDotColor = GlobalConfig.Instance.CompanyColor;
             
             _dot1.color = _inactiveDotColor;
             _dot2.color = _inactiveDotColor;
