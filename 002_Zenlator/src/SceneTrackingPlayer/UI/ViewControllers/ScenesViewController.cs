@@ -14,7 +14,7 @@ using UnityEngine.UI;
 namespace SceneTrackingPlayer.UI.ViewControllers
 {
     /// <summary>
-    /// Lists a project's folder targets by name. Picking one opens the visor view for that target.
+    /// Lists a project's space targets by name. Picking one opens the visor view for that target.
     /// </summary>
     public class ScenesViewController : UIViewController
     {

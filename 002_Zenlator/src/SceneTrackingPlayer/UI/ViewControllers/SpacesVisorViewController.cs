@@ -365,8 +365,8 @@ namespace SceneTrackingPlayer.UI.ViewControllers
 
                 if (_cloudManager.Session == null)
                 {
-                    // Waits one frame, presumably so the new manager's own initialisation runs
-                    // before a session is created.
+                    // Waits one frame so the new manager's own initialisation runs before a session
+                    // is created.
                     yield return null;
                     yield return _cloudManager.CreateSessionAsync().AsCoroutine();
                 }
@@ -429,7 +429,7 @@ namespace SceneTrackingPlayer.UI.ViewControllers
                         _resetButton.gameObject.SetActive(true);
                         _spaceTargetObject.SetActive(true);
 
-                        //Fire ON_LOADED events on elements first load (only triggers visibility change transitions)
+                        //Fire OnSceneLoad events on elements first load (only triggers visibility change transitions)
                         TriggerElementsOnLoadedEvents(_spaceTarget, _spaceTargetObject);
 
                         //Show relocalized text and animate
